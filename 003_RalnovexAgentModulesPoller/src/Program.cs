@@ -1,0 +1,19 @@
+#region References
+
+using System.Diagnostics.CodeAnalysis;
+using Ralnovex.Common.Utils;
+
+#endregion
+
+namespace Ralnovex.Agent.Modules.Poller
+{
+  /// <summary>
+  /// Process entry point; runs the module as a Windows service.
+  /// </summary>
+  [ExcludeFromCodeCoverage]
+  internal static class Program
+  {
+    // ReSharper disable once RedundantNameQualifier
+    private static void Main() => WindowsService.Run<PollerAgentService>();
+  }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ralnovex.Agent.Messaging.Serialisation
+{
+    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)]
+    public sealed class JsonCompressedAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralnovex.Agent.Modules.Update
+{
+	public static class Constants
+	{
+		public const string Name = "Update";
+	}
+}

@@ -1,0 +1,9 @@
+namespace Ralnovex.Agent.Modules.Update
+{
+	public interface IExecutableInstaller
+	{
+		InstallResult Install();
+
+		void Reboot();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Ralnovex.Agent.Modules.Update
+{
+	public interface IFrameworkInstaller : IExecutableInstaller
+	{
+		int CurrentRelease { get; }
+	}
+}

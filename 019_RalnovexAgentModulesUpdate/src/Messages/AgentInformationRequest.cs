@@ -1,0 +1,12 @@
+using System;
+
+namespace Ralnovex.Agent.Modules.Update.Messages
+{
+	[Serializable]
+	public sealed class AgentInformationRequest
+	{
+		public AgentInformationRequest()
+		{
+		}
+	}
+}

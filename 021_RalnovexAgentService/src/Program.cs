@@ -1,0 +1,15 @@
+using Ralnovex.Agent.Service;
+using Ralnovex.Common.Utils;
+
+namespace Ralnovex.Agent.Service
+{
+	internal static class Program
+	{
+		private static void Main()
+		{
+			// Hands the service lifetime to the shared host; startup and shutdown live in
+			// AgentService.
+			WindowsService.Run<AgentService>();
+		}
+	}
+}

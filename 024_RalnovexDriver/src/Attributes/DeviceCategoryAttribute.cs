@@ -1,0 +1,38 @@
+using System;
+using JetBrains.Annotations;
+
+namespace Ralnovex.Driver.Attributes
+{
+    /// <summary>
+    /// None is returned for types that carry no DeviceCategoryAttribute.
+    /// </summary>
+    public enum DeviceCategory
+    {
+        None = 0,
+        SdWanController = 1,
+        SdWanDevice = 2,
+        Switch = 3,
+        SdWanWirelessAccessPoint = 4,
+        CellularGateway = 5,
+        PerformanceAgent = 6,
+        Camera = 7,
+        Sensor = 8
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    [MeansImplicitUse(ImplicitUseTargetFlags.WithMembers)]
+    public class DeviceCategoryAttribute : Attribute
+    {
+        /// <summary>
+        /// The lookup includes inherited attributes, and a missing attribute yields None rather
+        /// than null.
+        /// </summary>
+        public static DeviceCategory Get(Type type)
+        {
+            var category = Attribute.GetCustomAttribute(type, typeof(DeviceCategoryAttribute), true) as DeviceCategoryAttribute;
+            return category != null ? category.Category : DeviceCategory.None;
+        }
+
+        public DeviceCategory Category { get; set; }
+    }
+}

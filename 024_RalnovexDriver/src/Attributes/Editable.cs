@@ -1,0 +1,16 @@
+using System;
+using JetBrains.Annotations;
+
+namespace Ralnovex.Driver.Attributes
+{
+    /// <summary>
+    /// Values are combined as flags, so Create | Update allows editing in both cases.
+    /// </summary>
+    [Flags]
+    public enum Editable
+    {
+        None = 0,
+        Create = 1 << 0,
+        Update = 1 << 1
+    }
+}

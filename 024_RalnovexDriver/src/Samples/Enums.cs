@@ -1,0 +1,191 @@
+using System.Runtime.Serialization;
+
+namespace Ralnovex.Driver.Samples
+{
+    /// <summary>
+    /// Radio technology that a cellular sample reports.
+    /// </summary>
+    public enum NetworkType
+    {
+        Unknown,
+        None,
+        Gprs,
+        Gsm,
+        Edge,
+        Cdma,
+        Wcdma,
+        Hspa,
+        Hsdpa,
+        Hsupa,
+        HspaPlus,
+        Lte,
+        Amps,
+        Hdr,
+        Gps,
+        Wlan
+    }
+
+    /// <summary>
+    /// Link state of one switch port.
+    /// </summary>
+    public enum PortState
+    {
+        Unknown,
+
+        /// <summary>
+        /// Port state is up.
+        /// </summary>
+        Up,
+
+        /// <summary>
+        /// Port state is down.
+        /// </summary>
+        Down
+    }
+
+    /// <summary>
+    /// Blip colors a tunnel sample can show; Blue is only in the uplink set.
+    /// </summary>
+    public enum TunnelBlipColor
+    {
+        Unknown,
+        None,
+        Maroon,
+        Red,
+        Mustard
+    }
+
+    /// <summary>
+    /// Blip colors an uplink sample can show.
+    /// </summary>
+    public enum UplinkBlipColor
+    {
+        Unknown,
+        None,
+        Blue,
+        Maroon,
+        Red,
+        Mustard
+    }
+
+    /// <summary>
+    /// Radio band used to key wireless access point utilization values.
+    /// </summary>
+    public enum WirelessBand
+    {
+        Unknown,
+        Radio24GHz,
+        Radio5GHz,
+        Radio6GHz
+    }
+
+    /// <summary>
+    /// The values are fixed explicitly because the numbers are part of the data contract;
+    /// renumbering or reordering would change what goes over the wire.
+    /// </summary>
+    [DataContract]
+    public enum WatchType
+    {
+        [DataMember]
+        Unknown = 0,
+
+        [DataMember]
+        LinkHealthAdsl = 1,
+
+        [DataMember]
+        Tunnel = 2,
+
+        [DataMember]
+        PerformanceMos = 3,
+
+        [DataMember]
+        PerformancePrecision = 4,
+
+        [DataMember]
+        Switch = 5,
+
+        [DataMember]
+        WirelessAccessPoint = 6,
+
+        [DataMember]
+        Cellular = 7,
+
+        [DataMember]
+        HttpServer = 8,
+
+        [DataMember]
+        DeviceStatus = 9
+    }
+
+    /// <summary>
+    /// Priority of a sample.
+    /// </summary>
+    public enum SamplePriority
+    {
+        /// <summary>
+        /// The primary sample from a device.
+        /// </summary>
+        Primary = default(int),
+
+        /// <summary>
+        /// An optional secondary sample.
+        /// </summary>
+        Secondary = 1,
+
+        /// <summary>
+        /// The *only* available sample from the device.
+        /// </summary>
+        Only = 2
+    }
+
+    /// <summary>
+    /// Quality of a particular sample.
+    /// </summary>
+    public enum SampleQuality
+    {
+        /// <summary>
+        /// No data was returned.
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// The device was determined to be unreachable.
+        /// </summary>
+        Unreachable,
+
+        /// <summary>
+        /// A full sample with all relevant data present.
+        /// </summary>
+        Full,
+
+        /// <summary>
+        /// A partial sample.
+        /// </summary>
+        Partial
+    }
+
+    /// <summary>
+    /// Unlike SampleQuality, the first value here is Undefined, so a default InterfaceState means
+    /// "unknown" rather than "none".
+    /// </summary>
+    public enum InterfaceState
+    {
+        /// <summary>
+        /// The state of the interface is unknown.
+        /// </summary>
+        Undefined,
+
+        /// <summary>
+        /// The device that contains this interface is unreachable.
+        /// </summary>
+        Unreachable,
+
+        Up,
+
+        OperationallyDown,
+
+        AdministrativelyDown,
+
+        Testing
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ralnovex.Driver.Samples
+{
+    public enum HealthIssue : ushort
+    {
+        /// <summary>
+        /// Flag values, each occupying one bit of the ushort.
+        /// </summary>
+        None = 0,
+        General = 1 << 0,
+    }
+}

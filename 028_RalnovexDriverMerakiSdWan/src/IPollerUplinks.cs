@@ -1,0 +1,26 @@
+using Ralnovex.Driver.Meraki.Api.v1;
+using Ralnovex.Driver.Meraki.Api.v1.Dto;
+using Ralnovex.Driver.Samples;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Ralnovex.Driver.Meraki.SdWan
+{
+    public interface IPollerUplinks
+    {
+        /// <summary>
+        /// This builds samples that report a failed poll for the item.
+        /// </summary>
+        IEnumerable<Sample> CreateErrorSamples(PollItem<Controller> item);
+
+        /// <summary>
+        /// The availability task is shared and awaited only when needed.
+        /// </summary>
+        Task<IEnumerable<Sample>> PollAsync(
+            PollItem<Controller> item,
+            LogContext logContext,
+            Task<IReadOnlyDictionary<string, DeviceAvailabilityDto>> deviceAvailabilities,
+            CancellationToken cancellationToken);
+    }
+}

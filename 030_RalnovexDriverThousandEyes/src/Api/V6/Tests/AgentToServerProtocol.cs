@@ -1,0 +1,12 @@
+namespace Ralnovex.Driver.ThousandEyes.Api.V6.Tests
+{
+    /// <summary>
+    /// Unknown is the default (0) for a missing or unset protocol.
+    /// </summary>
+    public enum AgentToServerProtocol
+    {
+        Unknown,
+        Tcp,
+        Icmp
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ralnovex.Driver.ThousandEyes.Api.V6.Tests
+{
+    public sealed class WebTransactionsTest : Test
+    {
+    }
+}
