@@ -140,6 +140,32 @@ namespace Ralnovex.Common.Utils
         }
 
         /// <summary>
+        /// Compares keys with the dictionary's own lookup, byte array values by content and other
+        /// values with the default comparer.
+        /// </summary>
+        public static bool DictionaryEquals<TKey, TValue>(IReadOnlyDictionary<TKey, TValue> first, IReadOnlyDictionary<TKey, TValue> second)
+        {
+            if (ReferenceEquals(first, second))
+                return true;
+
+            if (first == null || second == null || first.Count != second.Count)
+                return false;
+
+            foreach (var pair in first)
+            {
+                if (!second.TryGetValue(pair.Key, out var value))
+                    return false;
+
+                if (pair.Value is byte[] firstBytes && value is byte[] secondBytes
+                    ? !Equals(firstBytes, secondBytes)
+                    : !EqualityComparer<TValue>.Default.Equals(pair.Value, value))
+                    return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
         /// Determines if the two dictionaries have the same number of items with the same keys and
         /// values. This compares BOTH KEYS AND VALUES.
         /// </summary>

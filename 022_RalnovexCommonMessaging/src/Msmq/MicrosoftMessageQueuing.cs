@@ -17,7 +17,7 @@ namespace Ralnovex.Common.Messaging.Msmq
     /// <summary>
     /// Implementation of <see cref="IMessageQueue"/> using Microsoft Message Queuing (MSMQ).
     /// </summary>
-    internal sealed partial class MicrosoftMessageQueuing : IMessageQueueReceiver<MsmqMessageHandle>, IMessageQueueAdministration {
+    internal sealed partial class MicrosoftMessageQueuing : IMessageQueueReceiver<MsmqMessageHandle>, IMessageQueueSender, IMessageQueueAdministration {
         #region Constants, Enums
 
         /// <summary>

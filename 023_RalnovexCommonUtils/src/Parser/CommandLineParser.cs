@@ -79,7 +79,7 @@ namespace Ralnovex.Common.Utils.Parser
         /// <param name="configuration">The configuration.</param>
         /// <returns>A command line arguments.</returns>
         /// <exception cref="System.ArgumentNullException">If <paramref name="configuration" /> is <see langword="null" />.</exception>
-        public static IList<string> ToCommandLineArgs(ConfigurationElement configuration)
+        public static IList<string> ToCommandLineArgs(this ConfigurationElement configuration)
         {
             if (configuration == null)
             {

@@ -1,0 +1,7 @@
+namespace Ralnovex.Common.Utils.Adapters.Threading
+{
+    public interface IMutexFactory
+    {
+        IMutex Create(bool initiallyOwned, string name);
+    }
+}
