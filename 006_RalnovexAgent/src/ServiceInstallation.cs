@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 
-namespace Ralnovex.Agent
+namespace Ralnovex.Agent.Framework.Modules
 {
     /// <summary>
     /// Describes one installed agent or module, together with the Windows service name derived from

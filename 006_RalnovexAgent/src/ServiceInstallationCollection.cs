@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-namespace Ralnovex.Agent
+namespace Ralnovex.Agent.Framework.Modules
 {
     /// <summary>
     /// This is a read-only view over the list passed in, so later changes to that list show

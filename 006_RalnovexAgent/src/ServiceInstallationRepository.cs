@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Ralnovex.Agent.Adapters.Microsoft.Deployment;
 
-namespace Ralnovex.Agent
+namespace Ralnovex.Agent.Framework.Modules
 {
     public sealed class ServiceInstallationRepository : IServiceInstallationRepository
     {

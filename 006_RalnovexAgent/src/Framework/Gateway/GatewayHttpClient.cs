@@ -1,4 +1,5 @@
 using Ralnovex.Agent.Framework.Configuration;
+using Ralnovex.Common.Messaging.Http;
 using Ralnovex.Agent.Messaging.Http;
 using Ralnovex.Agent.Utils;
 using System;

@@ -90,7 +90,7 @@ namespace Ralnovex.Agent.Framework.Routers
 
 			if ( !agentQueues.TryGetValue( destination, out IMessageQueueReceiver<MsmqMessageHandle> outgoingQueue ) )
 			{
-				IMessageQueuePathBuilder pathBuilder = this.pathBuilderFactory.GetAgentMessageQueuePathBuilder( false );
+				IMessageQueuePathBuilder<AgentName> pathBuilder = this.pathBuilderFactory.GetAgentMessageQueuePathBuilder( false );
 				String queuePath = pathBuilder.GetMessageQueuePath( destination );
 
 				IMessageQueueReceiver<MsmqMessageHandle> queue =

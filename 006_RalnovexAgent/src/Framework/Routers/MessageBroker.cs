@@ -106,7 +106,7 @@ namespace Ralnovex.Agent.Framework.Routers
                         // place for the next attempt.
                         var receiveTask =
                             this.incomingMessageQueue.PeekAsync<MessageEnvelope>(
-                                MessagePropertyFilter.ReceiveDefaults,
+                                MessagePropertyFilter.All,
                                 this.CancellationToken);
 
                         using (var receiveResult = await receiveTask)

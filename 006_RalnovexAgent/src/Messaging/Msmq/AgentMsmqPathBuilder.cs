@@ -1,4 +1,3 @@
-using Ralnovex.Agent.Messaging.Agents;
 using System;
 using System.Globalization;
 

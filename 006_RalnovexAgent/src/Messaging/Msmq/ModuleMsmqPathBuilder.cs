@@ -1,5 +1,3 @@
-using Ralnovex.Agent.Messaging.Agents;
-using Ralnovex.Agent.Messaging.Modules;
 using System;
 using System.Globalization;
 

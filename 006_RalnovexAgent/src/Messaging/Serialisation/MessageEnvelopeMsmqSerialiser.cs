@@ -5,6 +5,7 @@ using System.Messaging;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using IMessageFormatter = Ralnovex.Common.Messaging.IMessageFormatter;
 
 namespace Ralnovex.Agent.Messaging.Serialisation
 {

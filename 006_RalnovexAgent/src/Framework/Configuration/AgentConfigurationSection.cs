@@ -1,0 +1,33 @@
+using System.Configuration;
+using Ralnovex.Common.Utils.Adapters.Configuration;
+
+namespace Ralnovex.Agent.Framework.Configuration
+{
+    /// <summary>
+    /// The agent's name, set by activation, and how it runs its modules.
+    /// </summary>
+    [DefaultSectionName("AgentConfiguration")]
+    public sealed class AgentConfigurationSection : ConfigurationSection
+    {
+        private const string KeyAgentName = "agentName";
+        private const string KeyModuleBehaviors = "moduleBehaviors";
+
+        [ConfigurationProperty(KeyAgentName)]
+        public AgentName AgentName
+        {
+            get { return (AgentName)this[KeyAgentName]; }
+            set { this[KeyAgentName] = value; }
+        }
+
+        [ConfigurationProperty(KeyModuleBehaviors)]
+        public ModuleBehaviorCollection ModuleBehavior
+        {
+            get { return (ModuleBehaviorCollection)this[KeyModuleBehaviors]; }
+        }
+
+        public override bool IsReadOnly()
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Ralnovex.Agent.Framework.Routers {
+    public interface IMessageBroker : IComponentTask {
+    }
+}
