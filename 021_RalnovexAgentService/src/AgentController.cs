@@ -14,7 +14,6 @@ using Ralnovex.Agent.Adapters.Microsoft.Win32;
 using Ralnovex.Agent.Framework;
 using Ralnovex.Agent.Framework.Configuration;
 using Ralnovex.Agent.Framework.Gateway;
-using Ralnovex.Agent.Framework.Gateway.Clients;
 using Ralnovex.Agent.Framework.Modules;
 using Ralnovex.Agent.Framework.Routers;
 using Ralnovex.Agent.Messaging;
@@ -102,6 +101,8 @@ namespace Ralnovex.Agent.Service
 				// Stores the new agent name and credentials in the loaded sections; it may purge
 				// the ack/nack queue first.
 				ResetActivationCode(commandLine, agentSection, gatewaySection, registry);
+				// Saved so that the next start without the switch finds the name and credentials.
+				configurationProvider.Save();
 			}
 			else
 			{
@@ -157,23 +158,23 @@ namespace Ralnovex.Agent.Service
 			var msmqFactory = MsmqFactory.Default;
 			var messageSerialiser = MessageEnvelopeMsmqSerialiser.Instance;
 			var localPathBuilder = MsmqPathBuilderFactory.Agent.GetMessageQueuePathBuilder(false);
-			// Both the ack/nack sender and the broker's receiver are opened on the AckNack path.
+			// Both the ack/nack sender and the broker's receiver are opened on the Broker path.
 			var ackNackSender =
-				msmqFactory.OpenSender(localPathBuilder.GetMessageQueuePath(AgentQueue.AckNack), messageSerialiser);
+				msmqFactory.OpenSender(localPathBuilder.GetMessageQueuePath(AgentQueue.Broker), messageSerialiser);
 			var messageReceiver =
-				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.AckNack), messageSerialiser);
+				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Broker), messageSerialiser);
 			var updateReceiver =
-				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.NotifyUpdate), messageSerialiser);
+				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.DeadLetter), messageSerialiser);
 			var requestReceiver =
-				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Request), messageSerialiser);
+				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Poison), messageSerialiser);
 			var controlReceiver =
-				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Control), messageSerialiser);
+				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.ModuleController), messageSerialiser);
 			var eventReceiver =
-				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Events), messageSerialiser);
+				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Gateway), messageSerialiser);
 			// The dispatcher's forward receiver and the resolver's event receiver are separate
 			// receivers on the same Events path.
 			var forwardReceiver =
-				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Events), messageSerialiser);
+				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Gateway), messageSerialiser);
 			IQueueResolver queueResolver = new AgentQueueResolver(eventReceiver, updateReceiver,
 				MsmqPathBuilderFactory.Agent, msmqFactory);
 
@@ -302,7 +303,7 @@ namespace Ralnovex.Agent.Service
 		{
 			var queueFactory = MsmqFactory.Default;
 			var pathBuilderFactory = MsmqPathBuilderFactory.Agent;
-			var ackNackPath = pathBuilderFactory.GetMessageQueuePathBuilder(false).GetMessageQueuePath(AgentQueue.AckNack);
+			var ackNackPath = pathBuilderFactory.GetMessageQueuePathBuilder(false).GetMessageQueuePath(AgentQueue.Broker);
 
 			PurgeQueue(queueFactory, ackNackPath);
 		}

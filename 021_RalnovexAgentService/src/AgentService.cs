@@ -43,7 +43,7 @@ namespace Ralnovex.Agent.Service
 			AgentServiceCommandLine commandLine;
 			try
 			{
-				commandLine = Parser.CommandLineParser.Parse<AgentServiceCommandLine>(args);
+				commandLine = Common.Utils.Parser.CommandLineParser.Parse<AgentServiceCommandLine>(args);
 				commandLine.ProcessOptions();
 			}
 			catch (Exception ex)

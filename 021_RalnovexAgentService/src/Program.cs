@@ -1,6 +1,8 @@
 using Ralnovex.Agent.Service;
 using Ralnovex.Common.Utils;
 
+[assembly: log4net.Config.XmlConfigurator(Watch = true)]
+
 namespace Ralnovex.Agent.Service
 {
 	internal static class Program

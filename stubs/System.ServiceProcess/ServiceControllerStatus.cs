@@ -1,0 +1,14 @@
+// Part of the System.ServiceProcess stand-in (Linux has no Windows service manager).
+namespace System.ServiceProcess
+{
+    public enum ServiceControllerStatus
+    {
+        Stopped = 1,
+        StartPending = 2,
+        StopPending = 3,
+        Running = 4,
+        ContinuePending = 5,
+        PausePending = 6,
+        Paused = 7,
+    }
+}
