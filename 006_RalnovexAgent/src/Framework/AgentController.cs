@@ -8,7 +8,7 @@ namespace Ralnovex.Agent.Framework {
     /// Exposed over WCF so other processes can query agent status.
     /// </summary>
     [ServiceContract]
-    public interface IAgentController : IComponentTask {
+    public interface IAgentController {
         [OperationContract]
         AgentStatus GetStatus();
     }

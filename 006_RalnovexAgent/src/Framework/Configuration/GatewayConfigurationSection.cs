@@ -40,5 +40,14 @@ namespace Ralnovex.Agent.Framework.Configuration
         {
             return false;
         }
+
+        /// <summary>
+        /// The section is always written whole, so that the values read from the file survive a
+        /// save of the values set here.
+        /// </summary>
+        protected override string SerializeSection(ConfigurationElement parentElement, string name, ConfigurationSaveMode saveMode)
+        {
+            return base.SerializeSection(parentElement, name, ConfigurationSaveMode.Full);
+        }
     }
 }

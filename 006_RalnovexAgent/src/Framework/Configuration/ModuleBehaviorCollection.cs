@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Configuration;
-using System.Linq;
 
 namespace Ralnovex.Agent.Framework.Configuration
 {
@@ -23,7 +22,11 @@ namespace Ralnovex.Agent.Framework.Configuration
 
         public new IEnumerator<ModuleBehavior> GetEnumerator()
         {
-            return this.Cast<ModuleBehavior>().GetEnumerator();
+            var enumerator = base.GetEnumerator();
+            while (enumerator.MoveNext())
+            {
+                yield return (ModuleBehavior)enumerator.Current;
+            }
         }
     }
 }
