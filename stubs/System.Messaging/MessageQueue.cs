@@ -4,6 +4,7 @@
 // poll the folder. Sends and receives of type Automatic join the ambient transaction. The read
 // handle comes from the native stand-in for mqrt.dll (stubs/mqrt), which moves messages between
 // the same folders.
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -12,7 +13,7 @@ using System.Threading.Tasks;
 
 namespace System.Messaging
 {
-    public class MessageQueue : IDisposable
+    public class MessageQueue : Component
     {
         public static readonly long InfiniteQueueSize = uint.MaxValue;
         public static readonly TimeSpan InfiniteTimeout = TimeSpan.FromMilliseconds(uint.MaxValue);
@@ -192,13 +193,15 @@ namespace System.Messaging
         {
         }
 
-        public void Dispose()
+        protected override void Dispose(bool disposing)
         {
             if (readHandle != IntPtr.Zero)
             {
                 MQCloseQueue(readHandle);
                 readHandle = IntPtr.Zero;
             }
+
+            base.Dispose(disposing);
         }
 
         internal string Folder => folder;

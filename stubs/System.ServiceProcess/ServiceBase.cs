@@ -100,6 +100,11 @@ namespace System.ServiceProcess
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+        }
+
         protected virtual void OnStart(string[] args)
         {
         }

@@ -130,6 +130,26 @@ namespace System.Transactions
 
         public IsolationLevel IsolationLevel => IsolationLevel.Serializable;
 
+        public static bool operator ==(Transaction x, Transaction y)
+        {
+            return ReferenceEquals(x, y);
+        }
+
+        public static bool operator !=(Transaction x, Transaction y)
+        {
+            return !ReferenceEquals(x, y);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return ReferenceEquals(this, obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
         internal TransactionStatus Status { get; private set; }
 
         public Enlistment EnlistVolatile(IEnlistmentNotification enlistmentNotification, EnlistmentOptions enlistmentOptions)
