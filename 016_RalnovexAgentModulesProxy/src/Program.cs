@@ -15,6 +15,8 @@ namespace Ralnovex.Agent.Modules.Proxy
     {
         private static void Main()
         {
+            // The framework logs before this assembly does, so the configuration is read here.
+            log4net.Config.XmlConfigurator.Configure();
             WindowsService.Run<ProxyAgentService>();
         }
     }

@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using Microsoft.Win32;
 using Ralnovex.Common.Messaging.Msmq;
+using Xunit;
+
+// The tests share one agent queue, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Ralnovex.Agent.Tests
 {

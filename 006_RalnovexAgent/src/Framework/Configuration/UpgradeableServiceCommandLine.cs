@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Configuration;
+using Ralnovex.Agent.Serialisation;
 using Ralnovex.Common.Utils;
 
 namespace Ralnovex.Agent.Framework.Configuration
@@ -13,6 +15,7 @@ namespace Ralnovex.Agent.Framework.Configuration
         private const string KeyUpgradeFrom = "upgradeFrom";
 
         [ConfigurationProperty(KeyUpgradeFrom)]
+        [TypeConverter(typeof(VersionTypeConverter))]
         public Version UpgradeFrom
         {
             get { return (Version)this[KeyUpgradeFrom]; }

@@ -1,0 +1,53 @@
+#!/usr/bin/env bash
+# Stand-in for the product installers (Windows Installer packages), which Linux lacks. Does what
+# they would do on a machine: installs MSMQ's stand-in and the agent's queues (msmq-setup.sh),
+# records the agent and each built module as installed products (see
+# stubs/WixToolset.Dtf.WindowsInstaller) and as services (the agent through its own installer, run
+# by stubs/InstallUtil; a module as its package records it), and points the agent's configuration
+# at the gateway (GATEWAY_URL, default http://127.0.0.1:8780/).
+# Uses MONO_REGISTRY_PATH and MSMQ_ROOT when set, as the programs do; CONFIGURATION picks the build.
+set -euo pipefail
+top=$(cd "$(dirname "$0")/.." && pwd)
+configuration="${CONFIGURATION:-Debug}"
+gateway="${GATEWAY_URL:-http://127.0.0.1:8780/}"
+agent="$top/021_RalnovexAgentService/bin/$configuration/net48"
+"$top/stubs/msmq-setup.sh"
+
+version=$(monodis --assembly "$agent/Ralnovex.Agent.dll" | awk '/^Version:/ {print $2}')
+mono "$top/stubs/InstallUtil/bin/$configuration/net48/InstallUtil.exe" "$agent/Ralnovex.Agent.Service.exe"
+sed -i "s#serverAddress=\"[^\"]*\"#serverAddress=\"$gateway\"#" "$agent/Ralnovex.Agent.Service.exe.config"
+
+# <module name>:<program> for every module the build holds.
+modules=(
+  "Proxy:016_RalnovexAgentModulesProxy/bin/$configuration/net48/Ralnovex.Agent.Modules.Proxy.exe"
+)
+script=$(mktemp --suffix=.cs)
+trap 'rm -f "$script"' EXIT
+product() { # code, name, location, package
+  cat >>"$script" <<CS
+{ var key = @"HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\Products\\$1";
+  Microsoft.Win32.Registry.SetValue(key, "ProductName", "$2");
+  Microsoft.Win32.Registry.SetValue(key, "VersionString", "$version");
+  Microsoft.Win32.Registry.SetValue(key, "Publisher", "belvoLio");
+  Microsoft.Win32.Registry.SetValue(key, "InstallDate", "$(date +%Y%m%d)");
+  Microsoft.Win32.Registry.SetValue(key, "InstallLocation", "$3");
+  Microsoft.Win32.Registry.SetValue(key, "LocalPackage", "$4"); }
+CS
+}
+product "{6D2C1E60-0000-4000-8000-$(echo "$version" | tr -d . | cut -c1-12 | xargs printf '%012d')}" "Ralnovex Agent Service" "$agent" "$agent/Ralnovex.Agent.Service.exe"
+for entry in "${modules[@]}"; do
+  name="${entry%%:*}"
+  program="$top/${entry#*:}"
+  [ -f "$program" ] || continue
+  code="{$(echo -n "$name$version" | md5sum | sed -E 's/^(.{8})(.{4})(.{4})(.{4})(.{12}).*/\1-\2-\3-\4-\5/')}"
+  product "$code" "Ralnovex Agent $name Module" "$(dirname "$program")" "$program"
+  cat >>"$script" <<CS
+{ var key = @"HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Services\\HL.Agent.$name-$version";
+  Microsoft.Win32.Registry.SetValue(key, "ImagePath", "$program");
+  Microsoft.Win32.Registry.SetValue(key, "DisplayName", "Ralnovex Agent $name Module $version");
+  Microsoft.Win32.Registry.SetValue(key, "Start", 3); }
+CS
+  echo "Installed module $name $version"
+done
+csharp "$script" >/dev/null
+echo "Installed the agent $version; gateway $gateway"

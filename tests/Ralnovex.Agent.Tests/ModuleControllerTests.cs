@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.ServiceProcess;
+using System.Threading;
+using Microsoft.Win32;
+using Ralnovex.Agent.Adapters.Microsoft.Deployment;
+using Ralnovex.Agent.Framework.Configuration;
+using Ralnovex.Agent.Framework.Modules;
+using Ralnovex.Agent.Messaging;
+using Ralnovex.Agent.Messaging.Msmq;
+using Ralnovex.Agent.Messaging.Serialisation;
+using Ralnovex.Common.Messaging.Msmq;
+using Xunit;
+
+namespace Ralnovex.Agent.Tests
+{
+    public class ModuleControllerTests
+    {
+        private const string Products = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\Products\";
+        private const string Services = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\";
+
+        public ModuleControllerTests()
+        {
+            Assert.NotNull(QueueEnvironment.Root);
+        }
+
+        /// <summary>
+        /// What a module's installer records: the product, and its service running the program.
+        /// </summary>
+        private static void Install(string productName, string version, string serviceName, string program)
+        {
+            var product = Products + "{" + Guid.NewGuid() + "}";
+            Registry.SetValue(product, "ProductName", productName);
+            Registry.SetValue(product, "VersionString", version);
+            Registry.SetValue(product, "Publisher", "belvoLio");
+            Registry.SetValue(product, "InstallDate", "20261201");
+            Registry.SetValue(product, "InstallLocation", Path.GetDirectoryName(program));
+            Registry.SetValue(product, "LocalPackage", program);
+            Registry.SetValue(Services + serviceName, "ImagePath", program);
+        }
+
+        [Fact]
+        public void StartsTheNewestVersionOfEachModuleAndSkipsOtherProducts()
+        {
+            var proxy = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.Agent.Modules.Proxy.exe");
+            Install("Ralnovex Agent Proxy Module", "8.1.0.0", "HL.Agent.Proxy-8.1.0.0", proxy);
+            Install("Ralnovex Agent Proxy Module", "8.2.0.0", "HL.Agent.Proxy-8.2.0.0", proxy);
+            Install("Ralnovex Agent Extra Tools", "8.2.0.0", "HL.Agent.Extra-8.2.0.0", proxy);
+
+            var factory = MsmqFactory.Default;
+            var control = factory.OpenReceiver(MsmqPathBuilderFactory.Agent.GetMessageQueuePathBuilder(false).GetMessageQueuePath(AgentQueue.ModuleController), MessageEnvelopeMsmqSerialiser.Instance);
+            var behaviors = new[] { new ModuleBehavior { IsDefaultBehavior = true, ShutdownTimeout = TimeSpan.FromSeconds(30) } };
+            using (var cancellation = new CancellationTokenSource())
+            using (var controller = new ModuleController(new AgentName("ABC234"), new ServiceInstallationRepository(new ProductInstallationFactory()), behaviors, control, new AgentServiceCommandLine(), cancellation.Token))
+            using (var newest = new ServiceController("HL.Agent.Proxy-8.2.0.0"))
+            {
+                controller.Task.Start();
+                try
+                {
+                    newest.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(60));
+                    Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("HL.Agent.Proxy-8.1.0.0").Status);
+                    Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("HL.Agent.Extra-8.2.0.0").Status);
+                    Assert.Equal("/agentName ABC234 /debugger-", new ServiceSettings("Proxy", new Version(8, 2, 0, 0)).CommandLine);
+                }
+                finally
+                {
+                    cancellation.Cancel();
+                    controller.StopModules();
+                }
+
+                Assert.Equal(ServiceControllerStatus.Stopped, newest.Status);
+            }
+        }
+    }
+}
