@@ -43,6 +43,7 @@ for entry in "${modules[@]}"; do
   product "$code" "Ralnovex Agent $name Module" "$(dirname "$program")" "$program"
   cat >>"$script" <<CS
 { var key = @"HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Services\\HL.Agent.$name-$version";
+  Microsoft.Win32.Registry.SetValue(key, "ServiceName", "HL.Agent.$name-$version");
   Microsoft.Win32.Registry.SetValue(key, "ImagePath", "$program");
   Microsoft.Win32.Registry.SetValue(key, "DisplayName", "Ralnovex Agent $name Module $version");
   Microsoft.Win32.Registry.SetValue(key, "Start", 3); }

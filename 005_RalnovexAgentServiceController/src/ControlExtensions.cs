@@ -9,7 +9,9 @@ namespace Ralnovex.Agent.Service.Controller
     {
       // Invoke blocks until the delegate has run on the control's UI thread, and rethrows its
       // exception to the caller here.
-      if (control.InvokeRequired)
+      // Before the window exists there is no thread to invoke on; the call then runs here, as
+      // InvokeRequired reports on Windows.
+      if (control.InvokeRequired && control.IsHandleCreated)
       {
         return (T)control.Invoke(function);
       }
@@ -19,7 +21,7 @@ namespace Ralnovex.Agent.Service.Controller
 
     public static void InvokeIfRequired(this Control control, Action function)
     {
-      if (control.InvokeRequired)
+      if (control.InvokeRequired && control.IsHandleCreated)
       {
         control.Invoke(function);
       }

@@ -1,4 +1,3 @@
-using Ralnovex.Agent.Service.Controller.Events;
 using System;
 using System.Windows.Forms;
 

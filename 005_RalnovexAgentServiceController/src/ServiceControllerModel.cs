@@ -156,7 +156,7 @@ namespace Ralnovex.Agent.Service.Controller
       version = version == zeroVersion ? AssemblyInformation.FileVersion : version;
 
 
-      var endpointBinding = new NetNamedPipeBinding();
+      var endpointBinding = new NetNamedPipeBinding { TransferMode = TransferMode.Streamed };
       var baseUrlFormat = @"net.pipe://localhost/agentcontroller/{0}";
       var baseUrl = string.Format(CultureInfo.InvariantCulture, baseUrlFormat, version);
       var baseUri = new Uri(baseUrl, UriKind.Absolute);

@@ -292,24 +292,24 @@ namespace Ralnovex.Agent.Service.Controller
 
 			switch ( connectionState )
 			{
-				case GatewayConnectionState.Forbidden:
+				case GatewayConnectionState.AuthorizationRequired:
 					stateText = Strings.ConnectionStatusForbidden;
 					connectionToolTip = Strings.ConnectionStatusToolTipForbidden;
 					break;
 
-				case GatewayConnectionState.Closed:
+				case GatewayConnectionState.Disconnected:
 					stateText = Strings.ConnectionStatusNotConnected;
 					connectionToolTip = string.Empty;
 					break;
 
-				case GatewayConnectionState.Established:
+				case GatewayConnectionState.Connected:
 					stateText = Strings.ConnectionStatusConnected;
 					connectionToolTip = string.Empty;
 					break;
 
-				case GatewayConnectionState.Offline:
-					stateText = Strings.ConnectionStatusNotConnected;
-					connectionToolTip = string.Empty;
+				case GatewayConnectionState.ServerError:
+					stateText = Strings.ConnectionStatusServerError;
+					connectionToolTip = Strings.ConnectionStatusToolTipServerError;
 					break;
 
 				case GatewayConnectionState.ServerMaintenance:
@@ -317,7 +317,7 @@ namespace Ralnovex.Agent.Service.Controller
 					connectionToolTip = Strings.ConnectionStatusToolTipServerMaintenance;
 					break;
 
-				case GatewayConnectionState.Unauthorized:
+				case GatewayConnectionState.InvalidCredentials:
 					stateText = Strings.ConnectionStatusUnauthorized;
 					connectionToolTip = Strings.ConnectionStatusToolTipUnauthorized;
 					break;
@@ -427,7 +427,7 @@ namespace Ralnovex.Agent.Service.Controller
 			else
 			{
 				// Without agent status the connection is shown as Offline with no server address.
-				id = this.GetGatewayConnectionStateText( GatewayConnectionState.Offline, out toolTip );
+				id = this.GetGatewayConnectionStateText( GatewayConnectionState.Disconnected, out toolTip );
 				serverAddress = null;
 			}
 			this.View.SetConnectionStatusText( serverAddress, id, toolTip );

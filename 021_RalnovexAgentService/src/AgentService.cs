@@ -93,7 +93,7 @@ namespace Ralnovex.Agent.Service
 
 		private static ServiceEndpoint CreateNetNamedPipeEndpoint()
 		{
-			var binding = new NetNamedPipeBinding();
+			var binding = new NetNamedPipeBinding { TransferMode = TransferMode.Streamed };
 			var contract = ContractDescription.GetContract(typeof(IAgentController));
 			// The version in the pipe address lets installed versions run side by side without
 			// colliding.

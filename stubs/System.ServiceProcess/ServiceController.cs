@@ -36,6 +36,8 @@ namespace System.ServiceProcess
     public class ServiceController : Component
     {
         private string displayName;
+        private Process startedProcess;
+        private int stoppedProcessId;
 
         public ServiceController()
         {
@@ -69,7 +71,10 @@ namespace System.ServiceProcess
         public SafeHandle ServiceHandle => throw new NotSupportedException("There is no service manager handle here.");
 
         /// <summary>
-        /// Throws InvalidOperationException when no service of that name is installed.
+        /// Throws InvalidOperationException when no service of that name is installed. Only the
+        /// hosting process writes the service's state (Mono's registry does not merge writes from
+        /// several processes), so a start or stop this controller asked for shows as pending until
+        /// the host records the outcome or its process ends.
         /// </summary>
         public ServiceControllerStatus Status
         {
@@ -79,7 +84,22 @@ namespace System.ServiceProcess
                 {
                     var state = key.GetValue("State") is int value ? (ServiceControllerStatus)value : ServiceControllerStatus.Stopped;
                     var processId = key.GetValue("ProcessId") is int id ? id : 0;
-                    return state != ServiceControllerStatus.Stopped && !IsAlive(processId) ? ServiceControllerStatus.Stopped : state;
+                    if (state != ServiceControllerStatus.Stopped && !IsAlive(processId))
+                    {
+                        state = ServiceControllerStatus.Stopped;
+                    }
+
+                    if (startedProcess != null && IsAlive(startedProcess.Id) && (processId != startedProcess.Id || state == ServiceControllerStatus.Stopped))
+                    {
+                        return ServiceControllerStatus.StartPending;
+                    }
+
+                    if (stoppedProcessId != 0 && IsAlive(stoppedProcessId) && state != ServiceControllerStatus.Stopped)
+                    {
+                        return ServiceControllerStatus.StopPending;
+                    }
+
+                    return state;
                 }
             }
         }
@@ -91,11 +111,7 @@ namespace System.ServiceProcess
 
         public static ServiceController[] GetServices(string machineName)
         {
-            using (var key = Registry.LocalMachine.OpenSubKey(ServiceRegistry.ServicesKey))
-            {
-                var names = key?.GetSubKeyNames() ?? new string[0];
-                return names.Select(name => new ServiceController(name) { MachineName = machineName }).ToArray();
-            }
+            return ServiceRegistry.ServiceNames().Select(name => new ServiceController(name) { MachineName = machineName }).ToArray();
         }
 
         public void Refresh()
@@ -127,8 +143,8 @@ namespace System.ServiceProcess
 
             var arguments = new List<string> { Quote(imagePath) };
             arguments.AddRange((args ?? new string[0]).Select(Quote));
-            var process = Process.Start(new ProcessStartInfo("mono", string.Join(" ", arguments)) { UseShellExecute = false });
-            ServiceRegistry.SetState(ServiceName, ServiceControllerStatus.StartPending, process.Id);
+            startedProcess = Process.Start(new ProcessStartInfo("mono", string.Join(" ", arguments)) { UseShellExecute = false });
+            stoppedProcessId = 0;
         }
 
         public void Stop()
@@ -141,8 +157,8 @@ namespace System.ServiceProcess
                     throw new InvalidOperationException("The service is not running: " + ServiceName);
                 }
 
-                key.Close();
-                ServiceRegistry.SetState(ServiceName, ServiceControllerStatus.StopPending, processId);
+                stoppedProcessId = processId;
+                startedProcess = null;
                 Syscall.kill(processId, Signum.SIGTERM);
             }
         }

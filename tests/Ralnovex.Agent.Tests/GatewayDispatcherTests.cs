@@ -31,6 +31,7 @@ namespace Ralnovex.Agent.Tests
 
         public GatewayDispatcherTests()
         {
+            QueueEnvironment.Clear();
             gateway = Process.Start(StandIn("serve --url http://127.0.0.1:" + port + "/"));
             var deadline = DateTime.UtcNow.AddSeconds(30);
             while (!Listening() && DateTime.UtcNow < deadline)

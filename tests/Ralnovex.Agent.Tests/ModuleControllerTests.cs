@@ -1,8 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.ServiceProcess;
+using System.Text;
 using System.Threading;
-using Microsoft.Win32;
 using Ralnovex.Agent.Adapters.Microsoft.Deployment;
 using Ralnovex.Agent.Framework.Configuration;
 using Ralnovex.Agent.Framework.Modules;
@@ -21,31 +22,48 @@ namespace Ralnovex.Agent.Tests
 
         public ModuleControllerTests()
         {
-            Assert.NotNull(QueueEnvironment.Root);
+            QueueEnvironment.Clear();
         }
 
         /// <summary>
-        /// What a module's installer records: the product, and its service running the program.
+        /// What a module's installer records, the product and its service running the program,
+        /// written by a process of its own as an installer does: Mono's registry does not merge
+        /// values that several processes write to one key.
         /// </summary>
-        private static void Install(string productName, string version, string serviceName, string program)
+        private static void Install(params (string Product, string Version, string Service, string Program)[] modules)
         {
-            var product = Products + "{" + Guid.NewGuid() + "}";
-            Registry.SetValue(product, "ProductName", productName);
-            Registry.SetValue(product, "VersionString", version);
-            Registry.SetValue(product, "Publisher", "belvoLio");
-            Registry.SetValue(product, "InstallDate", "20261201");
-            Registry.SetValue(product, "InstallLocation", Path.GetDirectoryName(program));
-            Registry.SetValue(product, "LocalPackage", program);
-            Registry.SetValue(Services + serviceName, "ImagePath", program);
+            var script = new StringBuilder();
+            foreach (var module in modules)
+            {
+                var product = Products + "{" + Guid.NewGuid() + "}";
+                var values = new[]
+                {
+                    (product, "ProductName", module.Product), (product, "VersionString", module.Version), (product, "Publisher", "belvoLio"),
+                    (product, "InstallDate", "20261201"), (product, "InstallLocation", Path.GetDirectoryName(module.Program)),
+                    (product, "LocalPackage", module.Program), (Services + module.Service, "ImagePath", module.Program),
+                };
+                foreach (var (key, name, value) in values)
+                {
+                    script.AppendLine($"Microsoft.Win32.Registry.SetValue(@\"{key}\", \"{name}\", \"{value}\");");
+                }
+            }
+
+            var file = Path.Combine(QueueEnvironment.Root, Guid.NewGuid().ToString("N") + ".cs");
+            File.WriteAllText(file, script.ToString());
+            using (var process = Process.Start(new ProcessStartInfo("csharp", file) { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+            }
         }
 
         [Fact]
         public void StartsTheNewestVersionOfEachModuleAndSkipsOtherProducts()
         {
             var proxy = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.Agent.Modules.Proxy.exe");
-            Install("Ralnovex Agent Proxy Module", "8.1.0.0", "HL.Agent.Proxy-8.1.0.0", proxy);
-            Install("Ralnovex Agent Proxy Module", "8.2.0.0", "HL.Agent.Proxy-8.2.0.0", proxy);
-            Install("Ralnovex Agent Extra Tools", "8.2.0.0", "HL.Agent.Extra-8.2.0.0", proxy);
+            Install(
+                ("Ralnovex Agent Proxy Module", "8.1.0.0", "HL.Agent.Proxy-8.1.0.0", proxy),
+                ("Ralnovex Agent Proxy Module", "8.2.0.0", "HL.Agent.Proxy-8.2.0.0", proxy),
+                ("Ralnovex Agent Extra Tools", "8.2.0.0", "HL.Agent.Extra-8.2.0.0", proxy));
 
             var factory = MsmqFactory.Default;
             var control = factory.OpenReceiver(MsmqPathBuilderFactory.Agent.GetMessageQueuePathBuilder(false).GetMessageQueuePath(AgentQueue.ModuleController), MessageEnvelopeMsmqSerialiser.Instance);

@@ -29,5 +29,14 @@ namespace Ralnovex.Agent.Tests
         });
 
         internal static string Root => root.Value;
+
+        /// <summary>
+        /// Empties the agent queue and its subqueues, so that a test starts from no messages.
+        /// </summary>
+        internal static void Clear()
+        {
+            Assert.NotNull(Root);
+            MsmqFactory.Default.PurgeQueue(AgentQueuePath, true);
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace Ralnovex.Agent.Tests
 
         public QueueRoutingTests()
         {
-            Assert.NotNull(QueueEnvironment.Root);
+            QueueEnvironment.Clear();
         }
 
         private static IMessageEnvelope Envelope(string destination)

@@ -1,0 +1,7 @@
+namespace Ralnovex.Agent.Service.Controller
+{
+    public interface IResetActivationCodeViewFactory
+    {
+        IResetActivationCodeView Create();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ralnovex.Agent.Service.Controller
+{
+    public enum NotificationIcon
+    {
+        None,
+        Info,
+        Warning,
+        Error,
+    }
+}
