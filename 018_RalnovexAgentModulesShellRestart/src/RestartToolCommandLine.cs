@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Configuration;
 
 using Ralnovex.Common.Utils;
@@ -16,6 +17,7 @@ internal class RestartToolCommandLine : CommandLine
     /// </summary>
     private const string KeyDeletionPath = "Deletion";
 
+    [Description( "The module whose service is restarted, e.g. Proxy" )]
     [ConfigurationProperty( KeyModuleName, IsRequired = true )]
     public string ModuleName
     {
@@ -23,6 +25,7 @@ internal class RestartToolCommandLine : CommandLine
         set => base[KeyModuleName] = value;
     }
 
+    [Description( "The module version, #.#.#.#" )]
     [ConfigurationProperty( KeyModuleVersion, IsRequired = true )]
     public string ModuleVersion
     {
@@ -30,6 +33,7 @@ internal class RestartToolCommandLine : CommandLine
         set => base[KeyModuleVersion] = value;
     }
 
+    [Description( "The agent name the module is started for" )]
     [ConfigurationProperty( KeyAgentName, IsRequired = true )]
     public string AgentName
     {
@@ -40,6 +44,7 @@ internal class RestartToolCommandLine : CommandLine
     /// <summary>
     /// Optional, so a restart without deletion only stops and starts the service.
     /// </summary>
+    [Description( "Paths to delete while the service is stopped, separated by ';'; a last segment with * or ? is a file mask" )]
     [ConfigurationProperty( KeyDeletionPath, IsRequired = false )]
     public string DeletionPath
     {
