@@ -20,6 +20,7 @@ sed -i "s#serverAddress=\"[^\"]*\"#serverAddress=\"$gateway\"#" "$agent/Ralnovex
 # <module name>:<program> for every module the build holds.
 modules=(
   "Proxy:016_RalnovexAgentModulesProxy/bin/$configuration/net48/Ralnovex.Agent.Modules.Proxy.exe"
+  "Netflow:015_RalnovexAgentModulesNetFlow/bin/$configuration/net48/Ralnovex.Agent.Modules.NetFlow.exe"
 )
 script=$(mktemp --suffix=.cs)
 trap 'rm -f "$script"' EXIT

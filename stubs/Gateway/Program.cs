@@ -75,9 +75,27 @@ namespace Ralnovex.Gateway.StandIn
                     foreach (var received in store.Read("inbox", words[1]))
                     {
                         var header = received.Value.Header;
-                        var shown = MessageEnvelopeFactory.Default.TryGetContentType(received.Value, out var contentType)
-                            ? JsonConvert.SerializeObject(typeof(MessageEnvelopeFactory).GetMethod(nameof(MessageEnvelopeFactory.ReadContentAs)).MakeGenericMethod(contentType).Invoke(MessageEnvelopeFactory.Default, new object[] { received.Value }))
-                            : "(" + header.MediaType + ")";
+                        string shown;
+                        if (!MessageEnvelopeFactory.Default.TryGetContentType(received.Value, out var contentType))
+                        {
+                            shown = "(" + header.MediaType + ")";
+                        }
+                        else if (received.Value.ContentStream == null || received.Value.ContentStream.Length == 0)
+                        {
+                            shown = "(no content)";
+                        }
+                        else
+                        {
+                            try
+                            {
+                                shown = JsonConvert.SerializeObject(typeof(MessageEnvelopeFactory).GetMethod(nameof(MessageEnvelopeFactory.ReadContentAs)).MakeGenericMethod(contentType).Invoke(MessageEnvelopeFactory.Default, new object[] { received.Value }));
+                            }
+                            catch (System.Reflection.TargetInvocationException ex)
+                            {
+                                shown = "(content not read: " + ex.InnerException?.Message + ")";
+                            }
+                        }
+
                         Console.WriteLine("{0} {1} -> {2} cid={3} {4} {5}", received.Key, header.Source, header.Destination, header.CorrelationIdentifier, contentType?.Name, shown);
                     }
 

@@ -8,6 +8,7 @@ namespace Ralnovex.Agent.Modules.NetFlow.Aggregation
     using System.Collections.Generic;
 
     using Netflow;
+    using TorteTro;
 
     #endregion
 

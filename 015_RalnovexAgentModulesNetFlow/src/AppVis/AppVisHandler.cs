@@ -17,7 +17,10 @@ namespace Ralnovex.Agent.Modules.NetFlow.AppVis
     public sealed class AppVisHandler : IPacketHandler<AppVisConfiguration>
     {
         private static readonly ILog log = LogManager.GetLogger(HandlerTag.ApplicationVisibility.ToString());
-        private static readonly ReadOnlyCollection<FieldType> requiredFields;
+        private static readonly ReadOnlyCollection<FieldType> requiredFields = new ReadOnlyCollection<FieldType>(new[]
+        {
+            FieldType.INPUT_SNMP, FieldType.OUTPUT_SNMP, FieldType.IN_BYTES, FieldType.APPLICATION_ID, FieldType.IP_TOS,
+        });
 
 
         private readonly Dictionary<int, Dictionary<ApplicationKey, Aggregate>> aggregates;

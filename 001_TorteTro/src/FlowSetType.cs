@@ -1,0 +1,10 @@
+namespace TorteTro
+{
+    public enum FlowSetType
+    {
+        None,
+        Template,
+        OptionsTemplate,
+        Data,
+    }
+}

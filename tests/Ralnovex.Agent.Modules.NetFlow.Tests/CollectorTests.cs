@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Ralnovex.Agent.Modules.NetFlow.NetFlow;
+using TorteTro;
+using Xunit;
+
+namespace Ralnovex.Agent.Modules.NetFlow.Tests
+{
+    public class CollectorTests
+    {
+        private sealed class RecordingHandler : IPacketHandler
+        {
+            public readonly BlockingCollection<Packet> Packets = new BlockingCollection<Packet>();
+
+            public void Handle(Packet packet) => Packets.Add(packet);
+
+            public void OnSchedule(Interval interval)
+            {
+            }
+
+            public void OnTemplate(Template template)
+            {
+            }
+        }
+
+        private sealed class NoGateway : IGateway
+        {
+            public void Send(object message)
+            {
+            }
+
+            public void Send(string action, TimeSpan? timeToLive = null)
+            {
+            }
+        }
+
+        [Theory]
+        [InlineData(5)]
+        [InlineData(9)]
+        [InlineData(10)]
+        public void ExportedFlowsArriveParsedAtTheHandlers(int version)
+        {
+            var port = FreePort();
+            var handler = new RecordingHandler();
+            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), new Statistics(), new IPacketHandler[] { handler }, new NoGateway());
+            collector.Open();
+            try
+            {
+                Export(version, port);
+
+                var records = new List<DataRecord>();
+                while (records.Count < 2 && handler.Packets.TryTake(out var packet, TimeSpan.FromSeconds(20)))
+                {
+                    Assert.Equal(version, packet.Header.Version.Major);
+                    records.AddRange(packet.FlowSets.OfType<DataFlowSet>().SelectMany(set => set));
+                }
+
+                var toServer = records.Single(record => (ushort)record[FieldType.DestinationPort] == 443);
+                Assert.Equal(IPAddress.Parse("10.0.0.1"), (IPAddress)toServer[FieldType.SourceAddressIPv4]);
+                Assert.Equal(IPAddress.Parse("10.0.0.2"), (IPAddress)toServer[FieldType.DestinationAddressIPv4]);
+                Assert.Equal(6, (byte)toServer[FieldType.Protocol]);
+                Assert.Equal(3UL * (20 + 20 + 500) + 40, (ulong)toServer[FieldType.OctetDeltaCount]);
+            }
+            finally
+            {
+                collector.Close();
+            }
+        }
+
+        /// <summary>
+        /// Debian's softflowd reads a small capture (one TCP conversation, three segments each way
+        /// and a FIN) and exports its flows in the given NetFlow version.
+        /// </summary>
+        private static void Export(int version, int port)
+        {
+            var capture = Path.Combine(Path.GetTempPath(), "flows-" + Guid.NewGuid().ToString("N") + ".pcap");
+            using (var writer = new BinaryWriter(File.Create(capture)))
+            {
+                writer.Write(0xa1b2c3d4u);
+                writer.Write((ushort)2);
+                writer.Write((ushort)4);
+                writer.Write(0);
+                writer.Write(0u);
+                writer.Write(65535u);
+                writer.Write(1u);
+                var time = (uint)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60);
+                for (var i = 0; i < 3; i++)
+                {
+                    WritePacket(writer, time + (uint)i, Segment("10.0.0.1", "10.0.0.2", 40000, 443, 0x18, 500));
+                    WritePacket(writer, time + (uint)i, Segment("10.0.0.2", "10.0.0.1", 443, 40000, 0x18, 1200));
+                }
+
+                WritePacket(writer, time + 3, Segment("10.0.0.1", "10.0.0.2", 40000, 443, 0x11, 0));
+            }
+
+            using (var softflowd = Process.Start(new ProcessStartInfo("softflowd", $"-r {capture} -n 127.0.0.1:{port} -v {version} -d") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+            {
+                softflowd.StandardOutput.ReadToEnd();
+                softflowd.WaitForExit();
+            }
+
+            File.Delete(capture);
+        }
+
+        private static void WritePacket(BinaryWriter writer, uint seconds, byte[] frame)
+        {
+            writer.Write(seconds);
+            writer.Write(0u);
+            writer.Write((uint)frame.Length);
+            writer.Write((uint)frame.Length);
+            writer.Write(frame);
+        }
+
+        private static byte[] Segment(string source, string destination, ushort sourcePort, ushort destinationPort, byte flags, int payload)
+        {
+            var tcp = new byte[20 + payload];
+            Put(tcp, 0, sourcePort);
+            Put(tcp, 2, destinationPort);
+            tcp[12] = 5 << 4;
+            tcp[13] = flags;
+            Put(tcp, 14, 8192);
+            var ip = new byte[20];
+            ip[0] = 0x45;
+            Put(ip, 2, (ushort)(20 + tcp.Length));
+            ip[8] = 64;
+            ip[9] = 6;
+            IPAddress.Parse(source).GetAddressBytes().CopyTo(ip, 12);
+            IPAddress.Parse(destination).GetAddressBytes().CopyTo(ip, 16);
+            var sum = 0;
+            for (var i = 0; i < 20; i += 2)
+            {
+                sum += (ip[i] << 8) | ip[i + 1];
+            }
+
+            sum = (sum >> 16) + (sum & 0xffff);
+            Put(ip, 10, (ushort)~(sum + (sum >> 16)));
+            var ethernet = new byte[] { 0, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88, 0x99, 0xaa, 0xbb, 0x08, 0x00 };
+            return ethernet.Concat(ip).Concat(tcp).ToArray();
+        }
+
+        private static void Put(byte[] buffer, int offset, ushort value)
+        {
+            buffer[offset] = (byte)(value >> 8);
+            buffer[offset + 1] = (byte)value;
+        }
+
+        private static int FreePort()
+        {
+            var socket = new UdpClient(0);
+            var port = ((IPEndPoint)socket.Client.LocalEndPoint).Port;
+            socket.Close();
+            return port;
+        }
+    }
+}
