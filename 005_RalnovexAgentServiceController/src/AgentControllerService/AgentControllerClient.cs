@@ -4,6 +4,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
+using System.Threading.Tasks;
 using Ralnovex.Agent.Framework;
 
 namespace Ralnovex.Agent.Service.Controller.AgentControllerService
@@ -22,6 +23,7 @@ namespace Ralnovex.Agent.Service.Controller.AgentControllerService
     public sealed class AgentControllerClient : ClientBase<IAgentController>, IAgentController
     {
         private const int Attempts = 5;
+        private static readonly TimeSpan MonoCallTimeout = TimeSpan.FromSeconds(10);
 
         public AgentControllerClient(Binding binding, EndpointAddress remoteAddress)
             : base(binding, remoteAddress)
@@ -33,7 +35,9 @@ namespace Ralnovex.Agent.Service.Controller.AgentControllerService
         /// server is away for a moment after each connection, during which a new connection is
         /// reset. So on Mono the call is only made once the pipe's socket file is there, and a
         /// reset call is made again on a new channel; when every attempt fails the endpoint is
-        /// reported as not listening, or the failure as a communication failure.
+        /// reported as not listening, or the failure as a communication failure. A Mono server that
+        /// stopped answering could hold a call for ever, so a call there is given up after
+        /// MonoCallTimeout, as a timeout.
         /// </summary>
         public AgentStatus GetStatus()
         {
@@ -46,7 +50,19 @@ namespace Ralnovex.Agent.Service.Controller.AgentControllerService
                         throw new EndpointNotFoundException("There was no endpoint listening at " + Endpoint.Address.Uri);
                     }
 
-                    return attempt == 1 ? Channel.GetStatus() : ChannelFactory.CreateChannel().GetStatus();
+                    var channel = attempt == 1 ? Channel : ChannelFactory.CreateChannel();
+                    if (!IsMono)
+                    {
+                        return channel.GetStatus();
+                    }
+
+                    var call = Task.Run(() => channel.GetStatus());
+                    if (Task.WhenAny(call, Task.Delay(MonoCallTimeout)).GetAwaiter().GetResult() != call)
+                    {
+                        throw new System.TimeoutException("The agent did not answer within " + MonoCallTimeout + ".");
+                    }
+
+                    return call.GetAwaiter().GetResult();
                 }
                 catch (Exception ex) when (ex is IOException || ex is EndpointNotFoundException)
                 {
