@@ -30,15 +30,13 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
             }
         }
 
-        private sealed class NoGateway : IGateway
+        private sealed class RecordingGateway : IGateway
         {
-            public void Send(object message)
-            {
-            }
+            public readonly BlockingCollection<object> Sent = new BlockingCollection<object>();
 
-            public void Send(string action, TimeSpan? timeToLive = null)
-            {
-            }
+            public void Send(object message) => Sent.Add(message);
+
+            public void Send(string action, TimeSpan? timeToLive = null) => Sent.Add(action);
         }
 
         [Theory]
@@ -49,7 +47,7 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
         {
             var port = FreePort();
             var handler = new RecordingHandler();
-            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), new Statistics(), new IPacketHandler[] { handler }, new NoGateway());
+            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), new Statistics(), new IPacketHandler[] { handler }, new RecordingGateway());
             collector.Open();
             try
             {
@@ -72,6 +70,33 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
             {
                 collector.Close();
             }
+        }
+
+        [Fact]
+        public void SeenInterfacesAreReportedAtTheQuarterHour()
+        {
+            var port = FreePort();
+            var gateway = new RecordingGateway();
+            var seenFlows = new PacketHandlerFactory().CreateSeenFlowsHandler(gateway, new Ralnovex.Common.Utils.Adapters.DateTimeFactory());
+            seenFlows.Configure(new Ralnovex.NetFlow.Contracts.Information.SeenFlowConfiguration { Enabled = true });
+            seenFlows.OnSchedule(new Interval(new DateTime(2026, 12, 13, 10, 0, 0), new DateTime(2026, 12, 13, 10, 1, 0)));
+            Assert.Equal("SeenFlowConfigurationRequest", gateway.Sent.Take());
+
+            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), new Statistics(), new IPacketHandler[] { seenFlows }, gateway);
+            collector.Open();
+            try
+            {
+                Export(5, port);
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                collector.Close();
+            }
+
+            seenFlows.OnSchedule(new Interval(new DateTime(2026, 12, 13, 10, 14, 0), new DateTime(2026, 12, 13, 10, 15, 0)));
+            var report = gateway.Sent.GetConsumingEnumerable().OfType<Ralnovex.NetFlow.Contracts.Data.SeenFlows>().First();
+            Assert.Contains(report.Flows, flow => IPAddress.Loopback.Equals(flow.Address));
         }
 
         /// <summary>
