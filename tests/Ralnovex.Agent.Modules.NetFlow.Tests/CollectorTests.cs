@@ -99,6 +99,114 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
             Assert.Contains(report.Flows, flow => IPAddress.Loopback.Equals(flow.Address));
         }
 
+        [Fact]
+        public void TopTalkersOfAWatchedInterfaceAreReportedAtTheHour()
+        {
+            var port = FreePort();
+            var gateway = new RecordingGateway();
+            var statistics = new Statistics();
+            var aggregation = new PacketHandlerFactory().CreateAggregationHandler(statistics, gateway);
+            aggregation.Configure(new Ralnovex.NetFlow.Contracts.Data.NetFlowWatchConfiguration
+            {
+                NetFlowWatches = new List<Ralnovex.NetFlow.Contracts.Data.NetFlowWatch>
+                {
+                    new Ralnovex.NetFlow.Contracts.Data.NetFlowWatch { ExporterAddress = IPAddress.Loopback, WatchId = 7, ExporterInterfaceIndex = 0 },
+                },
+            });
+            aggregation.OnSchedule(new Interval(new DateTime(2026, 12, 13, 10, 0, 0), new DateTime(2026, 12, 13, 10, 1, 0)));
+
+            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), statistics, new IPacketHandler[] { aggregation }, gateway);
+            collector.Open();
+            try
+            {
+                Export(5, port);
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                collector.Close();
+            }
+
+            aggregation.OnSchedule(new Interval(new DateTime(2026, 12, 13, 10, 59, 0), new DateTime(2026, 12, 13, 11, 0, 0)));
+            var report = gateway.Sent.GetConsumingEnumerable(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token)
+                .OfType<Ralnovex.NetFlow.Contracts.Data.TopTalkersCollection>().First();
+            var talkers = Assert.Single(report.TopTalkers);
+            Assert.Contains(talkers.TopAddressTalkersIn.Concat(talkers.TopAddressTalkersOut), talker => IPAddress.Parse("10.0.0.1").Equals(talker.IPAddress));
+        }
+
+        [Fact]
+        public void ApplicationsSeenOnAWatchedInterfaceAreReported()
+        {
+            var port = FreePort();
+            var gateway = new RecordingGateway();
+            var appVis = new PacketHandlerFactory().CreateApplicationDiscoveryHandler(gateway, new Ralnovex.Common.Utils.Adapters.DateTimeFactory());
+            appVis.Configure(new Ralnovex.NetFlow.Contracts.AppVis.AppVisConfiguration
+            {
+                Interval = TimeSpan.FromMinutes(30),
+                Watches = new List<Ralnovex.NetFlow.Contracts.AppVis.AppVisWatch>
+                {
+                    new Ralnovex.NetFlow.Contracts.AppVis.AppVisWatch { WatchId = 3, Address = "127.0.0.1", InterfaceIndex = 1 },
+                },
+            });
+            var now = DateTime.UtcNow;
+            appVis.OnSchedule(new Interval(now, now.AddSeconds(1)));
+
+            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), new Statistics(), new IPacketHandler[] { appVis }, gateway);
+            collector.Open();
+            try
+            {
+                using (var exporter = new UdpClient())
+                {
+                    var packet = ApplicationFlowPacket();
+                    exporter.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, port));
+                }
+
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                collector.Close();
+            }
+
+            appVis.OnSchedule(new Interval(now.AddMinutes(30), now.AddMinutes(31)));
+            var report = gateway.Sent.GetConsumingEnumerable(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token)
+                .OfType<Ralnovex.NetFlow.Contracts.AppVis.DiscoveredApplications>().First();
+            var application = Assert.Single(report.Applications);
+            Assert.Equal(3, application.WatchId);
+            Assert.Equal(5000, application.Volume);
+            Assert.Equal(0x28 >> 2, application.Dscp);
+        }
+
+        /// <summary>
+        /// An IPFIX message with a template and one record carrying what application discovery
+        /// reads (interfaces, octets, application id, type of service), which softflowd does not
+        /// export.
+        /// </summary>
+        private static byte[] ApplicationFlowPacket()
+        {
+            var body = new List<byte>();
+            void Add(params int[] values) { foreach (var v in values) body.Add((byte)v); }
+            void Short(int v) => Add(v >> 8, v);
+            void Int(long v) => Add((int)(v >> 24), (int)(v >> 16), (int)(v >> 8), (int)v);
+
+            Short(2); Short(4 + 4 + 5 * 4);
+            Short(256); Short(5);
+            foreach (var (id, length) in new[] { (10, 4), (14, 4), (1, 8), (95, 4), (5, 1) })
+            {
+                Short(id); Short(length);
+            }
+
+            Short(256); Short(4 + 21);
+            Int(1); Int(2); Int(0); Int(5000); Int(0x0D000050); Add(0x28);
+
+            var header = new List<byte>();
+            void HeaderShort(int v) { header.Add((byte)(v >> 8)); header.Add((byte)v); }
+            void HeaderInt(long v) { HeaderShort((int)(v >> 16)); HeaderShort((int)v); }
+            HeaderShort(10); HeaderShort(16 + body.Count);
+            HeaderInt(DateTimeOffset.UtcNow.ToUnixTimeSeconds()); HeaderInt(1); HeaderInt(0);
+            return header.Concat(body).ToArray();
+        }
+
         /// <summary>
         /// Debian's softflowd reads a small capture (one TCP conversation, three segments each way
         /// and a FIN) and exports its flows in the given NetFlow version.
