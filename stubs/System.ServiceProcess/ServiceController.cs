@@ -1,7 +1,7 @@
 // Stand-in for System.ServiceProcess.ServiceController (Linux has no Windows service manager). A
 // service is what the installer recorded under HKLM\SYSTEM\CurrentControlSet\Services\<name> in
 // Mono's registry (see ServiceRegistry and ServiceInstaller). Start runs "mono <ImagePath> <args>"
-// as a process of its own; Stop sends that process SIGTERM, which the hosted ServiceBase answers
+// in a session of its own (setsid); Stop sends that process SIGTERM, which the hosted ServiceBase answers
 // with OnStop. Status is what the hosting process last recorded, or Stopped once it has gone.
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -89,7 +89,7 @@ namespace System.ServiceProcess
                         state = ServiceControllerStatus.Stopped;
                     }
 
-                    if (startedProcess != null && IsAlive(startedProcess.Id) && (processId != startedProcess.Id || state == ServiceControllerStatus.Stopped))
+                    if (startedProcess != null && IsAlive(startedProcess.Id) && state == ServiceControllerStatus.Stopped)
                     {
                         return ServiceControllerStatus.StartPending;
                     }
@@ -141,9 +141,11 @@ namespace System.ServiceProcess
                 throw new InvalidOperationException("An instance of the service is already running: " + ServiceName);
             }
 
-            var arguments = new List<string> { Quote(imagePath) };
+            // setsid runs the service in a session of its own, as the service manager would, and
+            // stays its parent to reap it when it ends, whatever becomes of this process.
+            var arguments = new List<string> { "--fork", "--wait", "mono", Quote(imagePath) };
             arguments.AddRange((args ?? new string[0]).Select(Quote));
-            startedProcess = Process.Start(new ProcessStartInfo("mono", string.Join(" ", arguments)) { UseShellExecute = false });
+            startedProcess = Process.Start(new ProcessStartInfo("setsid", string.Join(" ", arguments)) { UseShellExecute = false });
             stoppedProcessId = 0;
         }
 
