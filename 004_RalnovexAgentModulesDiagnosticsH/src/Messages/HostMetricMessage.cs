@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using Ralnovex.Agent.Modules.Diagnostics.Models;
+
+namespace Ralnovex.Agent.Modules.Diagnostics.Messages
+{
+    [Serializable]
+    [DataContract]
+    public sealed class HostMetricMessage
+    {
+        [DataMember]
+        public DateTime TimeStamp { get; set; }
+
+        [DataMember]
+        public List<HostMetric> Metrics { get; set; }
+    }
+}
