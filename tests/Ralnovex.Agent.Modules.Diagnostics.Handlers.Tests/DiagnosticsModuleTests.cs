@@ -22,6 +22,7 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Tests
     {
         private static readonly AgentUri Gateway = AgentUri.Parse("gateway://standin/Gateway/8.2.0.0");
         private readonly BlockingCollection<IMessageEnvelope> routed = new BlockingCollection<IMessageEnvelope>();
+        private readonly BlockingCollection<IMessageEnvelope> reports = new BlockingCollection<IMessageEnvelope>();
         private readonly CancellationTokenSource stop = new CancellationTokenSource();
         private readonly IAgentModule module;
 
@@ -32,7 +33,7 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Tests
             Environment.SetEnvironmentVariable("PATH", windows + ":" + Environment.GetEnvironmentVariable("PATH"));
             var create = typeof(DiagnosticsAgentService).GetMethod("CreateModule", BindingFlags.Instance | BindingFlags.NonPublic);
             module = (IAgentModule)create.Invoke(new DiagnosticsAgentService(), new object[] { stop.Token });
-            module.Initialize(new ModuleContext(new ModuleName("Diagnostics", new Version(8, 2, 0, 0)), new RecordingRouterManager(routed), stop.Token));
+            module.Initialize(new ModuleContext(new ModuleName("Diagnostics", new Version(8, 2, 0, 0)), new RecordingRouterManager(routed, reports), stop.Token));
         }
 
         [Fact]
@@ -71,6 +72,21 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Tests
         }
 
         [Fact]
+        public void HostInformationIsReportedAtStart()
+        {
+            IMessageEnvelope report;
+            do
+            {
+                Assert.True(reports.TryTake(out report, TimeSpan.FromSeconds(60)), "no host information reported");
+            }
+            while (!MessageEnvelopeFactory.Default.HasContentType<HostInformationMessage>(report));
+            Assert.Equal("gateway://any/Diagnostics/8.2.0.0/HostMetrics", report.Header.Destination.ToString(), ignoreCase: true);
+            var metrics = MessageEnvelopeFactory.Default.ReadContentAs<HostInformationMessage>(report).Metrics;
+            Assert.Contains(metrics, metric => metric.Name == "Cpu.NumberCores" && metric.Value == Environment.ProcessorCount.ToString());
+            Assert.Contains(metrics, metric => metric.Name == "Memory.Total.GB" && double.Parse(metric.Value) > 0);
+        }
+
+        [Fact]
         public void AnOptionAsPingTargetIsRefused()
         {
             Assert.ThrowsAny<Exception>(() => module.Handle(Envelope(new PingRequest { Target = "-f", Timeout = TimeSpan.FromSeconds(30) }, "Ping"), stop.Token));
@@ -99,18 +115,21 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Tests
         private sealed class RecordingRouterManager : IRouterManager, IMessageRouter
         {
             private readonly BlockingCollection<IMessageEnvelope> routed;
+            private readonly BlockingCollection<IMessageEnvelope> reports;
 
-            public RecordingRouterManager(BlockingCollection<IMessageEnvelope> routed)
+            public RecordingRouterManager(BlockingCollection<IMessageEnvelope> routed, BlockingCollection<IMessageEnvelope> reports)
             {
                 this.routed = routed;
+                this.reports = reports;
             }
 
             public IMessageRouter GetRouter(IMessageEnvelope message) => this;
 
             public void RouteAsync(IMessageEnvelope message)
             {
-                // Only replies count; the module's own periodic reports to the gateway are left out.
+                // Replies go back to the sender; the module's own reports go to any gateway.
                 if (message.Header.Destination.ToString().StartsWith("gateway://standin", StringComparison.OrdinalIgnoreCase)) routed.Add(message);
+                else reports.Add(message);
             }
 
             public Task<IMessageEnvelope> Route(IMessageEnvelope message, CancellationToken cancellationToken) => throw new NotSupportedException();
