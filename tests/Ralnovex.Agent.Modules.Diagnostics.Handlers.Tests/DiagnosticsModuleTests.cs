@@ -74,12 +74,7 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Tests
         [Fact]
         public void HostInformationIsReportedAtStart()
         {
-            IMessageEnvelope report;
-            do
-            {
-                Assert.True(reports.TryTake(out report, TimeSpan.FromSeconds(60)), "no host information reported");
-            }
-            while (!MessageEnvelopeFactory.Default.HasContentType<HostInformationMessage>(report));
+            var report = NextReport<HostInformationMessage>();
             Assert.Equal("gateway://any/Diagnostics/8.2.0.0/HostMetrics", report.Header.Destination.ToString(), ignoreCase: true);
             var metrics = MessageEnvelopeFactory.Default.ReadContentAs<HostInformationMessage>(report).Metrics;
             Assert.Contains(metrics, metric => metric.Name == "Cpu.NumberCores" && metric.Value == Environment.ProcessorCount.ToString());
@@ -87,9 +82,55 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Tests
         }
 
         [Fact]
+        public void AgentLogsAreListedAndReadButNothingOutsideTheLogFolders()
+        {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "belvoLio\\Ralnovex\\Agent\\Log");
+            var name = "test-" + Guid.NewGuid().ToString("N") + ".log";
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name), "agent started");
+            try
+            {
+                var list = MessageEnvelopeFactory.Default.ReadContentAs<LogListResponse>(Send(new LogListRequest { Filter = name }, "Logs"));
+                Assert.Equal(new[] { name }, list.LogList);
+
+                var content = MessageEnvelopeFactory.Default.ReadContentAs<LogContentResponse>(Send(new LogContentRequest { FileName = name }, "Logs"));
+                Assert.Equal("agent started", content.Content);
+
+                var outside = MessageEnvelopeFactory.Default.ReadContentAs<LogContentResponse>(Send(new LogContentRequest { FileName = "../../../../../../etc/passwd" }, "Logs"));
+                Assert.Equal(string.Empty, outside.Content);
+                Assert.NotNull(outside.ErrorMessage);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(folder, name));
+            }
+        }
+
+        [Fact]
+        public void ACounterRequestIsAnsweredWithItsValue()
+        {
+            module.Handle(Envelope(new CounterRequest { Id = 3, Path = new CounterPath { Category = "Processor", Name = "% Processor Time", Instance = "_Total" } }, "Counter"), stop.Token);
+            var result = MessageEnvelopeFactory.Default.ReadContentAs<CounterResult>(NextReport<CounterResult>());
+            Assert.Equal(3, result.Id);
+            Assert.Null(result.Exception);
+            Assert.True(result.Value >= 0);
+        }
+
+        [Fact]
         public void AnOptionAsPingTargetIsRefused()
         {
             Assert.ThrowsAny<Exception>(() => module.Handle(Envelope(new PingRequest { Target = "-f", Timeout = TimeSpan.FromSeconds(30) }, "Ping"), stop.Token));
+        }
+
+        private IMessageEnvelope NextReport<T>()
+        {
+            IMessageEnvelope report;
+            do
+            {
+                Assert.True(reports.TryTake(out report, TimeSpan.FromSeconds(60)), "no " + typeof(T).Name + " reported");
+            }
+            while (!MessageEnvelopeFactory.Default.HasContentType<T>(report));
+            return report;
         }
 
         private IMessageEnvelope Send(object content, string action)
