@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,6 +10,7 @@ using Ralnovex.Agent.Framework.Routers;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Modules.Diagnostics.Contracts;
 using Ralnovex.Agent.Modules.Diagnostics.Contracts.Commands;
+using Ralnovex.Agent.Modules.Diagnostics.Handlers.Host;
 using Ralnovex.Agent.Modules.Diagnostics.Messages;
 using Xunit;
 
@@ -114,6 +116,24 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Tests
             Assert.Equal(3, result.Id);
             Assert.Null(result.Exception);
             Assert.True(result.Value >= 0);
+        }
+
+        [Fact]
+        public void FiveMinutesOfCpuSamplesAreReportedWithMemoryAndVolumes()
+        {
+            // The handler as the program creates it; its report is due after 300 one-second samples,
+            // the last of which is taken here.
+            var handler = new HostMetricsHandler(new HostInfoFactory(), new Ralnovex.Common.Utils.Adapters.IO.DirectoryInfoFactory(), new Ralnovex.Common.Utils.Adapters.DateTimeFactory(), new Ralnovex.Common.Utils.Adapters.Threading.DelayFactory());
+            var context = new ModuleContext(new ModuleName("Diagnostics", new Version(8, 2, 0, 0)), new RecordingRouterManager(routed, reports), stop.Token);
+            handler.Initialize(context);
+            var samples = new System.Collections.Generic.List<float>(Enumerable.Repeat(50f, 299));
+            handler.Poll(samples, context);
+
+            var metrics = MessageEnvelopeFactory.Default.ReadContentAs<HostMetricMessage>(NextReport<HostMetricMessage>()).Metrics;
+            Assert.Contains(metrics, metric => metric.Name == "Cpu.OneMinuteAverage");
+            Assert.Contains(metrics, metric => metric.Name == "Memory.Physical.TotalBytes" && ulong.Parse(metric.Value) > 0);
+            Assert.Contains(metrics, metric => metric.Name.StartsWith("Volume", StringComparison.Ordinal));
+            Assert.Empty(samples);
         }
 
         [Fact]
