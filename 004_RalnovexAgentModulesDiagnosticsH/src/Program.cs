@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using Ralnovex.Agent.Framework.Modules;
@@ -20,8 +22,9 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers
     {
         private static void Main()
         {
-            // The framework logs before this assembly does, so the configuration is read here.
-            log4net.Config.XmlConfigurator.Configure();
+            // The framework logs before this assembly does, so the configuration is read here. It is
+            // watched, as a LogLevelRequest changes its levels.
+            log4net.Config.XmlConfigurator.ConfigureAndWatch(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.Agent.Modules.Diagnostics.Handlers.log4net.config")));
             WindowsService.Run<DiagnosticsAgentService>();
         }
     }
