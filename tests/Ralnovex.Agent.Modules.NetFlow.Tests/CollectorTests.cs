@@ -75,24 +75,13 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
         [Fact]
         public void SeenInterfacesAreReportedAtTheQuarterHour()
         {
-            var port = FreePort();
             var gateway = new RecordingGateway();
             var seenFlows = new PacketHandlerFactory().CreateSeenFlowsHandler(gateway, new Ralnovex.Common.Utils.Adapters.DateTimeFactory());
             seenFlows.Configure(new Ralnovex.NetFlow.Contracts.Information.SeenFlowConfiguration { Enabled = true });
             seenFlows.OnSchedule(new Interval(new DateTime(2026, 12, 13, 10, 0, 0), new DateTime(2026, 12, 13, 10, 1, 0)));
             Assert.Equal("SeenFlowConfigurationRequest", gateway.Sent.Take());
 
-            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), new Statistics(), new IPacketHandler[] { seenFlows }, gateway);
-            collector.Open();
-            try
-            {
-                Export(5, port);
-                Thread.Sleep(1000);
-            }
-            finally
-            {
-                collector.Close();
-            }
+            Collect(seenFlows, new Statistics(), gateway, port => Export(5, port));
 
             seenFlows.OnSchedule(new Interval(new DateTime(2026, 12, 13, 10, 14, 0), new DateTime(2026, 12, 13, 10, 15, 0)));
             var report = gateway.Sent.GetConsumingEnumerable().OfType<Ralnovex.NetFlow.Contracts.Data.SeenFlows>().First();
@@ -102,7 +91,6 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
         [Fact]
         public void TopTalkersOfAWatchedInterfaceAreReportedAtTheHour()
         {
-            var port = FreePort();
             var gateway = new RecordingGateway();
             var statistics = new Statistics();
             var aggregation = new PacketHandlerFactory().CreateAggregationHandler(statistics, gateway);
@@ -115,17 +103,7 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
             });
             aggregation.OnSchedule(new Interval(new DateTime(2026, 12, 13, 10, 0, 0), new DateTime(2026, 12, 13, 10, 1, 0)));
 
-            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), statistics, new IPacketHandler[] { aggregation }, gateway);
-            collector.Open();
-            try
-            {
-                Export(5, port);
-                Thread.Sleep(1000);
-            }
-            finally
-            {
-                collector.Close();
-            }
+            Collect(aggregation, statistics, gateway, port => Export(5, port));
 
             aggregation.OnSchedule(new Interval(new DateTime(2026, 12, 13, 10, 59, 0), new DateTime(2026, 12, 13, 11, 0, 0)));
             var report = gateway.Sent.GetConsumingEnumerable(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token)
@@ -137,7 +115,6 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
         [Fact]
         public void ApplicationsSeenOnAWatchedInterfaceAreReported()
         {
-            var port = FreePort();
             var gateway = new RecordingGateway();
             var appVis = new PacketHandlerFactory().CreateApplicationDiscoveryHandler(gateway, new Ralnovex.Common.Utils.Adapters.DateTimeFactory());
             appVis.Configure(new Ralnovex.NetFlow.Contracts.AppVis.AppVisConfiguration
@@ -151,22 +128,14 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
             var now = DateTime.UtcNow;
             appVis.OnSchedule(new Interval(now, now.AddSeconds(1)));
 
-            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), new Statistics(), new IPacketHandler[] { appVis }, gateway);
-            collector.Open();
-            try
+            Collect(appVis, new Statistics(), gateway, port =>
             {
                 using (var exporter = new UdpClient())
                 {
                     var packet = ApplicationFlowPacket();
                     exporter.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, port));
                 }
-
-                Thread.Sleep(1000);
-            }
-            finally
-            {
-                collector.Close();
-            }
+            });
 
             appVis.OnSchedule(new Interval(now.AddMinutes(30), now.AddMinutes(31)));
             var report = gateway.Sent.GetConsumingEnumerable(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token)
@@ -205,6 +174,26 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
             HeaderShort(10); HeaderShort(16 + body.Count);
             HeaderInt(DateTimeOffset.UtcNow.ToUnixTimeSeconds()); HeaderInt(1); HeaderInt(0);
             return header.Concat(body).ToArray();
+        }
+
+        /// <summary>
+        /// Runs a collector for the handler on a free port while send exports to that port, and
+        /// gives it a second to take the datagrams in.
+        /// </summary>
+        private static void Collect(IPacketHandler handler, Statistics statistics, IGateway gateway, Action<int> send)
+        {
+            var port = FreePort();
+            var collector = new Collector(new NetFlowClient((ushort)port, AddressFamily.InterNetwork), statistics, new IPacketHandler[] { handler }, gateway);
+            collector.Open();
+            try
+            {
+                send(port);
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                collector.Close();
+            }
         }
 
         /// <summary>
