@@ -5,7 +5,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace System.Management
@@ -62,10 +61,12 @@ namespace System.Management
         {
             var pairs = new Dictionary<string, string>();
             if (!File.Exists(path)) return pairs;
-            foreach (var line in File.ReadLines(path).Where(l => l.IndexOf(separator) > 0))
+            foreach (var line in File.ReadLines(path))
             {
-                var key = line.Substring(0, line.IndexOf(separator)).Trim();
-                if (!pairs.ContainsKey(key)) pairs[key] = line.Substring(line.IndexOf(separator) + 1).Trim();
+                var at = line.IndexOf(separator);
+                if (at <= 0) continue;
+                var key = line.Substring(0, at).Trim();
+                if (!pairs.ContainsKey(key)) pairs[key] = line.Substring(at + 1).Trim();
             }
             return pairs;
         }
