@@ -22,6 +22,7 @@ modules=(
   "Proxy:016_RalnovexAgentModulesProxy/bin/$configuration/net48/Ralnovex.Agent.Modules.Proxy.exe"
   "Netflow:015_RalnovexAgentModulesNetFlow/bin/$configuration/net48/Ralnovex.Agent.Modules.NetFlow.exe"
   "Diagnostics:004_RalnovexAgentModulesDiagnosticsH/bin/$configuration/net48/Ralnovex.Agent.Modules.Diagnostics.Handlers.exe"
+  "AgentPoller:003_RalnovexAgentModulesPoller/bin/$configuration/net48/Ralnovex.Agent.Modules.Poller.exe"
 )
 script=$(mktemp --suffix=.cs)
 trap 'rm -f "$script"' EXIT
@@ -52,5 +53,8 @@ for entry in "${modules[@]}"; do
 CS
   echo "Installed module $name $version"
 done
+# The Poller module's package brings the poller program (stubs/pollercli) beside the module.
+poller="$top/003_RalnovexAgentModulesPoller/bin/$configuration/net48"
+[ -d "$poller" ] && cp "$top/stubs/pollercli/bin/$configuration/net48/pollercli.exe" "$poller/"
 csharp "$script" >/dev/null
 echo "Installed the agent $version; gateway $gateway"

@@ -46,15 +46,15 @@ namespace Ralnovex.Agent.Modules.Poller
 
       var configurationRepositoryPath = GetConfigurationRepositoryPath();
 
-      // Passed to the poller process factory as its poll interval.
-      var pollerConfigPollInterval = TimeSpan.FromSeconds(45);
+      // How long a stopping poller may take to exit before it is killed.
+      var pollerStopTimeout = TimeSpan.FromSeconds(45);
       var configurationRepository =
         new ConfigurationRepository<PollerConfigurationResponse>(configurationRepositoryPath, fileStreamFactory, directoryInfoFactory);
 
       var iniFileSettingsWriter = new IniFileSettingsWriter(fileStreamFactory, directoryInfoFactory);
       var pollerEnvironment = new PollerEnvironment(directoryInfoFactory);
       var pollerProcessFactory =
-        new PollerProcessFactory(pollerConfigPollInterval, processFactory, delayFactory, pollerEnvironment);
+        new PollerProcessFactory(pollerStopTimeout, processFactory, delayFactory, pollerEnvironment);
       var pollerTaskFactory = new PollerTaskFactory(pollerProcessFactory, pollerEnvironment, iniFileSettingsWriter);
 
       var pollerComparer = new PollerConfigurationEqualityComparer();

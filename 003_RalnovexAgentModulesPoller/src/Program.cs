@@ -14,6 +14,11 @@ namespace Ralnovex.Agent.Modules.Poller
   internal static class Program
   {
     // ReSharper disable once RedundantNameQualifier
-    private static void Main() => WindowsService.Run<PollerAgentService>();
+    private static void Main()
+    {
+      // The framework logs before this assembly does, so the configuration is read here.
+      log4net.Config.XmlConfigurator.Configure();
+      WindowsService.Run<PollerAgentService>();
+    }
   }
 }

@@ -5,7 +5,9 @@
 // none, else a multipart batch, the last id as ETag, acknowledged by the next poll's
 // lastMessageId), and the envelopes the agent posts, which it records. Every answer carries the
 // agent's display name (x-agent-name) and the gateway's instance (x-agent-instance). Envelopes are
-// read and written with the agent's own media type formatter.
+// read and written with the agent's own media type formatter. With a relay url (https, its
+// certificate from stubs/gateway-tls.sh) it is also the server that the Poller module's relay
+// forwards the poller's calls to: it prints each call and answers 200 with what it received.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,11 +35,16 @@ namespace Ralnovex.Gateway.StandIn
             this.instance = instance;
         }
 
-        public void Run(string url, CancellationToken cancellationToken)
+        public void Run(string url, string relayUrl, CancellationToken cancellationToken)
         {
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add(url);
+                if (relayUrl != null)
+                {
+                    listener.Prefixes.Add(relayUrl);
+                }
+
                 listener.Start();
                 Console.WriteLine("Gateway stand-in listening on {0} (data: {1})", url, store.Folder);
                 using (cancellationToken.Register(listener.Stop))
@@ -70,6 +77,12 @@ namespace Ralnovex.Gateway.StandIn
             try
             {
                 var request = ToRequestMessage(context.Request);
+                if (context.Request.IsSecureConnection)
+                {
+                    await RelayAsync(request, response);
+                    return;
+                }
+
                 var agent = Authenticate(request, out var activated);
                 if (agent == null)
                 {
@@ -113,6 +126,17 @@ namespace Ralnovex.Gateway.StandIn
             {
                 response.Close();
             }
+        }
+
+        private static async Task RelayAsync(HttpRequestMessage request, HttpListenerResponse response)
+        {
+            var body = request.Content == null ? "" : await request.Content.ReadAsStringAsync();
+            Console.WriteLine("Poller call {0} {1} (host {2}, {3} bytes)", request.Method, request.RequestUri.PathAndQuery, request.Headers.Host, body.Length);
+            var answer = System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(new { method = request.Method.Method, path = request.RequestUri.PathAndQuery, body }));
+            response.StatusCode = 200;
+            response.ContentType = "application/json";
+            response.ContentLength64 = answer.Length;
+            await response.OutputStream.WriteAsync(answer, 0, answer.Length);
         }
 
         private async Task PollAsync(string agentName, string lastMessageId, HttpListenerResponse response, CancellationToken cancellationToken)

@@ -1,7 +1,8 @@
 // The gateway stand-in's command line (see GatewayServer.cs):
-//   serve [--url http://127.0.0.1:8780/] [--instance NAME]   run the gateway
+//   serve [--url http://127.0.0.1:8780/] [--instance NAME] [--relay https://localhost:443/]
+//                                                            run the gateway (and the poller's server)
 //   register [AGENT] [--display NAME]                        issue an activation code
-//   send AGENT DESTINATION TYPE [JSON]                       queue an envelope for the agent
+//   send AGENT DESTINATION TYPE [JSON] [--from MODULE]       queue an envelope for the agent
 //   list AGENT                                               show what the agent posted
 // The data folder is --data DIR, or GATEWAY_DATA, default /var/tmp/ralnovex-gateway.
 using System;
@@ -47,7 +48,7 @@ namespace Ralnovex.Gateway.StandIn
                             stop.Cancel();
                         };
                         new GatewayServer(store, options.TryGetValue("instance", out var instance) ? instance : "gateway-standin")
-                            .Run(options.TryGetValue("url", out var url) ? url : "http://127.0.0.1:8780/", stop.Token);
+                            .Run(options.TryGetValue("url", out var url) ? url : "http://127.0.0.1:8780/", options.TryGetValue("relay", out var relay) ? relay : null, stop.Token);
                     }
 
                     return 0;
@@ -66,7 +67,7 @@ namespace Ralnovex.Gateway.StandIn
                     var type = Type.GetType(words[3], true);
                     var content = JsonConvert.DeserializeObject(words.Count > 4 ? words[4] : "{}", type);
                     var envelope = MessageEnvelopeFactory.Default.CreateMessageEnvelope(content);
-                    envelope.Header.Source = AgentUri.CreateGatewayUri(new GatewayName("standin"), new ModuleName("Gateway", new Version(8, 2, 0, 0)));
+                    envelope.Header.Source = AgentUri.CreateGatewayUri(new GatewayName("standin"), new ModuleName(options.TryGetValue("from", out var from) ? from : "Gateway", new Version(8, 2, 0, 0)));
                     envelope.Header.Destination = words[2] == "none" ? null : AgentUri.Parse(words[2]);
                     store.Queue(words[1], envelope);
                     Console.WriteLine("Queued {0} for {1}: {2}", type.Name, words[1], envelope.Header.Identifier);
@@ -101,7 +102,7 @@ namespace Ralnovex.Gateway.StandIn
 
                     return 0;
                 default:
-                    Console.Error.WriteLine("Usage: serve [--url URL] [--instance NAME] | register [AGENT] [--display NAME] | send AGENT DESTINATION TYPE [JSON] | list AGENT   (--data DIR)");
+                    Console.Error.WriteLine("Usage: serve [--url URL] [--instance NAME] [--relay URL] | register [AGENT] [--display NAME] | send AGENT DESTINATION TYPE [JSON] [--from MODULE] | list AGENT   (--data DIR)");
                     return 2;
             }
         }

@@ -95,7 +95,7 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.Lifetime
 
             try
             {
-                if (!this.managePollers)
+                if (this.managePollers)
                     this.taskManager.Shutdown();
             }
             catch (Exception ex)

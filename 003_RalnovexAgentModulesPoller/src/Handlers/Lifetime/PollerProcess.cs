@@ -238,6 +238,8 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.Lifetime
                 this.process.OutputDataReceived += ProcessOutputDataReceived;
 
                 this.process.Start();
+                this.process.BeginOutputReadLine();
+                this.process.BeginErrorReadLine();
                 log.InfoFormat("Started process: " + this.startInfo.FileName);
             }
         }

@@ -98,13 +98,13 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.State {
         private static TResponse DeserializeResponse<TResponse>(string responseJson) where TResponse : AgentResponse, new() {
             TResponse response;
             try {
-                response = JsonConvert.DeserializeObject<TResponse>(responseJson);
+                response = JsonConvert.DeserializeObject<TResponse>(responseJson) ?? new TResponse();
             } catch (JsonException ex) {
                 // The raw reply is cut to 500 characters so the error text stays bounded.
                 var exMessage = "Json Parsing Error: " + ex.Message + " " + ex.InnerException?.Message + Environment.NewLine + responseJson.Substring(0, Math.Min(responseJson.Length, 500));
                 response = new TResponse() { ErrorMessage = exMessage.TrimEnd() };
             }
-            // A null or empty reply can deserialize to null, and that null is returned to callers.
+            // An empty reply gives a response without an ErrorMessage, which callers treat as unparsed.
             log.Info(response);
             return response;
         }
