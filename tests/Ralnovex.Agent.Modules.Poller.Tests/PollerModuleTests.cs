@@ -135,9 +135,11 @@ namespace Ralnovex.Agent.Modules.Poller.Tests
 
             public void Dispose()
             {
-                // The poller is killed here, not after the 45 s it is given to stop by itself.
-                stop.Cancel();
-                Process.Start("pkill", "-f pollercli.exe")?.WaitForExit();
+                // Cancelling stops the poller on this thread, waiting the 45 s it is given to stop by
+                // itself, so it is killed meanwhile.
+                var stopping = Task.Run(stop.Cancel);
+                Process.Start(new ProcessStartInfo("pkill", "-f pollercli.exe") { UseShellExecute = false }).WaitForExit();
+                stopping.Wait();
                 module.Wait();
                 upstream.Close();
                 Directory.Delete(Environment.GetPollerDataPath(PollerName), true);
