@@ -99,9 +99,9 @@ public sealed class Binding
         // other undefined value gets the standard enum error.
         AccessMode = accessMode is >= AccessMode.ReadOnly and <= AccessMode.ReadWrite
             ? accessMode
-            : throw accessMode is AccessMode.None
+            : throw (accessMode is AccessMode.None
                 ? new InvalidEnumArgumentException("accessMode.None cannot be specified as the access mode.")
-                : new InvalidEnumArgumentException(nameof(accessMode), (int)accessMode, typeof(AccessMode));
+                : new InvalidEnumArgumentException(nameof(accessMode), (int)accessMode, typeof(AccessMode)));
 
         Version = version;
         EndPoint = endPoint;

@@ -54,8 +54,7 @@ internal sealed class BulkColumnsTableQuery<T>(
         var result = await Manager.GetBulkAsync(variables, 0, BatchSize,
             Context, cancellationToken);
         // Groups the flat response into chunks of one variable per column.
-        var variablesByRow = result.Variables()
-            .Partition(Mapper.Variables.Count).ToDictionary(
+        var variablesByRow = Partition(result.Variables(), Mapper.Variables.Count).ToDictionary(
                 g => g.Key,
                 g => g.ToList());
 

@@ -82,7 +82,7 @@ namespace Ralnovex.Agent.Snmp {
         public static TableQuery<T> Create(IManager manager, RequestContext context, TableQueryMethod method = TableQueryMethod.GetBulkColumns, int batchSize = DefaultBatchSize, int maxRows = TableQuery.InfiniteRows, ITableIndexConverter indexConverter = null) {
             var mapper = TableMapperFactory.Instance.Create<T>(indexConverter);
             // SNMPv1 has no GetBulk, so the chosen method is ignored and GetNext is always used.
-            if (context.Binding.Version == VersionCode.V1) {
+            if (context.Binding.Version == 1) {
                 return new GetNextTableQuery<T>(batchSize, maxRows, manager, context, mapper);
             }
 

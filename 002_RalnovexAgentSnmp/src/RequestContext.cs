@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Ralnovex.Agent.Snmp
+{
+    /// <summary>
+    /// The binding a device is asked through, and how often and how long to ask.
+    /// </summary>
+    public sealed class RequestContext
+    {
+        public RequestContext(Binding binding, RetryPolicy retryPolicy)
+        {
+            Binding = binding ?? throw new ArgumentNullException(nameof(binding));
+            RetryPolicy = retryPolicy ?? throw new ArgumentNullException(nameof(retryPolicy));
+        }
+
+        public Binding Binding { get; }
+
+        public RetryPolicy RetryPolicy { get; }
+    }
+
+    public interface IRequestContextFactory
+    {
+        Task<RequestContext> CreateAsync(IList<Binding> bindings, int version, AccessMode accessMode, RetryPolicy retryPolicy, CancellationToken cancellationToken);
+    }
+
+    public sealed class RequestContextFactory : IRequestContextFactory
+    {
+        private readonly ISnmpProxySupport proxySupport;
+
+        public RequestContextFactory() : this(new SnmpProxySupport())
+        {
+        }
+
+        public RequestContextFactory(ISnmpProxySupport proxySupport)
+        {
+            this.proxySupport = proxySupport ?? throw new ArgumentNullException(nameof(proxySupport));
+        }
+
+        /// <summary>
+        /// Takes the binding of that version and access mode.
+        /// </summary>
+        public Task<RequestContext> CreateAsync(IList<Binding> bindings, int version, AccessMode accessMode, RetryPolicy retryPolicy, CancellationToken cancellationToken)
+        {
+            if (bindings == null)
+                throw new ArgumentNullException(nameof(bindings));
+
+            cancellationToken.ThrowIfCancellationRequested();
+            var binding = bindings.FirstOrDefault(b => b.Version == version && b.AccessMode == accessMode)
+                ?? throw new CredentialNotFoundException($"No version {version} {accessMode} credential was given.");
+            if (version == 3)
+                throw new NotSupportedException("SNMPv3 is not supported yet.");
+
+            return Task.FromResult(new RequestContext(binding, retryPolicy));
+        }
+    }
+}
