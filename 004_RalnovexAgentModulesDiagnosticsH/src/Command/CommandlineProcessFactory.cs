@@ -90,6 +90,8 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Command
                         await completed.Task;
                     }
 
+                    // Exited can come before the last output lines; this waits for them.
+                    process.WaitForExit();
                     return new ProcessResult(process.ExitCode, standardOutput.ToString(), standardError.ToString());
                 }
                 finally
