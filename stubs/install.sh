@@ -23,6 +23,7 @@ modules=(
   "Netflow:015_RalnovexAgentModulesNetFlow/bin/$configuration/net48/Ralnovex.Agent.Modules.NetFlow.exe"
   "Diagnostics:004_RalnovexAgentModulesDiagnosticsH/bin/$configuration/net48/Ralnovex.Agent.Modules.Diagnostics.Handlers.exe"
   "AgentPoller:003_RalnovexAgentModulesPoller/bin/$configuration/net48/Ralnovex.Agent.Modules.Poller.exe"
+  "TechTest:011_RalnovexAgentModulesTechTest/bin/$configuration/net48/Ralnovex.Agent.Modules.TechTest.exe"
 )
 script=$(mktemp --suffix=.cs)
 trap 'rm -f "$script"' EXIT

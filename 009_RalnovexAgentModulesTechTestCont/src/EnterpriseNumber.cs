@@ -62,6 +62,8 @@ namespace Ralnovex.Agent.Modules.TechTest.Contracts
         /// directly.
         /// </summary>
         [EnumMember]
-        RuckusFoundry = 1991
+        RuckusFoundry = 1991,
+        [EnumMember]
+        Ubiquiti = 41112
     }
 }

@@ -6,6 +6,7 @@ using TechTestContracts = Ralnovex.Agent.Modules.TechTest.Contracts;
 using SnmpBinding = Ralnovex.Agent.Snmp.Binding;
 using SnmpSecurity = Ralnovex.Agent.Snmp.Security;
 using SnmpSecurityOptions = Ralnovex.Agent.Snmp.SecurityOptions;
+using Ralnovex.Agent.Modules.TechTest.Contracts;
 
 namespace Ralnovex.Agent.Modules.TechTest
 {
@@ -94,7 +95,7 @@ namespace Ralnovex.Agent.Modules.TechTest
                 case TechTestContracts.AuthenticationProtocol.MD5:
                     return Snmp.AuthenticationProtocol.MD5;
 
-                case TechTestContracts.AuthenticationProtocol.SHA:
+                case TechTestContracts.AuthenticationProtocol.SHA1:
                     return Snmp.AuthenticationProtocol.SHA;
 
                 default:

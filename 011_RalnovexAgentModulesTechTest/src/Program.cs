@@ -8,6 +8,8 @@ namespace Ralnovex.Agent.Modules.TechTest
         {
             // The service is disposed only after WindowsService.Run returns, when the service
             // stops.
+            // The framework logs before this assembly does, so the configuration is read here.
+            log4net.Config.XmlConfigurator.Configure();
             using (var service = new TechTestModuleService())
             {
                 WindowsService.Run(service);

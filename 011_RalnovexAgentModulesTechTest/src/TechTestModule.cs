@@ -1,6 +1,5 @@
 using Ralnovex.Agent.Framework.Modules;
 using Ralnovex.Agent.Framework.Modules.Messages;
-using Ralnovex.Agent.Framework.Modules.Routing;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Modules.TechTest.Contracts;
 using Ralnovex.Agent.Modules.TechTest.Queries;

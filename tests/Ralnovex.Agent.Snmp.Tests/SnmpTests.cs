@@ -47,14 +47,14 @@ namespace Ralnovex.Agent.Snmp.Tests
     /// Queries through 002's own Manager, RequestContextFactory and table queries against Debian's
     /// snmpd, started on a free loopback port with tests' snmpd.conf.
     /// </summary>
-    public sealed class SnmpTests : IClassFixture<SnmpTests.Device>
+    public sealed class SnmpTests : IClassFixture<SnmpDevice>
     {
         private static readonly RetryPolicy retryPolicy = new RetryPolicy(1, TimeSpan.FromSeconds(2));
-        private readonly Device device;
+        private readonly SnmpDevice device;
         private readonly IManager manager = new Manager();
         private readonly IRequestContextFactory contextFactory = new RequestContextFactory();
 
-        public SnmpTests(Device device)
+        public SnmpTests(SnmpDevice device)
         {
             this.device = device;
         }
@@ -145,50 +145,6 @@ namespace Ralnovex.Agent.Snmp.Tests
 
             quiet.Close();
             await Assert.ThrowsAsync<CredentialNotFoundException>(() => contextFactory.CreateAsync(new List<Binding>(), 2, AccessMode.ReadOnly, retryPolicy, CancellationToken.None));
-        }
-
-        /// <summary>
-        /// snmpd for this test run.
-        /// </summary>
-        public sealed class Device : IDisposable
-        {
-            private readonly Process snmpd;
-            private readonly string folder = Path.Combine(Path.GetTempPath(), "snmpd-" + Guid.NewGuid().ToString("N"));
-
-            public Device()
-            {
-                using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                {
-                    Port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-                }
-
-                Directory.CreateDirectory(folder);
-                var start = new ProcessStartInfo("/usr/sbin/snmpd", $"-f -Lf {folder}/log -C -c {Path.GetFullPath("snmpd.conf")} -p {folder}/pid udp:127.0.0.1:{Port}") { UseShellExecute = false };
-                start.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = folder;
-                snmpd = Process.Start(start);
-                var ready = new Manager();
-                var context = new RequestContext(new Binding(2, new IPEndPoint(IPAddress.Loopback, Port), new Security(new NetworkCredential("public", "")), AccessMode.ReadOnly), new RetryPolicy(0, TimeSpan.FromMilliseconds(200)));
-                for (var tries = 0; ; tries++)
-                {
-                    try
-                    {
-                        ready.GetAsync(new[] { new Variable(new ObjectIdentifier("1.3.6.1.2.1.1.5.0")) }, context, CancellationToken.None).GetAwaiter().GetResult();
-                        return;
-                    }
-                    catch (TimeoutException) when (tries < 50)
-                    {
-                    }
-                }
-            }
-
-            public int Port { get; }
-
-            public void Dispose()
-            {
-                snmpd.Kill();
-                snmpd.WaitForExit();
-                Directory.Delete(folder, true);
-            }
         }
     }
 }

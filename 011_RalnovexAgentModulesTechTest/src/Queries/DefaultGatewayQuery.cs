@@ -34,7 +34,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
             // GetNext returns the object after oid, which may lie outside its subtree, so the
             // result must be checked as a descendant.
             var variable = response.Variables().FirstOrDefault();
-            if (variable == null || !variable.Id.IsDescendantOf(oid) || variable.Data.TypeCode != SnmpType.IpAddress)
+            if (variable == null || !variable.Id.IsDescendantOf(oid) || variable.Data.TypeCode != SnmpType.IPAddress)
                 return null;
 
             return variable.Data.ToString();

@@ -41,7 +41,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
 
             switch(enterpriseNumber)
             {
-                case EnterpriseNumber.Aruba:
+                case EnterpriseNumber.ArubaNetworks:
                     return new IPAddressEntryQuery(TableQueryMethod.GetNext, context, manager);
                 case EnterpriseNumber.MikroTik:
                     return new IPAddressEntryQuery(TableQueryMethod.GetNonRepeaters, context, manager);

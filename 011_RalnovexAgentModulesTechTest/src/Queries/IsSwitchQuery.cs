@@ -38,15 +38,15 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
             {
                 case EnterpriseNumber.Cisco:
                     return new CiscoIsSwitchQuery(interfaces, context, manager);
-                case EnterpriseNumber.HewlettPackardComputerCorporation:
+                case EnterpriseNumber.HewlettPackard:
                     return new HewlettPackardIsSwitchQuery(interfaces, context, manager);
-                case EnterpriseNumber.ExtremeNetworks:
+                case EnterpriseNumber.Extreme:
                     return new ExtremeIsSwitchQuery(interfaces, context, manager);
-                case EnterpriseNumber.H3CTechnologiesCoLtd:
+                case EnterpriseNumber.H3C:
                     return new H3CIsSwitchQuery(interfaces, context, manager);
                 case EnterpriseNumber.Juniper:
                     return new JuniperIsSwitchQuery(interfaces, context, manager);
-                case EnterpriseNumber.Ruckus:
+                case EnterpriseNumber.RuckusFoundry:
                     return new RuckusIsSwitchQuery(interfaces, context, manager);
                 default:
                     // Logged here because the default query always answers false.
@@ -73,7 +73,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
         protected bool IsInterfaceNamedSwitch(Regex regexToUse)
         {
             var count = 0;
-            foreach (var networkInterface in Interfaces.Where(i => i.Type == InterfaceType.Ethernet))
+            foreach (var networkInterface in Interfaces.Where(i => i.Type == InterfaceType.EthernetCsmacd))
             {
                 // A null description makes Regex.IsMatch throw ArgumentNullException.
                 if (regexToUse.IsMatch(networkInterface.Description))

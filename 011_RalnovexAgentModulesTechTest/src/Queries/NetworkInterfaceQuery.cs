@@ -64,9 +64,9 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
                     return new CiscoNetworkInterfaceQuery(request, context, manager);
                 case EnterpriseNumber.MikroTik:
                     return new MikroTikNetworkInterfaceQuery(request, context, manager);
-                case EnterpriseNumber.Aruba:
+                case EnterpriseNumber.ArubaNetworks:
                     return new ArubaNetworkInterfaceQuery(request, context, manager);
-                case EnterpriseNumber.DrayTek:
+                case EnterpriseNumber.Draytek:
                     return new DrayTekNetworkInterfaceQuery(request, context, manager, new DrayTekInterfaceIndexConverter());
                 default:
                     return new NetworkInterfaceQuery(request, context, manager, null);
@@ -81,7 +81,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
                 this.Manager,
                 this.Context,
                 this.Method,
-                tableIndexConverter: indexConverter);
+                indexConverter: indexConverter);
 
             TableQuery<InterfaceExtensionEntry> aliasQuery = TableQuery<InterfaceExtensionEntry>.Create(
                 this.Manager,

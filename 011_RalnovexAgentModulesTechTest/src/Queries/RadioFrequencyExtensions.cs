@@ -11,7 +11,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
         /// Channels 0 to 14 map to 2.4 GHz, and every higher channel maps to 5 GHz (for example 6
         /// gives 2.4 GHz and 36 gives 5 GHz). Negative channels throw.
         /// </summary>
-        public static RadioFrequency FromChannel(int channel)
+        public static RadioFrequency FromChannel(this int channel)
         {
             if (channel < 0)
             {
@@ -45,7 +45,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
         /// give {2.4 GHz: 55, 5 GHz: 0}.
         /// </summary>
         public static Dictionary<PhysicalAddress, Dictionary<RadioFrequency, int>> ToMaxUtilizationMapping<T>(
-            IEnumerable<T> entries,
+            this IEnumerable<T> entries,
             Func<T, PhysicalAddress> macSelector,
             Func<T, RadioFrequency> frequencySelector,
             Func<T, int> utilizationSelector)

@@ -77,12 +77,12 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
 
 					// The status comes from Request.Address even when the proxy address was the
 					// one resolved.
-					dnsStatus = IsIpAddress(Request.Address) ? DnsStatus.Ip : DnsStatus.Dns;
+					dnsStatus = IsIpAddress(Request.Address) ? DnsStatus.NotUsed : DnsStatus.Success;
 				}
 				catch (SocketException ex)
 				{
 					log.WarnFormat("Error resolving address {0}: {1}", Request.Address, ex);
-					return CreateErrorResponse(ex.Message, DnsStatus.Error);
+					return CreateErrorResponse(ex.Message, DnsStatus.Fail);
 				}
 				catch (OperationCanceledException)
 				{
@@ -92,7 +92,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
 					if (timeoutTokenSource.IsCancellationRequested)
 					{
 						log.WarnFormat("[{0}] query timed out after {1}", Request.Address, Request.Timeout);
-						return CreateErrorResponse("DNS Timeout.", DnsStatus.Error);
+						return CreateErrorResponse("DNS Timeout.", DnsStatus.Fail);
 					}
 					else
 					{

@@ -115,7 +115,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
                 }
             }
 
-            if (request.TestType == TechTestType.Wireless)
+            if (request.TestType == TechTestType.Full)
             {
                 // Clients are not queried for a tech test. WapRequestQuery asks for them.
                 var wapQuery = WapQuery.Create(enterpriseNumber, false, context, Manager);

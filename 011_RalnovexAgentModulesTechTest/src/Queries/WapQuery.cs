@@ -38,7 +38,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
             {
                 case EnterpriseNumber.Cisco:
                     return new Cisco.CiscoAirespaceWapQuery(queryClients, context, manager);
-                case EnterpriseNumber.Aruba:
+                case EnterpriseNumber.ArubaNetworks:
                     return new Aruba.ArubaWapQuery(queryClients, context, manager);
                 default:
                     return new WapQuery(context, manager);

@@ -23,7 +23,7 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries.Extreme
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                if (nic.Type == InterfaceType.FastEthernet && extremeSwitchRegex.IsMatch(nic.Description))
+                if (nic.Type == InterfaceType.FastEther && extremeSwitchRegex.IsMatch(nic.Description))
                 {
                     ++numInterfaces;
                     if (numInterfaces == 2)
