@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Messaging;
+using Lextm.SharpSnmpLib.Security;
 using log4net;
 
 namespace Ralnovex.Agent.Snmp
@@ -39,48 +41,86 @@ namespace Ralnovex.Agent.Snmp
         }
 
         public Task<ISnmpMessage> GetAsync(IList<Variable> variables, RequestContext context, CancellationToken cancellationToken) =>
-            SendAsync(id => new GetRequestMessage(id, VersionOf(context), Community(context), variables), context, cancellationToken);
+            SendAsync(context, id => context.Binding.Version == 3
+                ? new GetRequestMessage(VersionCode.V3, Messenger.NextMessageId, id, User(context), OctetString.Empty, variables, PrivacyOf(context), Messenger.MaxMessageSize, context.Report)
+                : new GetRequestMessage(id, VersionOf(context), Community(context), variables), cancellationToken);
 
         public Task<ISnmpMessage> GetNextAsync(IList<Variable> variables, RequestContext context, CancellationToken cancellationToken) =>
-            SendAsync(id => new GetNextRequestMessage(id, VersionOf(context), Community(context), variables), context, cancellationToken);
+            SendAsync(context, id => context.Binding.Version == 3
+                ? new GetNextRequestMessage(VersionCode.V3, Messenger.NextMessageId, id, User(context), OctetString.Empty, variables, PrivacyOf(context), Messenger.MaxMessageSize, context.Report)
+                : new GetNextRequestMessage(id, VersionOf(context), Community(context), variables), cancellationToken);
 
         public Task<ISnmpMessage> GetBulkAsync(IList<Variable> variables, int nonRepeaters, int maxRepetitions, RequestContext context, CancellationToken cancellationToken) =>
-            SendAsync(id => new GetBulkRequestMessage(id, VersionOf(context), Community(context), nonRepeaters, maxRepetitions, variables), context, cancellationToken);
+            SendAsync(context, id => context.Binding.Version == 3
+                ? new GetBulkRequestMessage(VersionCode.V3, Messenger.NextMessageId, id, User(context), OctetString.Empty, nonRepeaters, maxRepetitions, variables, PrivacyOf(context), Messenger.MaxMessageSize, context.Report)
+                : new GetBulkRequestMessage(id, VersionOf(context), Community(context), nonRepeaters, maxRepetitions, variables), cancellationToken);
 
         public Task<ISnmpMessage> SetAsync(IList<Variable> variables, RequestContext context, CancellationToken cancellationToken) =>
-            SendAsync(id => new SetRequestMessage(id, VersionOf(context), Community(context), variables), context, cancellationToken);
+            SendAsync(context, id => context.Binding.Version == 3
+                ? new SetRequestMessage(VersionCode.V3, Messenger.NextMessageId, id, User(context), OctetString.Empty, variables, PrivacyOf(context), Messenger.MaxMessageSize, context.Report)
+                : new SetRequestMessage(id, VersionOf(context), Community(context), variables), cancellationToken);
 
-        private static VersionCode VersionOf(RequestContext context)
-        {
-            switch (context.Binding.Version)
-            {
-                case 1: return VersionCode.V1;
-                case 2: return VersionCode.V2;
-                default: throw new NotSupportedException("SNMPv3 is not supported yet.");
-            }
-        }
+        private static VersionCode VersionOf(RequestContext context) => context.Binding.Version == 1 ? VersionCode.V1 : VersionCode.V2;
 
         private static OctetString Community(RequestContext context) => new OctetString(context.Binding.Security.Credential.UserName);
 
+        private static OctetString User(RequestContext context) => new OctetString(context.Binding.Security.Credential.UserName);
+
         /// <summary>
-        /// Sends the request, then again after each timeout while retries are left; an answer with
-        /// another request id is ignored. A response with an error status throws ErrorException;
-        /// no answer at all throws TimeoutException.
+        /// The user's authentication (from the credential's password) and privacy (from the
+        /// encryption key).
         /// </summary>
-        private async Task<ISnmpMessage> SendAsync(Func<int, ISnmpMessage> createRequest, RequestContext context, CancellationToken cancellationToken)
+        private static IPrivacyProvider PrivacyOf(RequestContext context)
         {
-            var request = createRequest(Messenger.NextRequestId);
+            var security = context.Binding.Security;
+            IAuthenticationProvider authentication;
+            switch (security.SecurityOptions.AuthenticationProtocol)
+            {
+                case AuthenticationProtocol.MD5:
+                    authentication = new MD5AuthenticationProvider(new OctetString(security.Credential.Password));
+                    break;
+                case AuthenticationProtocol.SHA:
+                    authentication = new SHA1AuthenticationProvider(new OctetString(security.Credential.Password));
+                    break;
+                default:
+                    authentication = DefaultAuthenticationProvider.Instance;
+                    break;
+            }
+
+            switch (security.SecurityOptions.PrivacyProtocol)
+            {
+                case PrivacyProtocol.DES:
+                    return new DESPrivacyProvider(new OctetString(security.EncryptionKey ?? string.Empty), authentication);
+                case PrivacyProtocol.AES:
+                    return new AESPrivacyProvider(new OctetString(security.EncryptionKey ?? string.Empty), authentication);
+                default:
+                    return new DefaultPrivacyProvider(authentication);
+            }
+        }
+
+        private Task<ISnmpMessage> SendAsync(RequestContext context, Func<int, ISnmpMessage> createRequest, CancellationToken cancellationToken) =>
+            ExchangeAsync(createRequest(Messenger.NextRequestId), context.Binding, context.RetryPolicy, proxySupport, false, cancellationToken);
+
+        /// <summary>
+        /// Sends the request (through the proxy support, which adds any redirect details), then
+        /// again after each timeout while retries are left; an answer to another request (request
+        /// id, or message id for v3) is ignored. A response with an error status, or a report
+        /// where a response is due, throws ErrorException; no answer at all throws
+        /// TimeoutException. Discovery takes the report.
+        /// </summary>
+        internal static async Task<ISnmpMessage> ExchangeAsync(ISnmpMessage request, Binding binding, RetryPolicy retryPolicy, ISnmpProxySupport proxySupport, bool discovery, CancellationToken cancellationToken)
+        {
             var requestId = request.RequestId();
-            var bytes = proxySupport.GetSnmpMessageHandler(request, context.Binding).ToBytes();
-            var endPoint = context.Binding.EndPoint;
+            var bytes = proxySupport.GetSnmpMessageHandler(request, binding).ToBytes();
+            var endPoint = binding.EndPoint;
             using (var client = new UdpClient(endPoint.AddressFamily))
             using (cancellationToken.Register(client.Close))
             {
                 Task<UdpReceiveResult> receive = null;
-                for (var attempt = 0; attempt <= context.RetryPolicy.Retries; attempt++)
+                for (var attempt = 0; attempt <= retryPolicy.Retries; attempt++)
                 {
                     await SendOrCancelAsync(client, bytes, endPoint, cancellationToken);
-                    var deadline = DateTime.UtcNow + context.RetryPolicy.Timeout;
+                    var deadline = DateTime.UtcNow + retryPolicy.Timeout;
                     while (true)
                     {
                         // A receive that outlived an attempt still takes the next answer.
@@ -94,10 +134,13 @@ namespace Ralnovex.Agent.Snmp
 
                         var result = await ReceiveOrCancelAsync(receive, cancellationToken);
                         receive = null;
-                        foreach (var response in MessageFactory.ParseMessages(result.Buffer, 0, result.Buffer.Length))
+                        foreach (var response in MessageFactory.ParseMessages(result.Buffer, 0, result.Buffer.Length, request.Privacy))
                         {
-                            if (response.RequestId() != requestId)
+                            if (request.Version == VersionCode.V3 ? response.Header.MessageId != request.Header.MessageId : response.RequestId() != requestId)
                                 continue;
+
+                            if (response is ReportMessage && !discovery)
+                                throw new ErrorException($"{endPoint} reported {string.Join(", ", response.Variables().Select(v => v.Id))}.", response);
 
                             if (response is ResponseMessage answer && answer.ErrorStatus != ErrorCode.NoError)
                                 throw new ErrorException($"{endPoint} answered {answer.ErrorStatus} (index {answer.ErrorIndex}).", answer);
@@ -108,7 +151,7 @@ namespace Ralnovex.Agent.Snmp
                 }
             }
 
-            throw new TimeoutException($"{endPoint} did not answer request {requestId} within {context.RetryPolicy.Timeout} after {context.RetryPolicy.Retries} retries.");
+            throw new TimeoutException($"{endPoint} did not answer request {requestId} within {retryPolicy.Timeout} after {retryPolicy.Retries} retries.");
         }
 
         private static async Task SendOrCancelAsync(UdpClient client, byte[] bytes, System.Net.IPEndPoint endPoint, CancellationToken cancellationToken)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Lextm.SharpSnmpLib.Messaging;
 
 namespace Ralnovex.Agent.Snmp
 {
@@ -11,11 +12,21 @@ namespace Ralnovex.Agent.Snmp
     /// </summary>
     public sealed class RequestContext
     {
-        public RequestContext(Binding binding, RetryPolicy retryPolicy)
+        public RequestContext(Binding binding, RetryPolicy retryPolicy) : this(binding, retryPolicy, null)
+        {
+        }
+
+        public RequestContext(Binding binding, RetryPolicy retryPolicy, ISnmpMessage report)
         {
             Binding = binding ?? throw new ArgumentNullException(nameof(binding));
             RetryPolicy = retryPolicy ?? throw new ArgumentNullException(nameof(retryPolicy));
+            Report = report;
         }
+
+        /// <summary>
+        /// For version 3, the discovery report that names the device's engine.
+        /// </summary>
+        public ISnmpMessage Report { get; }
 
         public Binding Binding { get; }
 
@@ -41,9 +52,10 @@ namespace Ralnovex.Agent.Snmp
         }
 
         /// <summary>
-        /// Takes the binding of that version and access mode.
+        /// Takes the binding of that version and access mode; for version 3 it first discovers the
+        /// device's engine (id, boots, time) from the report to an empty request.
         /// </summary>
-        public Task<RequestContext> CreateAsync(IList<Binding> bindings, int version, AccessMode accessMode, RetryPolicy retryPolicy, CancellationToken cancellationToken)
+        public async Task<RequestContext> CreateAsync(IList<Binding> bindings, int version, AccessMode accessMode, RetryPolicy retryPolicy, CancellationToken cancellationToken)
         {
             if (bindings == null)
                 throw new ArgumentNullException(nameof(bindings));
@@ -51,10 +63,11 @@ namespace Ralnovex.Agent.Snmp
             cancellationToken.ThrowIfCancellationRequested();
             var binding = bindings.FirstOrDefault(b => b.Version == version && b.AccessMode == accessMode)
                 ?? throw new CredentialNotFoundException($"No version {version} {accessMode} credential was given.");
-            if (version == 3)
-                throw new NotSupportedException("SNMPv3 is not supported yet.");
+            if (version != 3)
+                return new RequestContext(binding, retryPolicy);
 
-            return Task.FromResult(new RequestContext(binding, retryPolicy));
+            var report = await Manager.ExchangeAsync(proxySupport.CreateSynchRequest(binding), binding, retryPolicy, proxySupport, true, cancellationToken);
+            return new RequestContext(binding, retryPolicy, report);
         }
     }
 }

@@ -1,5 +1,5 @@
 // SNMP messages of the SNMP library stand-in (see Ber.cs): v1 and v2c with a community, v3 with the
-// user-based security model's header and parameters (no authentication or privacy here).
+// user-based security model (Security.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -126,25 +126,6 @@ namespace Lextm.SharpSnmpLib
     }
 }
 
-namespace Lextm.SharpSnmpLib.Security
-{
-    public interface IPrivacyProvider
-    {
-    }
-
-    /// <summary>
-    /// No privacy (and no authentication): the scope travels in plain BER.
-    /// </summary>
-    public sealed class DefaultPrivacyProvider : IPrivacyProvider
-    {
-        public static readonly IPrivacyProvider DefaultPair = new DefaultPrivacyProvider();
-
-        private DefaultPrivacyProvider()
-        {
-        }
-    }
-}
-
 namespace Lextm.SharpSnmpLib.Messaging
 {
     public interface ISnmpMessage
@@ -164,6 +145,16 @@ namespace Lextm.SharpSnmpLib.Messaging
 
     public abstract class SnmpMessage : ISnmpMessage
     {
+        /// <summary>
+        /// A v3 message to the engine of the report that discovery gave.
+        /// </summary>
+        private protected SnmpMessage(int messageId, OctetString userName, OctetString contextName, ISnmpPdu pdu, IPrivacyProvider privacy, int maxMessageSize, ISnmpMessage report)
+            : this(VersionCode.V3, new Header(new Integer32(messageId), new Integer32(maxMessageSize), Levels.Reportable | privacy.Level),
+                new SecurityParameters(report.Parameters.EngineId, report.Parameters.EngineBoots, report.Parameters.EngineTime, userName, OctetString.Empty, OctetString.Empty),
+                new Scope(report.Scope.ContextEngineId, contextName, pdu), privacy)
+        {
+        }
+
         private protected SnmpMessage(VersionCode version, Header header, SecurityParameters parameters, Scope scope, IPrivacyProvider privacy)
         {
             Version = version;
@@ -183,19 +174,47 @@ namespace Lextm.SharpSnmpLib.Messaging
 
         public IPrivacyProvider Privacy { get; }
 
+        private byte[] bytes;
+
+        /// <summary>
+        /// The message's encoding; for v3 with privacy the scoped PDU is encrypted (with a new salt,
+        /// so the bytes are made once), with authentication the digest is computed over the
+        /// whole message with its digest field zeroed.
+        /// </summary>
         public byte[] ToBytes()
         {
+            if (bytes != null)
+            {
+                return bytes;
+            }
+
             if (Version != VersionCode.V3)
             {
-                return new Sequence(new ISnmpData[] { new Integer32((int)Version), Parameters.UserName, Scope.Pdu }).ToBytes();
+                return bytes = new Sequence(new ISnmpData[] { new Integer32((int)Version), Parameters.UserName, Scope.Pdu }).ToBytes();
             }
 
-            if (!(Privacy is DefaultPrivacyProvider))
+            var scope = Scope.ToSequence();
+            var privacyParameters = Parameters.PrivacyParameters;
+            if ((Header.SecurityLevel & Levels.Privacy) != 0)
             {
-                throw new NotSupportedException("SNMPv3 authentication and privacy are not supported.");
+                scope = new OctetString(Privacy.Encrypt(scope.ToBytes(), Parameters, out var salt));
+                privacyParameters = new OctetString(salt);
             }
 
-            return new Sequence(new[] { new Integer32(3), Header.ToSequence(), new OctetString(Parameters.ToSequence().ToBytes()), Scope.ToSequence() }).ToBytes();
+            var authenticate = (Header.SecurityLevel & Levels.Authentication) != 0;
+            byte[] Encode(OctetString digest) => new Sequence(new[]
+            {
+                new Integer32(3), Header.ToSequence(),
+                new OctetString(new SecurityParameters(Parameters.EngineId, Parameters.EngineBoots, Parameters.EngineTime, Parameters.UserName, digest, privacyParameters).ToSequence().ToBytes()),
+                scope,
+            }).ToBytes();
+            bytes = Encode(authenticate ? new OctetString(new byte[12]) : Parameters.AuthenticationParameters);
+            if (authenticate)
+            {
+                bytes = Encode(new OctetString(Privacy.AuthenticationProvider.ComputeHash(bytes, Parameters.EngineId.GetRaw())));
+            }
+
+            return bytes;
         }
 
         public override string ToString() => $"{GetType().Name} {Version} request {this.RequestId()}: {string.Join("; ", this.Variables())}";
@@ -212,15 +231,18 @@ namespace Lextm.SharpSnmpLib.Messaging
         /// A v3 request, with the engine of the report that discovery gave.
         /// </summary>
         public GetRequestMessage(VersionCode version, int messageId, int requestId, OctetString userName, OctetString contextName, IList<Variable> variables, IPrivacyProvider privacy, int maxMessageSize, ISnmpMessage report)
-            : base(version, new Header(new Integer32(messageId), new Integer32(maxMessageSize), Levels.Reportable),
-                new SecurityParameters(report.Parameters.EngineId, report.Parameters.EngineBoots, report.Parameters.EngineTime, userName, OctetString.Empty, OctetString.Empty),
-                new Scope(report.Scope.ContextEngineId, contextName, new GetRequestPdu(requestId, variables)), privacy)
+            : base(messageId, userName, contextName, new GetRequestPdu(requestId, variables), privacy, maxMessageSize, report)
         {
         }
     }
 
     public sealed class GetNextRequestMessage : SnmpMessage
     {
+        public GetNextRequestMessage(VersionCode version, int messageId, int requestId, OctetString userName, OctetString contextName, IList<Variable> variables, IPrivacyProvider privacy, int maxMessageSize, ISnmpMessage report)
+            : base(messageId, userName, contextName, new GetNextRequestPdu(requestId, variables), privacy, maxMessageSize, report)
+        {
+        }
+
         public GetNextRequestMessage(int requestId, VersionCode version, OctetString community, IList<Variable> variables)
             : base(version, Header.Empty, SecurityParameters.Community(community), new Scope(new GetNextRequestPdu(requestId, variables)), null)
         {
@@ -229,6 +251,11 @@ namespace Lextm.SharpSnmpLib.Messaging
 
     public sealed class GetBulkRequestMessage : SnmpMessage
     {
+        public GetBulkRequestMessage(VersionCode version, int messageId, int requestId, OctetString userName, OctetString contextName, int nonRepeaters, int maxRepetitions, IList<Variable> variables, IPrivacyProvider privacy, int maxMessageSize, ISnmpMessage report)
+            : base(messageId, userName, contextName, new GetBulkRequestPdu(requestId, nonRepeaters, maxRepetitions, variables), privacy, maxMessageSize, report)
+        {
+        }
+
         public GetBulkRequestMessage(int requestId, VersionCode version, OctetString community, int nonRepeaters, int maxRepetitions, IList<Variable> variables)
             : base(version, Header.Empty, SecurityParameters.Community(community), new Scope(new GetBulkRequestPdu(requestId, nonRepeaters, maxRepetitions, variables)), null)
         {
@@ -241,6 +268,11 @@ namespace Lextm.SharpSnmpLib.Messaging
 
     public sealed class SetRequestMessage : SnmpMessage
     {
+        public SetRequestMessage(VersionCode version, int messageId, int requestId, OctetString userName, OctetString contextName, IList<Variable> variables, IPrivacyProvider privacy, int maxMessageSize, ISnmpMessage report)
+            : base(messageId, userName, contextName, new SetRequestPdu(requestId, variables), privacy, maxMessageSize, report)
+        {
+        }
+
         public SetRequestMessage(int requestId, VersionCode version, OctetString community, IList<Variable> variables)
             : base(version, Header.Empty, SecurityParameters.Community(community), new Scope(new SetRequestPdu(requestId, variables)), null)
         {
@@ -283,24 +315,46 @@ namespace Lextm.SharpSnmpLib.Messaging
         /// <summary>
         /// The messages in a datagram.
         /// </summary>
-        public static IList<ISnmpMessage> ParseMessages(byte[] buffer, int index, int length)
+        public static IList<ISnmpMessage> ParseMessages(byte[] buffer, int index, int length) => ParseMessages(buffer, index, length, DefaultPrivacyProvider.DefaultPair);
+
+        /// <summary>
+        /// The messages in a datagram; a v3 message is checked and decrypted with the user's
+        /// privacy provider as its security level asks (a wrong digest throws).
+        /// </summary>
+        public static IList<ISnmpMessage> ParseMessages(byte[] buffer, int index, int length, IPrivacyProvider privacy)
         {
             var messages = new List<ISnmpMessage>();
             for (var offset = index; offset < index + length;)
             {
+                var start = offset;
                 var (type, content) = Ber.Read(buffer, ref offset, index + length);
                 if (type != SnmpType.Sequence)
                 {
                     throw new SnmpException("An SNMP message is a sequence.");
                 }
 
-                messages.Add(Parse(Ber.ReadAll(content)));
+                var raw = new byte[offset - start];
+                Array.Copy(buffer, start, raw, 0, raw.Length);
+                messages.Add(Parse(Ber.ReadAll(content), raw, privacy));
             }
 
             return messages;
         }
 
-        private static ISnmpMessage Parse(List<(SnmpType Type, byte[] Content)> fields)
+        private static int IndexOf(byte[] bytes, byte[] part)
+        {
+            for (var i = 0; i + part.Length <= bytes.Length; i++)
+            {
+                if (part.Length > 0 && bytes.Skip(i).Take(part.Length).SequenceEqual(part))
+                {
+                    return i;
+                }
+            }
+
+            return -1;
+        }
+
+        private static ISnmpMessage Parse(List<(SnmpType Type, byte[] Content)> fields, byte[] raw, IPrivacyProvider privacy)
         {
             var version = (VersionCode)new Integer32(fields[0].Content).ToInt32();
             Header header;
@@ -312,12 +366,30 @@ namespace Lextm.SharpSnmpLib.Messaging
                 header = new Header(new Integer32(headerFields[0].Content), new Integer32(headerFields[1].Content), (Levels)headerFields[2].Content.FirstOrDefault());
                 var usm = Ber.ReadAll(Ber.ReadAll(fields[2].Content)[0].Content);
                 parameters = new SecurityParameters(new OctetString(usm[0].Content), new Integer32(usm[1].Content), new Integer32(usm[2].Content), new OctetString(usm[3].Content), new OctetString(usm[4].Content), new OctetString(usm[5].Content));
-                if (fields[3].Type != SnmpType.Sequence)
+                if ((header.SecurityLevel & Levels.Authentication) != 0)
                 {
-                    throw new NotSupportedException("SNMPv3 privacy is not supported.");
+                    var digest = parameters.AuthenticationParameters.GetRaw();
+                    var at = IndexOf(raw, digest);
+                    if (at >= 0)
+                    {
+                        Array.Clear(raw, at, digest.Length);
+                    }
+
+                    if (at < 0 || !privacy.AuthenticationProvider.ComputeHash(raw, parameters.EngineId.GetRaw()).SequenceEqual(digest))
+                    {
+                        throw new SnmpException("The message digest is wrong.");
+                    }
                 }
 
-                var scoped = Ber.ReadAll(fields[3].Content);
+                var scopedPdu = fields[3];
+                if ((header.SecurityLevel & Levels.Privacy) != 0)
+                {
+                    var decrypted = privacy.Decrypt(scopedPdu.Content, parameters);
+                    var at = 0;
+                    scopedPdu = Ber.Read(decrypted, ref at, decrypted.Length);
+                }
+
+                var scoped = Ber.ReadAll(scopedPdu.Content);
                 scope = new Scope(new OctetString(scoped[0].Content), new OctetString(scoped[1].Content), (ISnmpPdu)DataFactory.Create(scoped[2].Type, scoped[2].Content));
             }
             else if ((version == VersionCode.V1 || version == VersionCode.V2) && fields.Count == 3)

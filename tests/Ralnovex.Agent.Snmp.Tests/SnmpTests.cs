@@ -133,6 +133,72 @@ namespace Ralnovex.Agent.Snmp.Tests
             await Assert.ThrowsAsync<TimeoutException>(async () => await manager.GetAsync(new[] { new Variable(new ObjectIdentifier("1.3.6.1.2.1.1.5.0")) }, await ContextAsync(2, "wrong"), CancellationToken.None));
         }
 
+        private static Security User(string name, AuthenticationProtocol authentication, string password, PrivacyProtocol privacy = PrivacyProtocol.None, string key = null) =>
+            new Security(new NetworkCredential(name, password), key, new SecurityOptions(authentication, privacy));
+
+        private async Task<string> ReadNameAsync(Security user, IPEndPoint endPoint, SnmpProxyRedirect redirect = null)
+        {
+            var binding = new Binding(3, endPoint, user, AccessMode.ReadOnly, redirect);
+            var context = await contextFactory.CreateAsync(new[] { binding }, 3, AccessMode.ReadOnly, retryPolicy, CancellationToken.None);
+            var response = await manager.GetAsync(new[] { new Variable(new ObjectIdentifier("1.3.6.1.2.1.1.5.0")) }, context, CancellationToken.None);
+            return response.Variables()[0].Data.ToString();
+        }
+
+        public static IEnumerable<object[]> Users => new[]
+        {
+            new object[] { User("authmd5", AuthenticationProtocol.MD5, "md5-password") },
+            new object[] { User("privshaaes", AuthenticationProtocol.SHA, "sha-password", PrivacyProtocol.AES, "aes-password") },
+            new object[] { User("privmd5des", AuthenticationProtocol.MD5, "md5-password", PrivacyProtocol.DES, "des-password") },
+        };
+
+        [Theory]
+        [MemberData(nameof(Users))]
+        public async Task AVersion3UserReadsTheDeviceAfterDiscovery(Security user)
+        {
+            Assert.Equal("lab-device", await ReadNameAsync(user, new IPEndPoint(IPAddress.Loopback, device.Port)));
+        }
+
+        [Fact]
+        public async Task AWrongAuthenticationPasswordIsReported()
+        {
+            var error = await Assert.ThrowsAsync<ErrorException>(() => ReadNameAsync(User("authmd5", AuthenticationProtocol.MD5, "not-the-password"), new IPEndPoint(IPAddress.Loopback, device.Port)));
+            Assert.Contains("1.3.6.1.6.3.15.1.1.5.0", error.Message);
+        }
+
+        /// <summary>
+        /// A proxy that takes the redirect details off each request, forwards it to the device they
+        /// name and hands the answer back.
+        /// </summary>
+        [Fact]
+        public async Task AVersion3RequestCarriesTheRedirectDetailsThroughAProxy()
+        {
+            var support = new SnmpProxySupport();
+            var redirects = new List<SnmpProxyRedirect>();
+            using (var proxy = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var forward = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var relay = Task.Run(async () =>
+                {
+                    while (true)
+                    {
+                        var request = await proxy.ReceiveAsync();
+                        var sequence = (Sequence)DataFactory.CreateSnmpData(request.Buffer);
+                        var (redirect, length) = support.DecodeProxyDetails((OctetString)sequence[sequence.Length - 1]);
+                        redirects.Add(redirect);
+                        var stripped = support.RemoveSnmpProxyDetailsFromNetworkPacket(request.Buffer, length);
+                        await forward.SendAsync(stripped, stripped.Length, new IPEndPoint(IPAddress.Parse(redirect.TargetDevice), redirect.TargetDevicePort));
+                        var answer = await forward.ReceiveAsync();
+                        await proxy.SendAsync(answer.Buffer, answer.Buffer.Length, request.RemoteEndPoint);
+                    }
+                });
+
+                var user = User("privshaaes", AuthenticationProtocol.SHA, "sha-password", PrivacyProtocol.AES, "aes-password");
+                Assert.Equal("lab-device", await ReadNameAsync(user, (IPEndPoint)proxy.Client.LocalEndPoint, new SnmpProxyRedirect("ABC234", "127.0.0.1", device.Port)));
+                Assert.Equal(2, redirects.Count);
+                Assert.All(redirects, redirect => Assert.Equal(("ABC234", "127.0.0.1", device.Port), (redirect.AgentName, redirect.TargetDevice, redirect.TargetDevicePort)));
+            }
+        }
+
         [Fact]
         public async Task ARequestIsCancelledAndABindingMustMatch()
         {
