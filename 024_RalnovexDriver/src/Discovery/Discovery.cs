@@ -153,9 +153,9 @@ namespace Ralnovex.Driver.Discovery
         {
             log.InfoFormat("Discovery devices for '{0}'", name);
             var stopwatch = Stopwatch.StartNew();
-            // discoverCts is only created by Start, so a call made before any Start has no token
-            // source to read.
-            await PerformDiscoveryAsync(discoverCts.Token);
+            // discoverCts is only created by Start; a call made before any Start cannot be
+            // cancelled.
+            await PerformDiscoveryAsync(discoverCts?.Token ?? CancellationToken.None);
             stopwatch.Stop();
             log.InfoFormat("Discovery devices completed for '{0}' in {1}", name, stopwatch.Elapsed);
         }

@@ -79,7 +79,7 @@ namespace Ralnovex.Driver.Security
 			if (!IsFormatValid(thumbprint))
 				throw new FormatException("The thumbprint is not in a valid format.");
 
-			return thumbprints.ContainsKey(thumbprint);
+			return thumbprints.ContainsKey(thumbprint.Replace(" ", string.Empty));
 		}
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Ralnovex.Driver.Security
 			if (!IsFormatValid(thumbprint))
 				throw new FormatException("The thumbprint is not in a valid format.");
 
-			return thumbprints.TryRemove(thumbprint.ToUpper(), out var _);
+			return thumbprints.TryRemove(thumbprint.Replace(" ", string.Empty).ToUpper(), out var _);
 		}
 
         private static string GetSource(object sender)
