@@ -147,6 +147,39 @@ namespace Ralnovex.Driver.Tests
         }
 
         [Fact]
+        public async Task TheRetryPolicyTriesAgainUntilTheServerAnswers()
+        {
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/api/";
+            port.Stop();
+            var calls = 0;
+            using (var listener = new System.Net.HttpListener())
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                var serve = Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        context.Response.StatusCode = ++calls < 3 ? 503 : 200;
+                        context.Response.Close();
+                        if (calls == 3) return;
+                    }
+                });
+
+                var retry = Policies.HttpPolicyFactory.CreateRetry(new Policies.RetryPolicySettings { RetryCount = 3, MedianFirstRetryDelay = TimeSpan.FromMilliseconds(20) }, null);
+                var response = await Policies.HttpClientExtensions.GetAsync(client, new Uri(url + "devices"), retry, CancellationToken.None);
+                Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal(3, calls);
+
+                await serve;
+            }
+        }
+
+        [Fact]
         public void AThumbprintWithSpacesIsFoundAndRemoved()
         {
             Security.CertificateThumbprints.Add("AB CD EF 01");

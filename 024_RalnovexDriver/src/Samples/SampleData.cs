@@ -28,7 +28,7 @@ namespace Ralnovex.Driver.Samples
         // lastValue = int.maxValue
         // currentValue = 100
         // delta = int.maxValue - lastValue + currentValue = 100
-        public int Delta(Func<T, int> accessor, bool reset)
+        public int Delta(Func<T, int> accessor, bool reset = false)
         {
             var lastValue = accessor(Last);
             var currentValue = accessor(Current);
@@ -52,7 +52,7 @@ namespace Ralnovex.Driver.Samples
             return deltaValue;
         }
 
-        public uint Delta(Func<T, uint> accessor, bool reset)
+        public uint Delta(Func<T, uint> accessor, bool reset = false)
         {
             var lastValue = accessor(Last);
             var currentValue = accessor(Current);
@@ -72,7 +72,7 @@ namespace Ralnovex.Driver.Samples
             return deltaValue;
         }
 
-        public long Delta(Func<T, long> accessor, bool reset)
+        public long Delta(Func<T, long> accessor, bool reset = false)
         {
             var lastValue = accessor(Last);
             var currentValue = accessor(Current);
@@ -116,7 +116,7 @@ namespace Ralnovex.Driver.Samples
             return deltaValue;
         }
 
-        public ulong Delta(Func<T, ulong> accessor, bool reset)
+        public ulong Delta(Func<T, ulong> accessor, bool reset = false)
         {
             var lastValue = accessor(Last);
             var currentValue = accessor(Current);
@@ -135,7 +135,7 @@ namespace Ralnovex.Driver.Samples
             return deltaValue;
         }
 
-        public int PartsPerMillion(Func<T, long> dividend, Func<T, long> divisor, bool reset)
+        public int PartsPerMillion(Func<T, long> dividend, Func<T, long> divisor, bool reset = false)
         {
             // Both deltas use the long overload, so wraps are measured against long.MaxValue.
             var dividendDelta = Delta(dividend, reset);
@@ -179,7 +179,7 @@ namespace Ralnovex.Driver.Samples
             return delta > maximumValueAllowed ? 0 : delta;
         }
 
-        public float Utilization(Func<T, long> accessor, TimeSpan interval, long bandwidthBitsPerSecond, bool reset)
+        public float Utilization(Func<T, long> accessor, TimeSpan interval, long bandwidthBitsPerSecond, bool reset = false)
         {
             var delta = Delta(accessor, reset);
             // Bytes are turned into bits per second. The interval must be non-zero or the result
