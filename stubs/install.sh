@@ -24,6 +24,7 @@ modules=(
   "Diagnostics:004_RalnovexAgentModulesDiagnosticsH/bin/$configuration/net48/Ralnovex.Agent.Modules.Diagnostics.Handlers.exe"
   "AgentPoller:003_RalnovexAgentModulesPoller/bin/$configuration/net48/Ralnovex.Agent.Modules.Poller.exe"
   "TechTest:011_RalnovexAgentModulesTechTest/bin/$configuration/net48/Ralnovex.Agent.Modules.TechTest.exe"
+  "Device:Ralnovex.Agent.Modules.Device/bin/$configuration/net48/Ralnovex.Agent.Modules.Device.exe"
 )
 script=$(mktemp --suffix=.cs)
 trap 'rm -f "$script"' EXIT
