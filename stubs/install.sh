@@ -55,6 +55,11 @@ for entry in "${modules[@]}"; do
 CS
   echo "Installed module $name $version"
 done
+# The drivers' packages put the built drivers beside the Device module, which loads them from there.
+device="$top/Ralnovex.Agent.Modules.Device/bin/$configuration/net48"
+for driver in "$top"/0[2-3][0-9]_RalnovexDriver[A-Z]*/bin/"$configuration"/net48; do
+  [ -d "$device" ] && [ -d "$driver" ] && cp -n "$driver"/*.dll "$driver"/Ralnovex.Driver.*.exe "$device/" 2>/dev/null || true
+done
 # The Poller module's package brings the poller program (stubs/pollercli) beside the module.
 poller="$top/003_RalnovexAgentModulesPoller/bin/$configuration/net48"
 [ -d "$poller" ] && cp "$top/stubs/pollercli/bin/$configuration/net48/pollercli.exe" "$poller/"

@@ -10,6 +10,9 @@ namespace Ralnovex.Driver
         /// Children are grouped by their controller.
         /// </summary>
         Controller,
-        Location
+        Location,
+
+        // Children not grouped at all.
+        None
     }
 }

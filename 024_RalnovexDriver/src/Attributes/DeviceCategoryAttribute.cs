@@ -16,7 +16,11 @@ namespace Ralnovex.Driver.Attributes
         CellularGateway = 5,
         PerformanceAgent = 6,
         Camera = 7,
-        Sensor = 8
+        Sensor = 8,
+
+        // The names the drivers give the same categories.
+        Network = SdWanController,
+        Routing = SdWanDevice
     }
 
     [AttributeUsage(AttributeTargets.Class)]

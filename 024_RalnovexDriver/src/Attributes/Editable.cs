@@ -11,6 +11,10 @@ namespace Ralnovex.Driver.Attributes
     {
         None = 0,
         Create = 1 << 0,
-        Update = 1 << 1
+        Update = 1 << 1,
+
+        // The names the drivers give the same settings.
+        Construction = Create,
+        Read = None
     }
 }

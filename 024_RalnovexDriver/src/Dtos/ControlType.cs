@@ -10,6 +10,11 @@ namespace Ralnovex.Driver.Dtos
         OrganizationSelector,
         Radio,
         AccountGroupSelector,
-        DropDownList
+        DropDownList,
+
+        // A text box of several lines; and the names the drivers give the drop-down list.
+        LongText,
+        Dropdown = DropDownList,
+        Select = DropDownList
     }
 }

@@ -9,6 +9,9 @@ namespace Ralnovex.Driver.Network
         /// </summary>
         Mos,
         Precision,
-        HttpServer
+        HttpServer,
+
+        // The name the drivers give a tunnel's latency, jitter and loss test.
+        Tunnel = Precision
     }
 }

@@ -22,7 +22,7 @@ namespace Ralnovex.Driver.Policies
                     log?.DebugFormat("{0}: GET {1}", context.OperationKey, requestUri);
                     return client.GetAsync(requestUri, token);
                 },
-                new Context(contextName ?? requestUri.AbsolutePath), cancellationToken);
+                new Context(contextName ?? requestUri.OriginalString), cancellationToken);
 
         /// <summary>
         /// The content is made again for each try, as a sent content cannot be sent again.
@@ -34,7 +34,7 @@ namespace Ralnovex.Driver.Policies
                     log?.DebugFormat("{0}: POST {1}", context.OperationKey, requestUri);
                     return client.PostAsync(requestUri, content(), token);
                 },
-                new Context(contextName ?? requestUri.AbsolutePath), cancellationToken);
+                new Context(contextName ?? requestUri.OriginalString), cancellationToken);
 
         /// <summary>
         /// The body as text, or an empty string when there is none.

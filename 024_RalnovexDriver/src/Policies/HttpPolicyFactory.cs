@@ -6,6 +6,7 @@ using System.Net.Http;
 using log4net;
 using Polly;
 using Polly.Contrib.WaitAndRetry;
+using Polly.RateLimit;
 using Polly.Timeout;
 
 namespace Ralnovex.Driver.Policies
@@ -36,13 +37,22 @@ namespace Ralnovex.Driver.Policies
 
         /// <summary>
         /// Tries a failed call again RetryCount times, after delays that grow from about
-        /// MedianFirstRetryDelay with jitter.
+        /// MedianFirstRetryDelay with jitter; a call the rate limit held back is tried again when
+        /// the limit allows.
         /// </summary>
-        public static AsyncPolicy<HttpResponseMessage> CreateRetry(RetryPolicySettings settings, ILog log, ISet<HttpStatusCode> transientStatusCodes = null) =>
-            Transient(transientStatusCodes).WaitAndRetryAsync(
-                Backoff.DecorrelatedJitterBackoffV2(settings.MedianFirstRetryDelay, settings.RetryCount),
-                (outcome, delay, attempt, context) => log?.WarnFormat("{0}: retry {1} in {2} after {3}", context.OperationKey, attempt, delay,
-                    outcome.Exception?.Message ?? ((int)outcome.Result.StatusCode).ToString()));
+        public static AsyncPolicy<HttpResponseMessage> CreateRetry(RetryPolicySettings settings, ILog log, ISet<HttpStatusCode> transientStatusCodes = null)
+        {
+            var delays = Backoff.DecorrelatedJitterBackoffV2(settings.MedianFirstRetryDelay, settings.RetryCount).ToArray();
+            return Transient(transientStatusCodes).Or<RateLimitRejectedException>().WaitAndRetryAsync(
+                settings.RetryCount,
+                (attempt, outcome, context) => outcome.Exception is RateLimitRejectedException limited ? limited.RetryAfter : delays[attempt - 1],
+                (outcome, delay, attempt, context) =>
+                {
+                    log?.WarnFormat("{0}: retry {1} in {2} after {3}", context.OperationKey, attempt, delay,
+                        outcome.Exception?.Message ?? ((int)outcome.Result.StatusCode).ToString());
+                    return System.Threading.Tasks.Task.CompletedTask;
+                });
+        }
 
         /// <summary>
         /// Stops calling for BreakDuration when FailureRate of at least MinimumThroughput calls in
@@ -60,8 +70,11 @@ namespace Ralnovex.Driver.Policies
         public static AsyncPolicy<HttpResponseMessage> CreateThrottle(ThrottlePolicySettings settings) =>
             Policy.RateLimitAsync<HttpResponseMessage>(settings.Requests, settings.Period, Math.Max(1, settings.Burst));
 
+        /// <summary>
+        /// At most the given requests in a period, which may all come at once.
+        /// </summary>
         public static AsyncPolicy<HttpResponseMessage> CreateRateLimit(int requests, TimeSpan period) =>
-            Policy.RateLimitAsync<HttpResponseMessage>(requests, period);
+            Policy.RateLimitAsync<HttpResponseMessage>(requests, period, requests);
 
         /// <summary>
         /// Abandons a call (cancelling its token) after Timeout.

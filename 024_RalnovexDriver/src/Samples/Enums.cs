@@ -52,7 +52,10 @@ namespace Ralnovex.Driver.Samples
         None,
         Maroon,
         Red,
-        Mustard
+        Mustard,
+
+        // The name the drivers give a tunnel with no blip.
+        Green = None
     }
 
     /// <summary>
@@ -114,7 +117,13 @@ namespace Ralnovex.Driver.Samples
         HttpServer = 8,
 
         [DataMember]
-        DeviceStatus = 9
+        DeviceStatus = 9,
+
+        // The names the drivers give the same watches: an uplink, and a tunnel as a WAN link
+        // across the overlay.
+        Uplink = LinkHealthAdsl,
+        WanLinkMultipath = LinkHealthAdsl,
+        WanLink = Tunnel
     }
 
     /// <summary>
@@ -135,7 +144,10 @@ namespace Ralnovex.Driver.Samples
         /// <summary>
         /// The *only* available sample from the device.
         /// </summary>
-        Only = 2
+        Only = 2,
+
+        // The name the drivers give the same priority.
+        Normal = Primary
     }
 
     /// <summary>
@@ -161,7 +173,12 @@ namespace Ralnovex.Driver.Samples
         /// <summary>
         /// A partial sample.
         /// </summary>
-        Partial
+        Partial,
+
+        // The names the drivers give the same qualities.
+        Good = Full,
+        GoodWithWarnings = Partial,
+        Bad = Unreachable
     }
 
     /// <summary>
@@ -186,6 +203,10 @@ namespace Ralnovex.Driver.Samples
 
         AdministrativelyDown,
 
-        Testing
+        Testing,
+
+        // The names the drivers give the same states.
+        Down = OperationallyDown,
+        Unknown = Undefined
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 
 namespace Ralnovex.Driver.Samples
 {
@@ -15,7 +14,6 @@ namespace Ralnovex.Driver.Samples
         }
 
         [JsonProperty(PropertyName = "type")]
-        [JsonConverter(typeof(StringEnumConverter))]
         public WatchType WatchType { get; }
 
         [JsonProperty(PropertyName = "watchId")]

@@ -1,9 +1,7 @@
 using Ralnovex.Driver.Attributes;
 using Ralnovex.Driver.CiscoCatalyst.Api;
-using Ralnovex.Driver.CiscoCatalyst.Enums;
 using Ralnovex.Driver.Discovery;
 using Ralnovex.Driver.Dtos;
-using Ralnovex.Driver.Extensions;
 using Ralnovex.Driver.Policies;
 using Ralnovex.Driver.Samples;
 using Ralnovex.Driver.Security;
@@ -279,9 +277,9 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan
                 name: Name,
                 interval: interval,
                 queue: queue,
-                nextRun: () => DateTime.UtcNow,
-                getPollerId: device => device.Id,
-                getPollerState: device => new PollerState
+                clock: () => DateTime.UtcNow,
+                keyProvider: device => device.Id,
+                stateProvider: device => new PollerState
                 {
                     CpuUtilizationType = CpuUtilizationType,
                     ExcludePerDeviceAppRouteCall = ExcludePerDeviceAppRouteCollection,
@@ -321,7 +319,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan
         /// The enum's numeric value is taken as minutes. For example, PollingInterval.Three becomes
         /// 3 minutes only if its underlying value is 3.
         /// </summary>
-        public TimeSpan GetPollInterval() => TimeSpan.FromMinutes((int)PollInterval);
+        public override TimeSpan GetPollInterval() => TimeSpan.FromMinutes((int)PollInterval);
 
         void ICiscoCatalystDevice.SetHost(HostDetails host) => Host = host;
 

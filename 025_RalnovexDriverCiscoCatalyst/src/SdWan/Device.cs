@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Linq;
 using Ralnovex.Driver.Attributes;
-using Ralnovex.Driver.CiscoCatalyst.SdWan.Models;
 using Ralnovex.Driver.Network;
 using Ralnovex.Driver.Samples;
 using Newtonsoft.Json;
@@ -16,7 +15,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan;
 [DeviceCategory(Category = DeviceCategory.Routing)]
 [JsonObject(NamingStrategyType = typeof(Newtonsoft.Json.Serialization.CamelCaseNamingStrategy))]
 [Manufacturer(Name = "CiscoCatalyst")]
-public sealed class Device : Ralnovex.Driver.Device, ICiscoCatalystDevice, INetworkDevice
+public sealed class Device : Ralnovex.Driver.Device, ICiscoCatalystDevice, INetworkDevice, IPollable
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     [JsonProperty("interfaces")]

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Ralnovex.Driver.SdWan;
 
 namespace Ralnovex.Driver.CiscoCatalyst.SdWan;
 

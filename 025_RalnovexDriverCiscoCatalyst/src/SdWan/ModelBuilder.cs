@@ -1,6 +1,5 @@
 using Ralnovex.Driver.CiscoCatalyst.Api;
 using Ralnovex.Driver.CiscoCatalyst.Api.Dto;
-using Ralnovex.Driver.Measurements;
 using Ralnovex.Driver.Network;
 using log4net;
 using System;

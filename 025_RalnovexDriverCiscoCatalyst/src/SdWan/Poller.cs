@@ -412,7 +412,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan
                         lastSessionStatuses.Add(key, currentAggregate);
                     }
                     var sampleBuilder = SampleBuilder.ForTunnel(item.SampleDate, watch.Id);
-                    var sample = linkRefreshSate ? sampleBuilder.Graph.MaroonBlip(withReset: true).Create()
+                    var sample = linkRefreshSate ? sampleBuilder.Graph.MaroonBlip(partialSample: true).Create()
                                                  : sampleBuilder.WithBytesInOut((ulong)aggregate.RxOctets, (ulong)aggregate.TxOctets)
                                                                 .Graph.BlipColor(aggregate.IsLinkUp ? TunnelBlipColor.Green : TunnelBlipColor.Red)
                                                                 .Create();

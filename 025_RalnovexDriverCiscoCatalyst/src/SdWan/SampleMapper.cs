@@ -1,6 +1,5 @@
 using System;
 using Ralnovex.Driver.CiscoCatalyst.Api.Dto;
-using Ralnovex.Driver.CiscoCatalyst.SdWan.Models;
 using Ralnovex.Driver.CiscoCatalyst.SdWan.PollingCache;
 using Ralnovex.Driver.Network;
 using Ralnovex.Driver.Samples;

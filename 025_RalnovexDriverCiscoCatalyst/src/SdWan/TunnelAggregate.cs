@@ -1,4 +1,3 @@
-using Ralnovex.Driver.CiscoCatalyst.SdWan.Models;
 using Ralnovex.Driver.Samples;
 
 namespace Ralnovex.Driver.CiscoCatalyst.SdWan;
