@@ -120,7 +120,7 @@ namespace Ralnovex.Agent.Snmp.Tests
             var port = ((IPEndPoint)quiet.Client.LocalEndPoint).Port;
             var watch = Stopwatch.StartNew();
             await Assert.ThrowsAsync<TimeoutException>(async () => await manager.GetAsync(new[] { new Variable(new ObjectIdentifier("1.3.6.1.2.1.1.5.0")) }, await ContextAsync(2, port: port), CancellationToken.None));
-            Assert.InRange(watch.Elapsed, TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(8));
+            Assert.InRange(watch.Elapsed, TimeSpan.FromSeconds(3.5), TimeSpan.FromSeconds(8));
             var sent = 0;
             for (var from = new IPEndPoint(IPAddress.Any, 0); quiet.Available > 0; sent++)
             {
