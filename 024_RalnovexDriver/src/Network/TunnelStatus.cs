@@ -12,9 +12,6 @@ namespace Ralnovex.Driver.Network
         /// EnumMember supplies the lowercase serialised value.
         /// </summary>
         [EnumMember(Value = "reachable")] Reachable,
-        [EnumMember(Value = "unreachable")] Unreachable,
-
-        // The name the drivers give a reachable tunnel.
-        Up = Reachable
+        [EnumMember(Value = "unreachable")] Unreachable
     }
 }

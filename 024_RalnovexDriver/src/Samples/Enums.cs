@@ -144,10 +144,7 @@ namespace Ralnovex.Driver.Samples
         /// <summary>
         /// The *only* available sample from the device.
         /// </summary>
-        Only = 2,
-
-        // The name the drivers give the same priority.
-        Normal = Primary
+        Only = 2
     }
 
     /// <summary>
@@ -173,12 +170,7 @@ namespace Ralnovex.Driver.Samples
         /// <summary>
         /// A partial sample.
         /// </summary>
-        Partial,
-
-        // The names the drivers give the same qualities.
-        Good = Full,
-        GoodWithWarnings = Partial,
-        Bad = Unreachable
+        Partial
     }
 
     /// <summary>
@@ -203,10 +195,6 @@ namespace Ralnovex.Driver.Samples
 
         AdministrativelyDown,
 
-        Testing,
-
-        // The names the drivers give the same states.
-        Down = OperationallyDown,
-        Unknown = Undefined
+        Testing
     }
 }

@@ -86,7 +86,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan
                     Name = sourceDevice.VdeviceHostName + "_to_" + destinationDevice.HostName,
                     DestinationId = sourceDevice.SystemIp,
                     PollInterval = pollInterval,
-                    Status = Network.TunnelStatus.Up
+                    Status = Network.TunnelStatus.Reachable
                 };
 
                 if (mapPerformanceWatches)

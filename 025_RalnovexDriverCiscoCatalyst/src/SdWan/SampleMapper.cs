@@ -52,9 +52,9 @@ internal static class SampleMapper
                 ConfigChange = false,
                 InterfaceState = ToInterfaceState(interfaceDelta.Current.IfOperStatus, interfaceDelta.Current.IfAdminStatus),
                 LinkReset = linkReset,
-                Priority = SamplePriority.Normal,
+                Priority = SamplePriority.Primary,
                 SystemReset = systemReset,
-                Quality = SampleQuality.Good
+                Quality = SampleQuality.Full
             },
             TimestampUtc = sampleDate,
             WatchId = watch.Id
@@ -134,9 +134,9 @@ internal static class SampleMapper
                 ConfigChange = false,
                 InterfaceState = ToInterfaceState(interfaceDelta.Current.IfOperStatus, interfaceDelta.Current.IfAdminStatus),
                 LinkReset = linkReset,
-                Priority = SamplePriority.Normal,
+                Priority = SamplePriority.Primary,
                 SystemReset = systemReset,
-                Quality = SampleQuality.GoodWithWarnings
+                Quality = SampleQuality.Partial
             },
             SystemUpTime = systemUpTime,
             TimestampUtc = sampleDate,
@@ -161,8 +161,8 @@ internal static class SampleMapper
             SampleStatus = new SampleStatus
             {
                 InterfaceState = InterfaceState.Unreachable,
-                Priority = SamplePriority.Normal,
-                Quality = SampleQuality.Bad
+                Priority = SamplePriority.Primary,
+                Quality = SampleQuality.Unreachable
             },
             TimestampUtc = sampleDate,
             WatchId = watch.Id
@@ -231,15 +231,15 @@ internal static class SampleMapper
                     case IfOperStatus.Ready:
                         return InterfaceState.Up;
                     default:
-                        return InterfaceState.Down;
+                        return InterfaceState.OperationallyDown;
                 }
 
             case IfAdminStatus.Down:
-                return InterfaceState.Down;
+                return InterfaceState.OperationallyDown;
             case IfAdminStatus.Testing:
                 return InterfaceState.Testing;
             default:
-                return InterfaceState.Unknown;
+                return InterfaceState.Undefined;
         }
     }
 
