@@ -81,7 +81,7 @@ namespace Ralnovex.Driver.Extreme
     [Tab(TabName.Advanced, Order = 3, IsRootUserOnly = true)]
     [DefaultValue("00:05:00")]
     [UserConfigured(Editable.AtProvision)]
-    public TimeSpan PollInterval { get; set; }
+    public TimeSpan PollInterval { get; set; } = TimeSpan.FromMinutes(5);
 
     [Display(Order = 2)]
     [DisplayName("API URL")]

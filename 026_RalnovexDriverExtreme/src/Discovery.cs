@@ -39,7 +39,7 @@ namespace Ralnovex.Driver.Extreme
           return null;
         }
 
-        if (!await api.CheckPermissionsAsync(current.UserName, this.log, cancellationToken))
+        if (!await api.CheckPermissionsAsync(current.UserName, log, cancellationToken))
         {
           return null;
         }

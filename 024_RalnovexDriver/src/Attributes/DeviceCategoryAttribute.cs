@@ -20,7 +20,11 @@ namespace Ralnovex.Driver.Attributes
 
         // The names the drivers give the same categories.
         Network = SdWanController,
-        Routing = SdWanDevice
+        Routing = SdWanDevice,
+
+        // The names the WiFi drivers give the same categories.
+        WiFiController = SdWanController,
+        WAP = SdWanWirelessAccessPoint
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -15,6 +15,10 @@ namespace Ralnovex.Driver.Attributes
 
         // The names the drivers give the same settings.
         Construction = Create,
-        Read = None
+        Read = None,
+
+        // Set when the device is provisioned; and then monitored too.
+        AtProvision = Create,
+        AtProvisionAndMonitor = Create | Update
     }
 }

@@ -15,6 +15,11 @@ namespace Ralnovex.Driver.Dtos
         // A text box of several lines; and the names the drivers give the drop-down list.
         LongText,
         Dropdown = DropDownList,
-        Select = DropDownList
+        Select = DropDownList,
+
+        // The names the WiFi drivers give the same controls.
+        Checkbox = CheckBox,
+        Textbox = TextBox,
+        RadioGroup = Radio
     }
 }

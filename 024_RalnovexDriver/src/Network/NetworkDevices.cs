@@ -40,6 +40,10 @@ namespace Ralnovex.Driver.Network
     /// </summary>
     public class WirelessAccessPoint : Device, IWirelessAccessPoint
     {
+        public WirelessAccessPoint()
+        {
+        }
+
         public WirelessAccessPoint(string id) : base(id)
         {
         }
