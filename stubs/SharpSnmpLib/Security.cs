@@ -1,6 +1,7 @@
 // The user-based security model (RFC 3414, RFC 3826) of the SNMP library stand-in (see Ber.cs):
 // key localisation, HMAC-MD5-96 and HMAC-SHA-96 authentication, DES-CBC and AES-128-CFB privacy.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -63,6 +64,7 @@ namespace Lextm.SharpSnmpLib.Security
     /// </summary>
     public abstract class HashAuthenticationProvider : IAuthenticationProvider
     {
+        private static readonly ConcurrentDictionary<(Type, string), byte[]> passwordKeys = new ConcurrentDictionary<(Type, string), byte[]>();
         private readonly byte[] password;
 
         private protected HashAuthenticationProvider(OctetString password)
@@ -83,17 +85,21 @@ namespace Lextm.SharpSnmpLib.Security
                 throw new ArgumentException("An authentication password cannot be empty.", nameof(password));
             }
 
-            byte[] key;
-            using (var hash = CreateHash())
+            // The password's key (a hash of a megabyte of it) is the same for every engine and
+            // message, so it is made once per algorithm and password.
+            var key = passwordKeys.GetOrAdd((GetType(), Convert.ToBase64String(password)), _ =>
             {
-                var stretched = new byte[1048576];
-                for (var i = 0; i < stretched.Length; i++)
+                using (var hash = CreateHash())
                 {
-                    stretched[i] = password[i % password.Length];
-                }
+                    var stretched = new byte[1048576];
+                    for (var i = 0; i < stretched.Length; i++)
+                    {
+                        stretched[i] = password[i % password.Length];
+                    }
 
-                key = hash.ComputeHash(stretched);
-            }
+                    return hash.ComputeHash(stretched);
+                }
+            });
 
             using (var hash = CreateHash())
             {
