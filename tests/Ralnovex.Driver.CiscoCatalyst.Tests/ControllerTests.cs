@@ -59,6 +59,12 @@ namespace Ralnovex.Driver.CiscoCatalyst.Tests
 
     public sealed class ControllerTests : IClassFixture<VManage>
     {
+        /// <summary>
+        /// Longer than the policy's 30 s request timeout and its retry delay, so that one request
+        /// that stalls on a loaded machine is retried within the wait.
+        /// </summary>
+        private static readonly TimeSpan FirstAnswer = TimeSpan.FromSeconds(90);
+
         private readonly VManage vManage;
 
         public ControllerTests(VManage vManage)
@@ -85,7 +91,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.Tests
             {
                 host.DevicesAdded += (sender, e) => added.Add(e);
                 host.AddOrUpdate(Controller("secret"));
-                Assert.True(added.TryTake(out var discovered, TimeSpan.FromSeconds(30)), "nothing discovered");
+                Assert.True(added.TryTake(out var discovered, FirstAnswer), "nothing discovered");
                 var edges = discovered.Devices.OfType<SdWan.Device>().OrderBy(edge => edge.Name).ToList();
                 Assert.Equal(new[] { "edge-a", "edge-b" }, edges.Select(edge => edge.Name));
                 var edgeA = edges[0];
@@ -125,7 +131,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.Tests
                 var now = DateTime.UtcNow;
                 queue.Add(new PollItem<SdWan.Device>(edge.Id, edge, TimeSpan.FromMinutes(1), () => DateTime.UtcNow, new PollerState(), now.AddMinutes(-1), TimeSpan.Zero, now));
                 var samples = new List<Sample>();
-                while (collected.TryTake(out var sample, TimeSpan.FromSeconds(samples.Count == 0 ? 30 : 2)))
+                while (collected.TryTake(out var sample, samples.Count == 0 ? FirstAnswer : TimeSpan.FromSeconds(2)))
                 {
                     samples.Add(sample);
                 }
