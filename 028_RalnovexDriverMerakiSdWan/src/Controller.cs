@@ -166,11 +166,11 @@ namespace Ralnovex.Driver.Meraki.SdWan
         public AutoDiscoverTunnelWatchesOptions AutoDiscoverTunnelWatches { get; set; }
 
         /// <summary>
-        /// Every option except Off enables tunnels. Only TunnelsAndPerformanceTests also enables
+        /// Every option except None enables tunnels. Only TunnelsAndPerformanceTests also enables
         /// performance tests, so performance tests always imply tunnels.
         /// </summary>
         [JsonIgnore]
-        public bool IncludeTunnels => AutoDiscoverTunnelWatches != AutoDiscoverTunnelWatchesOptions.Off;
+        public bool IncludeTunnels => AutoDiscoverTunnelWatches != AutoDiscoverTunnelWatchesOptions.None;
 
         [JsonIgnore]
         public bool IncludePerformanceTests => AutoDiscoverTunnelWatches == AutoDiscoverTunnelWatchesOptions.TunnelsAndPerformanceTests;

@@ -225,7 +225,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
             List<CellularGateway> existingCellularGateways = current.Children.OfType<CellularGateway>().ToList();
             
             IList<CellularGateway> cellularGateways = current.AutoDiscoverCellular == AutoDiscoverCellularOptions.Enabled || 
-                                                      current.AutoDiscoverCellular == AutoDiscoverCellularOptions.EnabledWithSimDetail
+                                                      current.AutoDiscoverCellular == AutoDiscoverCellularOptions.EnabledWithCellularClarity
                 ? modelMapper.ToCellularGateways(current, data)
                 : Clone.Device<CellularGateway>(existingCellularGateways);
 
@@ -477,7 +477,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
                                 {
                                     // Mesh-to-spoke pairs are skipped; other combinations,
                                     // including spoke-to-mesh, become tunnels.
-                                    if (!(deviceTunnel.VpnMode == TunnelModeStatus.Mesh && destinationTunnel.VpnMode == TunnelModeStatus.Spoke))
+                                    if (!(deviceTunnel.VpnMode == TunnelModeStatus.Hub && destinationTunnel.VpnMode == TunnelModeStatus.Spoke))
                                     {
                                         Tunnel mapped = modelMapper.ToTunnel(deviceTunnel, destinationTunnel, peer.Reachability);
                                         device.Tunnels.Add(mapped);

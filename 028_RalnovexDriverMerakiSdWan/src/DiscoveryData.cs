@@ -57,7 +57,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
             {
                 // Entries with a null or empty serial are dropped so that they cannot count as
                 // dormant. Duplicate serials collapse into one entry in the set.
-                var serials = deviceAvailabilities.Where(item => !string.IsNullOrEmpty(item.Serial) && item.Status == DeviceStatus.dormant).Select(item => item.Serial);
+                var serials = deviceAvailabilities.Where(item => !string.IsNullOrEmpty(item.Serial) && item.Status == DeviceStatus.Dormant).Select(item => item.Serial);
                 dormantStatuses = new HashSet<string>(serials);
             }
             else

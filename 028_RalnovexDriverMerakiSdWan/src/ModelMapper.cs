@@ -444,7 +444,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
             return new Tunnel(apiId)
             {
                 Name = name,
-                Status = status == TunnelReachability.Up ? Network.TunnelStatus.Up : Network.TunnelStatus.Down,
+                Status = status == TunnelReachability.Reachable ? Network.TunnelStatus.Reachable : Network.TunnelStatus.Unreachable,
                 DestinationId = toTunnel.DeviceSerial
             };
         }
@@ -711,7 +711,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
                 ExpiryDate = licensesOverviewDto.ExpirationDate,
                 Name = licensesOverviewDto.ExpirationDate is not null ? null : licensesOverviewDto.ExpirationDateString,
                 State = licensesOverviewDto.IsLicenseValid ? LicenseState.Active : LicenseState.Expired,
-                Type = LicenseType.CoTermination,
+                Type = LicenseType.CoTermSubscription,
             };
             return new List<License> { license };
         }

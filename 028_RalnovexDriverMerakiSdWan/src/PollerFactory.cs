@@ -1,4 +1,5 @@
 using Ralnovex.Common.Annotations;
+using JetBrains.Annotations;
 using Ralnovex.Driver.Meraki.Api.v1;
 using Ralnovex.Driver.Meraki.Api.v1.Dto;
 using Ralnovex.Driver.Samples;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Ralnovex.Core;
 using Ralnovex.Driver.Meraki.Api.v1;
 using Ralnovex.Driver.Meraki.Api.v1.Dto;
 using Ralnovex.Driver.Samples;
@@ -423,10 +422,10 @@ namespace Ralnovex.Driver.Meraki.SdWan
 
                 builderState.WithPort(port.Index)
                     .WithTraffic(
-                        txBitsPerSec: txBitsPerSecond, 
-                        rxBitsPerSec: rxBitsPerSecond, 
-                        portSpeed: port.Speed, 
-                        pollingInterval: item.Interval)
+                        sentBytes: txBitsPerSecond, 
+                        receivedBytes: rxBitsPerSecond, 
+                        speed: port.Speed, 
+                        interval: item.Interval)
                     .WithErrors(
                         totalErrors: totalErrors,
                         totalPackets: totalPackets)

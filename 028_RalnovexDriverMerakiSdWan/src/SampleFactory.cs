@@ -2,7 +2,6 @@ using Ralnovex.Driver.Meraki.Api.v1.Dto;
 using Ralnovex.Driver.Network;
 using Ralnovex.Driver.Policies;
 using Ralnovex.Driver.Samples;
-using Ralnovex.Driver.Watches;
 using log4net;
 using System;
 using System.Collections.Generic;

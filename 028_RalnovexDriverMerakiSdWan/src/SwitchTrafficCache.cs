@@ -1,4 +1,3 @@
-using Ralnovex.Common;
 using Ralnovex.Driver;
 using Ralnovex.Driver.Meraki.Api.v1;
 using Ralnovex.Driver.Meraki.Api.v1.Dto;
@@ -52,6 +51,17 @@ namespace Ralnovex.Driver.Meraki.SdWan
             currentShortSamples = null;
             currentLongSamples = null;
             previousShortSamples = null;
+        }
+
+        public bool TryGet(
+            DateTime sampleDate,
+            out IReadOnlyDictionary<string, IReadOnlyDictionary<string, SwitchPortStatusDto>> shortSamples,
+            out IReadOnlyDictionary<string, IReadOnlyDictionary<string, SwitchPortStatusDto>> longSamples)
+        {
+            var cached = sampleDate == currentSampleDate && currentShortSamples != null;
+            shortSamples = cached ? currentShortSamples : null;
+            longSamples = cached ? currentLongSamples : null;
+            return cached;
         }
 
         public UsageInKB CalculateTraffic(string switchId, string portId)

@@ -24,6 +24,10 @@ namespace Ralnovex.Driver.Meraki.Api.v1
 		readonly IHttpClientFactory httpClientFactory;
 		readonly Dictionary<string, SimulatedEnvironment> simulatedEnvironments;
 
+		public ApiFactory(IHttpClientFactory httpClientFactory) : this(httpClientFactory, null)
+		{
+		}
+
 		public ApiFactory(IHttpClientFactory httpClientFactory, IList<SimulatedEnvironment> simulatedEnvironments)
 		{
 			this.httpClientFactory = httpClientFactory ?? throw new ArgumentNullException(nameof(httpClientFactory));

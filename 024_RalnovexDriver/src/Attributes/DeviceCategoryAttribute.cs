@@ -24,7 +24,16 @@ namespace Ralnovex.Driver.Attributes
 
         // The names the WiFi drivers give the same categories.
         WiFiController = SdWanController,
-        WAP = SdWanWirelessAccessPoint
+        WAP = SdWanWirelessAccessPoint,
+
+        // The Meraki driver's names for the same categories.
+        SDWAN = SdWanController,
+        Router = SdWanDevice,
+        Ethernet_Switch = Switch,
+        NetworkWirelessInfrastructure = SdWanWirelessAccessPoint,
+        CellularModem = CellularGateway,
+        Cellular = CellularGateway,
+        IoTSensor = Sensor
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -19,6 +19,11 @@ namespace Ralnovex.Driver.Attributes
 
         // Set when the device is provisioned; and then monitored too.
         AtProvision = Create,
-        AtProvisionAndMonitor = Create | Update
+        AtProvisionAndMonitor = Create | Update,
+
+        // The Meraki driver's names: a setting of the root device, set at creation and changed
+        // later; and one changed later.
+        Root = Create | Update,
+        Write = Update
     }
 }

@@ -20,6 +20,13 @@ namespace Ralnovex.Driver.Dtos
         // The names the WiFi drivers give the same controls.
         Checkbox = CheckBox,
         Textbox = TextBox,
-        RadioGroup = Radio
+        RadioGroup = Radio,
+
+        // A masked text box and a list of choices shown by name; and the Meraki driver's names for
+        // the text boxes.
+        Password,
+        NameValueList,
+        Text = TextBox,
+        TextArea = LongText
     }
 }

@@ -8,15 +8,17 @@ namespace Ralnovex.Driver.Network
     /// </summary>
     public class NetworkDevice : Device, INetworkDevice
     {
-        public NetworkDevice(string id) : base(id)
+        public NetworkDevice()
         {
-            Interfaces = new NetworkInterfaceCollection();
-            Tunnels = new TunnelCollection();
         }
 
-        public NetworkInterfaceCollection Interfaces { get; }
+        public NetworkDevice(string id) : base(id)
+        {
+        }
 
-        public TunnelCollection Tunnels { get; }
+        public NetworkInterfaceCollection Interfaces { get; } = new NetworkInterfaceCollection();
+
+        public TunnelCollection Tunnels { get; } = new TunnelCollection();
     }
 
     /// <summary>
@@ -24,15 +26,17 @@ namespace Ralnovex.Driver.Network
     /// </summary>
     public class Switch : Device, ISwitch, IPollable
     {
-        public Switch(string id) : base(id)
+        public Switch()
         {
-            Ports = new PortCollection();
-            Watches = new WatchCollection();
         }
 
-        public PortCollection Ports { get; }
+        public Switch(string id) : base(id)
+        {
+        }
 
-        public WatchCollection Watches { get; }
+        public PortCollection Ports { get; } = new PortCollection();
+
+        public WatchCollection Watches { get; } = new WatchCollection();
     }
 
     /// <summary>
@@ -56,19 +60,21 @@ namespace Ralnovex.Driver.Network
     /// </summary>
     public class CellularGateway : NetworkDevice, ICellularGateway, IPollable
     {
+        public CellularGateway()
+        {
+        }
+
         public CellularGateway(string id) : base(id)
         {
-            CellularDetails = new CellularDetails();
-            Watches = new WatchCollection();
         }
 
         public string MacAddress { get; set; }
 
         [JsonProperty]
-        public CellularDetails CellularDetails { get; private set; }
+        public CellularDetails CellularDetails { get; private set; } = new CellularDetails();
 
         public AutoDiscoverCellularOptions AutoDiscoverCellular { get; set; }
 
-        public WatchCollection Watches { get; }
+        public WatchCollection Watches { get; } = new WatchCollection();
     }
 }

@@ -34,7 +34,7 @@ namespace Ralnovex.Driver.Network
 
         public NetworkInterfaceType InterfaceType { get; set; }
 
-        public TimeSpan PollInterval { get; set; }
+        public TimeSpan? PollInterval { get; set; }
 
         public bool IsApiPolled { get; set; }
 

@@ -12,7 +12,10 @@ namespace Ralnovex.Driver.Network
     {
         Unknown,
         Uplink,
-        Cellular
+        Cellular,
+
+        // The Meraki driver's name for a wired uplink.
+        Wired = Uplink
     }
 
     /// <summary>
@@ -24,6 +27,9 @@ namespace Ralnovex.Driver.Network
         Down,
         Up,
         Disconnected,
-        Dormant
+        Dormant,
+
+        // The Meraki driver's name for a disconnected interface.
+        NotConnected = Disconnected
     }
 }

@@ -12,6 +12,10 @@ namespace Ralnovex.Driver.Network
         HttpServer,
 
         // The name the drivers give a tunnel's latency, jitter and loss test.
-        Tunnel = Precision
+        Tunnel = Precision,
+
+        // The Meraki driver's names: a tunnel's MOS test, and an uplink's loss and latency test.
+        TunnelMos = Mos,
+        Uplink = Precision
     }
 }

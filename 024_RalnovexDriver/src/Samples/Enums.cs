@@ -22,7 +22,10 @@ namespace Ralnovex.Driver.Samples
         Amps,
         Hdr,
         Gps,
-        Wlan
+        Wlan,
+
+        // The Meraki driver's name for HSPA+.
+        Hspap = HspaPlus
     }
 
     /// <summary>
@@ -40,7 +43,11 @@ namespace Ralnovex.Driver.Samples
         /// <summary>
         /// Port state is down.
         /// </summary>
-        Down
+        Down,
+
+        // The Meraki driver's names for the same states.
+        PORT_STATE_GOOD = Up,
+        PORT_STATE_BAD = Down
     }
 
     /// <summary>
@@ -68,7 +75,16 @@ namespace Ralnovex.Driver.Samples
         Blue,
         Maroon,
         Red,
-        Mustard
+        Mustard,
+
+        // The Meraki driver's names: an uplink that is up, failed or connecting, and disabled or
+        // not connected.
+        Green = None,
+        Up = None,
+        RoseMadder = Red,
+        Alarm = Red,
+        Burgundy = Maroon,
+        Down = Maroon
     }
 
     /// <summary>
@@ -79,7 +95,12 @@ namespace Ralnovex.Driver.Samples
         Unknown,
         Radio24GHz,
         Radio5GHz,
-        Radio6GHz
+        Radio6GHz,
+
+        // The Meraki driver's names for the same bands.
+        Band2_4GHz = Radio24GHz,
+        Band5GHz = Radio5GHz,
+        Band6GHz = Radio6GHz
     }
 
     /// <summary>
@@ -123,7 +144,24 @@ namespace Ralnovex.Driver.Samples
         // across the overlay.
         Uplink = LinkHealthAdsl,
         WanLinkMultipath = LinkHealthAdsl,
-        WanLink = Tunnel
+        WanLink = Tunnel,
+
+        // The Meraki driver's names: the uplink (of an appliance, a switch or a cellular gateway),
+        // its loss and latency test, the tunnel and its MOS test, a switch's ports, an access
+        // point, a cellular connection and the status of a device or the controller.
+        UplinkStateWatch = LinkHealthAdsl,
+        UPLINK = LinkHealthAdsl,
+        METRIC_TYPE_UPLINK = LinkHealthAdsl,
+        CellularUplink = LinkHealthAdsl,
+        UPLINKPERFORMANCE = PerformancePrecision,
+        PermissibleJitter = PerformancePrecision,
+        TunnelWatch = Tunnel,
+        TunnelMos = PerformanceMos,
+        METRIC_TYPE_ETHERNET_PORT = Switch,
+        Port = Switch,
+        Wap = WirelessAccessPoint,
+        CellularLoad = Cellular,
+        ControllerIsUp = DeviceStatus
     }
 
     /// <summary>

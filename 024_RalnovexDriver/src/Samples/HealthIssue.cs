@@ -7,5 +7,8 @@ namespace Ralnovex.Driver.Samples
         /// </summary>
         None = 0,
         General = 1 << 0,
+
+        // The Meraki driver's name for a device that is up but alerting.
+        Degraded = General,
     }
 }
