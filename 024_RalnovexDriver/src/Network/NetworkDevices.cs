@@ -40,9 +40,9 @@ namespace Ralnovex.Driver.Network
     }
 
     /// <summary>
-    /// A wireless access point, known by its MAC address.
+    /// A wireless access point, known by its MAC address, and its watches.
     /// </summary>
-    public class WirelessAccessPoint : Device, IWirelessAccessPoint
+    public class WirelessAccessPoint : Device, IWirelessAccessPoint, IPollable
     {
         public WirelessAccessPoint()
         {
@@ -53,6 +53,8 @@ namespace Ralnovex.Driver.Network
         }
 
         public string MacAddress { get; set; }
+
+        public WatchCollection Watches { get; } = new WatchCollection();
     }
 
     /// <summary>

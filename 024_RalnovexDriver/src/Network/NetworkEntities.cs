@@ -123,7 +123,7 @@ namespace Ralnovex.Driver.Network
 
         public bool IsUplink { get; set; }
 
-        public Speed Speed { get; set; }
+        public Speed Speed { get; set; } = new Speed();
     }
 
     /// <summary>

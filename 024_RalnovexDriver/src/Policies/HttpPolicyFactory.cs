@@ -67,8 +67,14 @@ namespace Ralnovex.Driver.Policies
         public static AsyncPolicy<HttpResponseMessage> CreateBulkhead(BulkheadPolicySettings settings) =>
             Policy.BulkheadAsync<HttpResponseMessage>(settings.MaxParallelization, int.MaxValue);
 
+        /// <summary>
+        /// At most Requests in a Period, Burst of them at once; a call over the limit waits until
+        /// the limit allows it.
+        /// </summary>
         public static AsyncPolicy<HttpResponseMessage> CreateThrottle(ThrottlePolicySettings settings) =>
-            Policy.RateLimitAsync<HttpResponseMessage>(settings.Requests, settings.Period, Math.Max(1, settings.Burst));
+            Policy<HttpResponseMessage>.Handle<RateLimitRejectedException>()
+                .WaitAndRetryForeverAsync((attempt, outcome, context) => ((RateLimitRejectedException)outcome.Exception).RetryAfter, (outcome, delay, context) => System.Threading.Tasks.Task.CompletedTask)
+                .WrapAsync(Policy.RateLimitAsync<HttpResponseMessage>(settings.Requests, settings.Period, Math.Max(1, settings.Burst)));
 
         /// <summary>
         /// At most the given requests in a period, which may all come at once.

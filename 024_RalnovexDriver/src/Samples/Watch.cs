@@ -18,7 +18,7 @@ namespace Ralnovex.Driver.Samples
 
         public WatchType Type { get; set; }
 
-        public Speed Speed { get; set; }
+        public Speed Speed { get; set; } = new Speed();
 
         /// <summary>
         /// The API id read as the JSON of a T.
