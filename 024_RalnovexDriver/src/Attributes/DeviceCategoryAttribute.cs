@@ -33,7 +33,11 @@ namespace Ralnovex.Driver.Attributes
         NetworkWirelessInfrastructure = SdWanWirelessAccessPoint,
         CellularModem = CellularGateway,
         Cellular = CellularGateway,
-        IoTSensor = Sensor
+        IoTSensor = Sensor,
+
+        // The Fortinet driver's names: the FortiManager, and a FortiGate.
+        Management = SdWanController,
+        Sdwan = SdWanDevice
     }
 
     [AttributeUsage(AttributeTargets.Class)]

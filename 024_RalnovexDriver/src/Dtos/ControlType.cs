@@ -27,6 +27,10 @@ namespace Ralnovex.Driver.Dtos
         Password,
         NameValueList,
         Text = TextBox,
-        TextArea = LongText
+        TextArea = LongText,
+
+        // The Fortinet driver's names: a choice of values, and a set of check boxes.
+        InputEnum = DropDownList,
+        CheckboxCollection
     }
 }

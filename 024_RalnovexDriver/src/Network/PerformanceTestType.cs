@@ -16,6 +16,9 @@ namespace Ralnovex.Driver.Network
 
         // The Meraki driver's names: a tunnel's MOS test, and an uplink's loss and latency test.
         TunnelMos = Mos,
-        Uplink = Precision
+        Uplink = Precision,
+
+        // The Fortinet driver's name for a tunnel member's health-check test.
+        Path = Precision
     }
 }

@@ -62,7 +62,14 @@ namespace Ralnovex.Driver.Samples
         Mustard,
 
         // The name the drivers give a tunnel with no blip.
-        Green = None
+        Green = None,
+
+        // The Fortinet driver's names: a tunnel that is up, down, on a device that is down, and
+        // gone or not answering.
+        MintGreen = None,
+        LightOrange = Red,
+        MaroonRed = Maroon,
+        Orange = Mustard
     }
 
     /// <summary>
@@ -84,7 +91,13 @@ namespace Ralnovex.Driver.Samples
         RoseMadder = Red,
         Alarm = Red,
         Burgundy = Maroon,
-        Down = Maroon
+        Down = Maroon,
+
+        // The Fortinet driver's names: an uplink on a device that is down or not answered, and
+        // one whose device is gone or whose poll failed.
+        MaroonRed = Maroon,
+        LightOrange = Mustard,
+        Orange = Mustard
     }
 
     /// <summary>
@@ -161,7 +174,10 @@ namespace Ralnovex.Driver.Samples
         Port = Switch,
         Wap = WirelessAccessPoint,
         CellularLoad = Cellular,
-        ControllerIsUp = DeviceStatus
+        ControllerIsUp = DeviceStatus,
+
+        // The Fortinet driver's name for a tunnel member's health-check test.
+        TunnelPerformance = PerformancePrecision
     }
 
     /// <summary>

@@ -309,7 +309,7 @@ namespace Ralnovex.Driver.Fortinet.SdWan
             {
                 Name = name,
                 DestinationId = destinationDevice.Serial,
-                Status = appliedMembers.Count != 0 ? Entity::TunnelStatus.Up : Entity::TunnelStatus.Down,
+                Status = appliedMembers.Count != 0 ? Entity::TunnelStatus.Reachable : Entity::TunnelStatus.Unreachable,
                 PollInterval = TimeSpan.FromMinutes(3),
                 // Underling ipsec names to extract later.
                 Tag = string.Join(",", memberNames.ToList())

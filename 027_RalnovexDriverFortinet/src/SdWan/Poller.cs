@@ -1,6 +1,5 @@
 using Ralnovex.Driver.Fortinet.Api;
 using Ralnovex.Driver.Fortinet.Api.Dto;
-using Ralnovex.Driver.Fortinet.Device;
 using Ralnovex.Driver.Network;
 using Ralnovex.Driver.Samples;
 using Ralnovex.Driver.Tasks;
@@ -174,6 +173,22 @@ namespace Ralnovex.Driver.Fortinet.SdWan
         {
             // A null member or link counts as down.
             return virtualWanMember?.Link?.Equals(linkUp, StringComparison.OrdinalIgnoreCase) ?? false;
+        }
+
+        /// <summary>
+        /// A device status sample for each of the manager's own status watches: up when it was
+        /// logged in to and listed its devices.
+        /// </summary>
+        private void OnControllerUp(FortiManager manager, DateTime sampleDate)
+        {
+            OnSamplesCollected(manager.Watches.OfType(WatchType.DeviceStatus)
+                .Select(watch => SampleBuilder.ForDeviceStatus(sampleDate, watch.Id).WhenDeviceIsUp().Create()).ToList<Sample>());
+        }
+
+        private void OnControllerDown(FortiManager manager, DateTime sampleDate)
+        {
+            OnSamplesCollected(manager.Watches.OfType(WatchType.DeviceStatus)
+                .Select(watch => SampleBuilder.ForDeviceStatus(sampleDate, watch.Id).WhenOperationallyDown().Create()).ToList<Sample>());
         }
 
         private void OnPollError(PollItem<FortiManager> item)

@@ -29,7 +29,7 @@ namespace Ralnovex.Driver.Fortinet.Api.Dto
 
 			// Get the erroring responses
 			var errors = this.Result
-				.Where(r => r.Status.Code != (int)StatusCode.Succeeded)
+				.Where(r => r.Status.Code != (int)ErrorCode.Ok)
 				.Select(r => r.Status)
 				.ToList();
 
@@ -41,7 +41,7 @@ namespace Ralnovex.Driver.Fortinet.Api.Dto
 					.Where(r => r.Data != null)
 					.SelectMany(r => r.Data)
 					.OfType<ProxiedData>() // Get all inner proxied responses
-					.Where(data => data.Status.Code != (int)StatusCode.Succeeded)
+					.Where(data => data.Status.Code != (int)ErrorCode.Ok)
 					.Select(data => data.Status);
 				errors.AddRange(others);
 			}

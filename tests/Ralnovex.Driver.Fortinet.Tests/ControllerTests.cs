@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Ralnovex.Driver.Fortinet.SdWan;
+using Ralnovex.Driver.Samples;
+using Xunit;
+
+namespace Ralnovex.Driver.Fortinet.Tests
+{
+    using FortiManager = SdWan.FortiManager;
+
+    /// <summary>
+    /// The FortiManager stand-in of stubs/FortiManager over https, answering from tests'
+    /// fortimanager folder.
+    /// </summary>
+    public sealed class Manager : IDisposable
+    {
+        private readonly Process server;
+
+        public Manager()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            var config = Path.Combine(Path.GetTempPath(), "fortimanager-tests-config");
+            var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/gateway-tls.sh"));
+            var tls = new ProcessStartInfo(script, Port.ToString()) { UseShellExecute = false };
+            tls.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
+            using (var process = Process.Start(tls))
+            {
+                process.WaitForExit();
+            }
+
+            var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fortimanager");
+            var start = new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.FortiManager.StandIn.exe")} serve --url https://127.0.0.1:{Port}/ --data {data} --user admin --password secret")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
+            server = Process.Start(start);
+            server.StandardOutput.ReadLine();
+        }
+
+        public int Port { get; }
+
+        public void Dispose()
+        {
+            server.Kill();
+            server.WaitForExit();
+        }
+    }
+
+    public sealed class FortiManagerTests : IClassFixture<Manager>
+    {
+        private readonly Manager stand;
+
+        public FortiManagerTests(Manager stand)
+        {
+            this.stand = stand;
+        }
+
+        private FortiManager Manager(string password) => new FortiManager("fmg-1")
+        {
+            Name = "Lab FortiManager", Enabled = true, Hostname = $"127.0.0.1:{stand.Port}", AdminDomain = "root", Vdom = "root",
+            UserName = "admin", Password = password, IgnoreCertificateErrors = true,
+            AutoDiscoverUplinks = AutoDiscoverUplinks.Wans, AutoDiscoverTunnelWatches = AutoDiscoverTunnelWatchesOptions.TunnelsAndPerformanceTests,
+        };
+
+        /// <summary>
+        /// The manager as a device host runs it: its two FortiGates discovered with their WAN
+        /// uplink, the tunnel to each other and the tunnel's health-check test; then one poll
+        /// through the manager's own poller, with and without the right password.
+        /// </summary>
+        [Fact]
+        public void TheManagersDevicesAreDiscoveredAndAPollGivesTheirSamples()
+        {
+            var manager = Manager("secret");
+            var added = new BlockingCollection<DevicesAddedEventArgs>();
+            using (var host = new DeviceHost())
+            {
+                host.DevicesAdded += (sender, e) => added.Add(e);
+                host.AddOrUpdate(manager);
+                Assert.True(added.TryTake(out var discovered, TimeSpan.FromSeconds(60)), "nothing discovered");
+                Assert.Equal(new[] { "FGVM01A", "FGVM01B" }, discovered.Devices.Select(device => device.Id).OrderBy(id => id));
+            }
+
+            var hub = (FortinetEdgeDevice)manager.Children["FGVM01A"];
+            Assert.Equal("wan1", hub.Interfaces.Single().Id);
+            var tunnel = hub.Tunnels.Single();
+            Assert.Equal("FGVM01B", tunnel.DestinationId);
+            Assert.Equal("to-B", tunnel.Tag);
+            var test = tunnel.PerformanceTests.Single();
+            Assert.Equal("FGT-A", hub.Location.Name);
+
+            hub.Watches.Add(new Watch { Id = 1, Type = WatchType.Uplink, ApiId = "wan1" });
+            hub.Watches.Add(new Watch { Id = 2, Type = WatchType.Tunnel, ApiId = "FGVM01B" });
+            hub.Watches.Add(new Watch { Id = 3, Type = WatchType.TunnelPerformance, ApiId = test.Id });
+            manager.Watches.Add(new Watch { Id = 4, Type = WatchType.DeviceStatus, ApiId = "fmg-1" });
+            var samples = Poll(manager, 4);
+            Assert.Equal(InterfaceState.Up, samples.Single(sample => sample.WatchId == 1).SampleStatus.InterfaceState);
+            Assert.IsType<LinkHealthSample>(samples.Single(sample => sample.WatchId == 2));
+            Assert.Equal(12, Assert.IsType<PerformancePrecisionSample>(samples.Single(sample => sample.WatchId == 3)).LatencyAvg);
+            Assert.Equal(InterfaceState.Up, samples.Single(sample => sample.WatchId == 4).SampleStatus.InterfaceState);
+
+            manager.Password = "wrong";
+            samples = Poll(manager, 3);
+            Assert.Equal(InterfaceState.OperationallyDown, samples.Single(sample => sample.WatchId == 4).SampleStatus.InterfaceState);
+            Assert.Equal(SampleQuality.Unreachable, samples.Single(sample => sample.WatchId == 1).SampleStatus.Quality);
+        }
+
+        /// <summary>
+        /// One poll item, due now, through the poller the manager creates.
+        /// </summary>
+        private static List<Sample> Poll(FortiManager manager, int count)
+        {
+            var queue = new BlockingCollection<PollItem<FortiManager>>();
+            var create = typeof(FortiManager).GetMethod("CreatePoller", BindingFlags.Instance | BindingFlags.NonPublic);
+            var collected = new BlockingCollection<Sample>();
+            using (var poller = (IPoller)create.Invoke(manager, new object[] { queue }))
+            {
+                ((ISampleSource)poller).SamplesCollected += (sender, e) => e.Samples.ForEach(collected.Add);
+                poller.Start();
+                var now = DateTime.UtcNow;
+                queue.Add(new PollItem<FortiManager>(manager.Id, manager, TimeSpan.FromMinutes(3), () => DateTime.UtcNow, null, now.AddMinutes(-3), TimeSpan.Zero, now));
+                var samples = new List<Sample>();
+                while (samples.Count < count && collected.TryTake(out var sample, TimeSpan.FromSeconds(30)))
+                {
+                    samples.Add(sample);
+                }
+
+                return samples;
+            }
+        }
+    }
+}
