@@ -101,7 +101,7 @@ namespace Ralnovex.Driver.ThousandEyes {
 
 		private Task<IReadOnlyDictionary<TestDataKey, IReadOnlyList<HttpServerMetrics>>> QueryHttpServerDataAsync( IEnumerable<int> testIds, DateTime from, DateTime to,
 		                                                                                                            CancellationToken cancellationToken ) {
-			return QueryTestDataAsync( testIds, from, to,
+			return QueryTestDataAsync<HttpServerData, HttpServerMetrics>( testIds, from, to,
 			                           QueryHttpServerDataAsync, data => data.Web.HttpServer, data => data.Web.Test, cancellationToken );
 		}
 
@@ -121,7 +121,7 @@ namespace Ralnovex.Driver.ThousandEyes {
 
 		private Task<IReadOnlyDictionary<TestDataKey, IReadOnlyList<EndToEndMetrics>>> QueryEndToEndDataAsync( IEnumerable<int> testIds, DateTime from, DateTime to,
 		                                                                                                       CancellationToken cancellationToken ) {
-			return QueryTestDataAsync( testIds, from, to,
+			return QueryTestDataAsync<EndToEndData, EndToEndMetrics>( testIds, from, to,
 			                           QueryEndToEndDataAsync, data => data.Net.Metrics, data => data.Net.Test, cancellationToken );
 		}
 

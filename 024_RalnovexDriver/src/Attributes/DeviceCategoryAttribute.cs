@@ -37,7 +37,10 @@ namespace Ralnovex.Driver.Attributes
 
         // The Fortinet driver's names: the FortiManager, and a FortiGate.
         Management = SdWanController,
-        Sdwan = SdWanDevice
+        Sdwan = SdWanDevice,
+
+        // The ThousandEyes driver's name for an agent.
+        EndPoint = PerformanceAgent
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -177,7 +177,13 @@ namespace Ralnovex.Driver.Samples
         ControllerIsUp = DeviceStatus,
 
         // The Fortinet driver's name for a tunnel member's health-check test.
-        TunnelPerformance = PerformancePrecision
+        TunnelPerformance = PerformancePrecision,
+
+        // The ThousandEyes driver's names: an agent's link health (which its attributes call its
+        // report), and its ping test.
+        LinkHealth = LinkHealthAdsl,
+        Report = LinkHealthAdsl,
+        Ping = PerformancePrecision
     }
 
     /// <summary>

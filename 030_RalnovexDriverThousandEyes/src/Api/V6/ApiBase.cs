@@ -117,7 +117,7 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6
 						}
 
 						throw new HttpContentException(
-							statusCode,
+							(System.Net.HttpStatusCode)statusCode,
 							String.Format("[{0}] Query error for {1}.", statusCode, uri),
 							content);
 					}

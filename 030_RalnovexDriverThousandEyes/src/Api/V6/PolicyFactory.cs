@@ -30,7 +30,7 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6
             // Sliding one-hour expiry: a policy unused for an hour is dropped, and the next call
             // builds a fresh one with reset breaker and throttle state.
             this.cachePolicy = Policy.Cache<AsyncPolicy<HttpResponseMessage>>(memoryCacheProvider,
-                new SlidingTtl(TimeSpan.FromHours(1)), null);
+                new SlidingTtl(TimeSpan.FromHours(1)), (Action<Context, string, Exception>)null);
         }
 
         public AsyncPolicy<HttpResponseMessage> Create(string baseUri, string bearerToken,
