@@ -1,11 +1,11 @@
 namespace Ralnovex.Driver.Network
 {
     /// <summary>
-    /// Bytes received and sent.
+    /// Bytes received and sent, as the WiFi drivers' Traffic (012) counts them.
     /// </summary>
     public readonly struct Traffic
     {
-        private const ulong bytesPerKB = 1000;
+        private const ulong bytesPerKB = 1024;
 
         public Traffic(ulong received, ulong sent)
         {
@@ -18,7 +18,7 @@ namespace Ralnovex.Driver.Network
         public ulong Sent { get; }
 
         /// <summary>
-        /// From kilobytes (1000 bytes each).
+        /// From kilobytes (1024 bytes each, as 012's Traffic.FromKB).
         /// </summary>
         public static Traffic FromKB(ulong receivedKB, ulong sentKB) => new Traffic(receivedKB * bytesPerKB, sentKB * bytesPerKB);
     }
