@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Ralnovex.Agent.Driver.WiFi.Contracts
 {
     /// <summary>
-    /// Represents an access point.
+    /// Represents an access point: a vendor-neutral view; Uptime is null where the vendor gives none.
     /// </summary>
     public interface IAccessPoint
     {

@@ -55,7 +55,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Contracts
         /// <summary>
         /// Returns the band of frequencies the channel number is a member of.
         /// </summary>
-        public static RadioBand GetRadioBand(int channelNumber)
+        public static RadioBand GetRadioBand(this int channelNumber)
         {
             // Channels 1 to 14 are in 2.4 GHz, and any number above 14 counts as 5 GHz. The band
             // test is only an upper bound, so 0 and negative numbers count as 2.4 GHz.

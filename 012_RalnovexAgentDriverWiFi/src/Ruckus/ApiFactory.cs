@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 using System.Net.Http;
-using Ralnovex.Agent.Driver.Caching;
 using Ralnovex.Agent.Driver.WiFi.Ruckus.Api;
 using Ralnovex.Agent.Driver.WiFi.Ruckus.Api.v9;
 using Ralnovex.Common.Adapters.Net.Http;

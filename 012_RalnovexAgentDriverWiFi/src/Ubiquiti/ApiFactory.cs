@@ -59,7 +59,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Ubiquiti
                 this.httpClientFactory,
                 policy,
                 this.log,
-                ignoreCertificateErrors: connection.IgnoreCertificateErrors);
+                ignoreCertErrors: connection.IgnoreCertificateErrors);
         }
 
         /// <summary>

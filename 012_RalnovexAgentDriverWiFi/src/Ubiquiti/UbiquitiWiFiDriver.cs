@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Ralnovex.Agent.Driver.WiFi.Contracts;
+using Ralnovex.Agent.Driver.WiFi.Ubiquiti.Api;
 using Ralnovex.Agent.Driver.WiFi.Ubiquiti.Api.v0;
 using Ralnovex.Agent.Driver.WiFi.Ubiquiti.Api.v0.Dto;
 using Ralnovex.Agent.Driver.WiFi.Ubiquiti.Models;

@@ -23,6 +23,8 @@ namespace Ralnovex.Common.Adapters.Net.Http
         Task<HttpResponseMessage> PostAsync(Uri requestUri, HttpContent content, CancellationToken cancellationToken);
 
         Task<HttpResponseMessage> PostAsync(string requestUri, HttpContent content, CancellationToken cancellationToken);
+
+        Task<HttpResponseMessage> DeleteAsync(Uri requestUri, CancellationToken cancellationToken);
     }
 
     public interface IHttpClientFactory
@@ -62,6 +64,8 @@ namespace Ralnovex.Common.Adapters.Net.Http
             public Task<HttpResponseMessage> PostAsync(Uri requestUri, HttpContent content, CancellationToken cancellationToken) => client.PostAsync(requestUri, content, cancellationToken);
 
             public Task<HttpResponseMessage> PostAsync(string requestUri, HttpContent content, CancellationToken cancellationToken) => client.PostAsync(requestUri, content, cancellationToken);
+
+            public Task<HttpResponseMessage> DeleteAsync(Uri requestUri, CancellationToken cancellationToken) => client.DeleteAsync(requestUri, cancellationToken);
 
             public void Dispose() => client.Dispose();
         }

@@ -44,9 +44,9 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
             try
             {
                 var organization = await api
-                    .QueryOrganizationAsync(id, new LogContext(), cancellationToken);
+                    .GetOrganizationAsync(id, new LogContext(), cancellationToken);
 
-                return new Organization(organization.Id, organization.Name, isRetrieved: true);
+                return new Organization(organization.Id, organization.Name, isQueryable: true);
             }
             catch (System.Web.HttpException e) when (e.GetHttpCode() == 404)
             {
@@ -58,13 +58,13 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
 
         public async Task<IEnumerable<Organization>> GetOrganizationsAsync(CancellationToken cancellationToken)
         {
-            var organizations = await api.QueryOrganizationsAsync(new LogContext(), cancellationToken);
+            var organizations = await api.GetOrganizationsAsync(new LogContext(), cancellationToken);
 
             var organizationQueries = organizations
                 .Select(org => new
                 {
                     Organization = org,
-                    Task = api.QueryOrganizationAsync(org.Id, new LogContext(), cancellationToken)
+                    Task = api.GetOrganizationAsync(org.Id, new LogContext(), cancellationToken)
                 })
                 .ToList();
 
@@ -89,7 +89,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
                         new Organization(
                             id: query.Organization.Id,
                             name: query.Organization.Name,
-                            isRetrieved: query.Task.Status == TaskStatus.RanToCompletion))
+                            isQueryable: query.Task.Status == TaskStatus.RanToCompletion))
                 .ToList();
         }
 
@@ -255,7 +255,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
 
             foreach (var networkId in networkIds)
             {
-                var query = api.QueryWirelessClientsAsync(networkId, period, new LogContext(), cancellationToken);
+                var query = api.GetNetworkWirelessClientsAsync(networkId, period, new LogContext(), cancellationToken);
                 // Network ids were made distinct before this call, so Add does not meet a
                 // duplicate key.
                 clientQueries.Add(networkId, query);
@@ -293,7 +293,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
 
         private async Task<(int, int)> CountDevicesFromDeviceListAsync(string id, CancellationToken cancellationToken)
         {
-            var devices = await api.QueryOrganizationDevicesAsync(id, new LogContext(), cancellationToken)
+            var devices = await api.GetOrganizationDevicesAsync(id, new LogContext(), cancellationToken)
                 .ConfigureAwait(false);
 
             var filteredDevices = devices
@@ -330,7 +330,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
             CancellationToken cancellationToken)
         {
             var devicesTasks = organizationIds
-                .Select(id => api.QueryOrganizationDevicesAsync(id, new LogContext(), cancellationToken))
+                .Select(id => api.GetOrganizationDevicesAsync(id, new LogContext(), cancellationToken))
                 .ToList();
 
             try
@@ -375,7 +375,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
             CancellationToken cancellationToken)
         {
             var deviceStatusesQueries = organizationIds
-                .Select(id => api.QueryDeviceStatusesAsync(id, null, new LogContext(), cancellationToken))
+                .Select(id => api.GetOrganizationDevicesStatusesAsync(id, null, new LogContext(), cancellationToken))
                 .ToList();
 
             try
@@ -410,7 +410,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
 
         private async Task<IList<string>> QueryOrganizationIds(CancellationToken cancellationToken)
         {
-            var organizations = await api.QueryOrganizationsAsync(new LogContext(), cancellationToken).ConfigureAwait(false);
+            var organizations = await api.GetOrganizationsAsync(new LogContext(), cancellationToken).ConfigureAwait(false);
             var organizationIds = organizations.Select(organization => organization.Id).ToList();
             return organizationIds;
         }

@@ -64,7 +64,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
                 Model = device.Model ?? string.Empty,
                 Name = !string.IsNullOrEmpty(device.Name) ? device.Name : device.MacAddress.ToString(),
                 Serial = device.Serial,
-                State = status.Status == DeviceStatus.Online ? AccessPointState.Online : AccessPointState.Unknown,
+                State = status.Status == DeviceStatus.Online ? AccessPointState.Up : AccessPointState.Down,
                 Traffic = Traffic.None,
                 Uptime = null
             };

@@ -1,4 +1,5 @@
 using Ralnovex.Agent.Driver.Common;
+using Ralnovex.Driver.Meraki.Api.Common;
 using Ralnovex.Agent.Driver.WiFi.Aerohive.Api.v1.Dto;
 using Ralnovex.Agent.Driver.WiFi.Aerohive.Api.v1.Dto.Devices;
 using Ralnovex.Agent.Driver.WiFi.Aerohive.Api.v1.Dto.Metrics;

@@ -15,6 +15,7 @@ namespace Ralnovex.Agent.Driver.WiFi.ArubaAirwave.Api.v0
     using System.Xml.Serialization;
 
     using Dto;
+    using UriBuilder = Ralnovex.Agent.Driver.WiFi.ArubaAirwave.Api.UriBuilder;
 
     using Ralnovex.Common.Adapters.Net.Http;
 

@@ -67,7 +67,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Ruckus.Api.v9
                 Name = device.DeviceName,
                 Serial = device.Serial,
                 State = device.Status == DeviceState.Online || device.Status == DeviceState.Flagged ?
-                 AccessPointState.Online : AccessPointState.Offline,
+                 AccessPointState.Up : AccessPointState.Down,
                 Traffic = new Traffic(device.Rx.GetValueOrDefault(), device.Tx.GetValueOrDefault()),
             };
 

@@ -9,7 +9,7 @@ namespace Ralnovex.Driver.Meraki.Api.Common
     /// Logs requests and responses at Debug level, with each configured secret replaced by
     /// "&lt;secret&gt;".
     /// </summary>
-    class LoggingHandler : DelegatingHandler
+    public class LoggingHandler : DelegatingHandler
     {
         private readonly log4net.ILog log;
         private readonly IReadOnlyList<string> secrets;
