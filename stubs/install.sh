@@ -25,6 +25,7 @@ modules=(
   "AgentPoller:003_RalnovexAgentModulesPoller/bin/$configuration/net48/Ralnovex.Agent.Modules.Poller.exe"
   "TechTest:011_RalnovexAgentModulesTechTest/bin/$configuration/net48/Ralnovex.Agent.Modules.TechTest.exe"
   "Device:Ralnovex.Agent.Modules.Device/bin/$configuration/net48/Ralnovex.Agent.Modules.Device.exe"
+  "WiFi:020_RalnovexAgentModulesWiFi/bin/$configuration/net48/Ralnovex.Agent.Modules.WiFi.exe"
 )
 script=$(mktemp --suffix=.cs)
 trap 'rm -f "$script"' EXIT
