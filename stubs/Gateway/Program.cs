@@ -2,7 +2,8 @@
 //   serve [--url http://127.0.0.1:8780/] [--instance NAME] [--relay https://localhost:443/]
 //                                                            run the gateway (and the poller's server)
 //   register [AGENT] [--display NAME]                        issue an activation code
-//   send AGENT DESTINATION TYPE [JSON] [--from MODULE]       queue an envelope for the agent
+//   send AGENT DESTINATION TYPE [JSON] [--from MODULE]       queue an envelope for the agent (an object
+//                                                            field takes "$type" for its class)
 //   list AGENT                                               show what the agent posted
 // The data folder is --data DIR, or GATEWAY_DATA, default /var/tmp/ralnovex-gateway.
 using System;
@@ -65,7 +66,7 @@ namespace Ralnovex.Gateway.StandIn
                     return 0;
                 case "send" when words.Count >= 4:
                     var type = Type.GetType(words[3], true);
-                    var content = JsonConvert.DeserializeObject(words.Count > 4 ? words[4] : "{}", type);
+                    var content = JsonConvert.DeserializeObject(words.Count > 4 ? words[4] : "{}", type, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
                     var envelope = MessageEnvelopeFactory.Default.CreateMessageEnvelope(content);
                     envelope.Header.Source = AgentUri.CreateGatewayUri(new GatewayName("standin"), new ModuleName(options.TryGetValue("from", out var from) ? from : "Gateway", new Version(8, 2, 0, 0)));
                     envelope.Header.Destination = words[2] == "none" ? null : AgentUri.Parse(words[2]);
