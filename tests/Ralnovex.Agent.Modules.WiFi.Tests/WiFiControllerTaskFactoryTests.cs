@@ -52,6 +52,52 @@ namespace Ralnovex.Agent.Modules.WiFi.Tests
         }
     }
 
+    /// <summary>
+    /// The WiFi controllers' stand-in of stubs/WiFiControllers for one kind, on this folder's data
+    /// of that kind; https with a certificate of stubs/gateway-tls.sh.
+    /// </summary>
+    public sealed class ControllerStandIn : IDisposable
+    {
+        private readonly Process server;
+
+        public ControllerStandIn(string kind, bool https, int port = 0)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, port);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var config = Path.Combine(Path.GetTempPath(), "wifi-tests-config");
+            if (https)
+            {
+                var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/gateway-tls.sh"));
+                var tls = new ProcessStartInfo(script, Port.ToString()) { UseShellExecute = false };
+                tls.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
+                using (var process = Process.Start(tls))
+                {
+                    process.WaitForExit();
+                }
+            }
+
+            var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, kind);
+            var start = new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.WiFiControllers.StandIn.exe")} serve --kind {kind} --url {(https ? "https" : "http")}://{(port == 0 ? "127.0.0.1" : "localhost")}:{Port}/ --data {data} --user admin --password {(kind == "aerohive" ? "lab-token" : "secret")}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
+            server = Process.Start(start);
+            server.StandardOutput.ReadLine();
+        }
+
+        public int Port { get; }
+
+        public void Dispose()
+        {
+            server.Kill();
+            server.WaitForExit();
+        }
+    }
+
     public sealed class WiFiControllerTaskFactoryTests : IClassFixture<Dashboard>
     {
         private readonly Dashboard dashboard;
@@ -84,6 +130,70 @@ namespace Ralnovex.Agent.Modules.WiFi.Tests
             Assert.Equal(31, sample.WatchId);
             Assert.Equal(2, sample.ConnectedClientsCount);
             Assert.True(sample.Exists && sample.SampleFullQuality);
+        }
+
+        /// <summary>
+        /// A UniFi controller over https (its site named by description), an AirWave over https and
+        /// an Aerohive account by static token, each with the real driver against the WiFi
+        /// controllers' stand-in: their access points are posted as discovered (not a switch or
+        /// controller, nor Aerohive's simulated one).
+        /// </summary>
+        [Fact]
+        public void UniFiAirWaveAndAerohiveControllersAccessPointsAreDiscovered()
+        {
+            using (var unifi = new ControllerStandIn("unifi", https: true))
+            {
+                var controller = new WiFiController
+                {
+                    ControllerId = 2, ControllerName = "Lab UniFi", ControllerType = ControllerType.Ubiquiti, PollInterval = TimeSpan.FromMinutes(1), AccessPoints = new List<WirelessAccessPoint>(),
+                    ConnectionDetails = new UbiquitiConnectionDetails { Username = "admin", Password = "secret", Address = "127.0.0.1", Port = (ushort)unifi.Port, IgnoreCertificateErrors = true, SiteName = "Lab site" },
+                };
+                var accessPoint = Run<DiscoveredWapsMessage>(controller).WirelessAccessPoints.Single();
+                Assert.Equal(("lobby-uap", "F09FC2000001"), (accessPoint.Name, accessPoint.MacAddress));
+            }
+
+            using (var airwave = new ControllerStandIn("airwave", https: true))
+            {
+                var controller = new WiFiController
+                {
+                    ControllerId = 4, ControllerName = "Lab AirWave", ControllerType = ControllerType.ArubaAirwave, PollInterval = TimeSpan.FromMinutes(1), AccessPoints = new List<WirelessAccessPoint>(),
+                    ConnectionDetails = new ArubaAirwaveConnectionDetails { Username = "admin", Password = "secret", Address = "127.0.0.1", Port = (ushort)airwave.Port, IgnoreCertificateErrors = true },
+                };
+                var accessPoint = Run<DiscoveredWapsMessage>(controller).WirelessAccessPoints.Single();
+                Assert.Equal(("aruba-lobby", "B8D54E722E92"), (accessPoint.Name, accessPoint.MacAddress));
+            }
+
+            using (var aerohive = new ControllerStandIn("aerohive", https: false))
+            {
+                var controller = new WiFiController
+                {
+                    ControllerId = 3, ControllerName = "Lab HiveManager", ControllerType = ControllerType.Aerohive, PollInterval = TimeSpan.FromMinutes(1), AccessPoints = new List<WirelessAccessPoint>(),
+                    ConnectionDetails = new AerohiveConnectionDetails { User = "token", Password = $"lab-token 42 http://127.0.0.1:{aerohive.Port}" },
+                };
+                var accessPoint = Run<DiscoveredWapsMessage>(controller).WirelessAccessPoints.Single();
+                Assert.Equal(("ah-lobby", "885BDD000001"), (accessPoint.Name, accessPoint.MacAddress));
+            }
+        }
+
+        /// <summary>
+        /// A SmartZone controller (at its fixed port 8443, with a certificate this process trusts,
+        /// as the driver checks it): its online access point is discovered with its clients' model,
+        /// and the one offline too.
+        /// </summary>
+        [Fact]
+        public void ARuckusControllersAccessPointsAreDiscovered()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "wifi-tests-config"));
+            using (new ControllerStandIn("ruckus", https: true, port: 8443))
+            {
+                var controller = new WiFiController
+                {
+                    ControllerId = 5, ControllerName = "Lab SmartZone", ControllerType = ControllerType.Ruckus, PollInterval = TimeSpan.FromMinutes(1), AccessPoints = new List<WirelessAccessPoint>(),
+                    ConnectionDetails = new RuckusConnectionDetails { Username = "admin", Password = "secret", Hostname = "localhost" },
+                };
+                var accessPoints = Run<DiscoveredWapsMessage>(controller).WirelessAccessPoints.OrderBy(ap => ap.Name).ToList();
+                Assert.Equal(new[] { ("ruckus-lobby", "2C5D93000001"), ("ruckus-store", "2C5D93000002") }, accessPoints.Select(ap => (ap.Name, ap.MacAddress)));
+            }
         }
 
         /// <summary>
