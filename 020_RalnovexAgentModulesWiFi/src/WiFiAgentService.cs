@@ -16,6 +16,7 @@ namespace Ralnovex.Agent.Modules.WiFi
     {
         static void Main()
         {
+            log4net.Config.XmlConfigurator.Configure();
             // Hands control to the Windows service host, which constructs WiFiAgentService and
             // runs its lifecycle.
             WindowsService.Run<WiFiAgentService>();

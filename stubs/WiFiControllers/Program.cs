@@ -8,8 +8,12 @@
 //   ruckus:   POST wsg/api/public/VERSION/serviceTicket {username, password} -> {serviceTicket};
 //             DELETE it to sign out; the other calls carry ?serviceTicket= and their POST body's
 //             page and limit select a page of the file's "list" (with hasMore);
-//   aerohive: Authorization: Bearer PASSWORD (the static token); ?page= (from 0) and pageSize
-//             select a page of the file's "data" (pagination.countInPage 0 past the end).
+//   aerohive: GET thirdpartylogin?client_id&redirect_uri with the user's Basic credentials ->
+//             302 to redirect_uri?code=CODE; POST services/acct/thirdparty/accesstoken (form
+//             authCode) -> {"data":{USER:{accessToken, expireAt, ownerId 1, vpcUrl: this URL}}};
+//             then Authorization: Bearer TOKEN (that token, or the PASSWORD as a static token);
+//             ?page= (from 0) and pageSize select a page of the file's "data"
+//             (pagination.countInPage 0 past the end).
 // Wrong credentials are refused (401), as is any other call without a session.
 // Usage: serve --kind unifi|airwave|ruckus|aerohive --url URL --data DIR --user NAME --password SECRET
 using System;
@@ -70,6 +74,14 @@ namespace Ralnovex.WiFiControllers.StandIn
                 if (IsLogin(path, request.HttpMethod))
                 {
                     answer = Login(body, request, response);
+                }
+                else if (options["kind"] == "aerohive" && path == "thirdpartylogin")
+                {
+                    answer = Authorize(request, response);
+                }
+                else if (options["kind"] == "aerohive" && path == "services/acct/thirdparty/accesstoken")
+                {
+                    answer = AccessToken(body);
                 }
                 else if (!HasSession(request))
                 {
@@ -157,8 +169,50 @@ namespace Ralnovex.WiFiControllers.StandIn
             }
         }
 
-        private static bool HasSession(HttpListenerRequest request) =>
-            options["kind"] == "aerohive" ? request.Headers["Authorization"] == "Bearer " + options["password"].Split(' ')[0] : sessions.ContainsKey(Session(request) ?? string.Empty);
+        /// <summary>
+        /// An authorization code for the right user, as a redirect to the application.
+        /// </summary>
+        private static string Authorize(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            var basic = Encoding.UTF8.GetString(Convert.FromBase64String((request.Headers["Authorization"] ?? "Basic ").Substring(6)));
+            if (basic != options["user"] + ":" + options["password"])
+            {
+                response.StatusCode = 401;
+                return string.Empty;
+            }
+
+            var code = Guid.NewGuid().ToString("N");
+            sessions["code:" + code] = true;
+            response.Redirect(request.QueryString["redirect_uri"] + "?code=" + code);
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// An access token for an authorization code this stand-in gave.
+        /// </summary>
+        private static string AccessToken(string body)
+        {
+            if (!sessions.TryRemove("code:" + HttpUtility.ParseQueryString(body)["authCode"], out _))
+            {
+                return new JObject { ["error"] = new JObject { ["code"] = "401", ["message"] = "Invalid authorization code", ["status"] = 401 } }.ToString();
+            }
+
+            var token = Guid.NewGuid().ToString("N");
+            sessions[token] = true;
+            var expireAt = (long)(DateTime.UtcNow.AddDays(1) - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            return new JObject { ["data"] = new JObject { [options["user"]] = new JObject { ["accessToken"] = token, ["expireAt"] = expireAt, ["refreshToken"] = token, ["ownerId"] = 1, ["vhmId"] = "VHM-1", ["vpcUrl"] = options["url"].TrimEnd('/') } } }.ToString();
+        }
+
+        private static bool HasSession(HttpListenerRequest request)
+        {
+            if (options["kind"] != "aerohive")
+            {
+                return sessions.ContainsKey(Session(request) ?? string.Empty);
+            }
+
+            var bearer = (request.Headers["Authorization"] ?? string.Empty).Replace("Bearer ", string.Empty);
+            return bearer == options["password"].Split(' ')[0] || sessions.ContainsKey(bearer);
+        }
 
         private static string Session(HttpListenerRequest request) =>
             options["kind"] == "ruckus" ? request.QueryString["serviceTicket"] : (request.Cookies["unifises"] ?? request.Cookies["AMPAuth"])?.Value;

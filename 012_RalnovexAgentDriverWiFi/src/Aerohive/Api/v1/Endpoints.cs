@@ -1,15 +1,17 @@
 using System;
+using System.Configuration;
 using Ralnovex.Agent.Driver.WiFi.Aerohive.Api.v1.Dto.Metrics;
 
 namespace Ralnovex.Agent.Driver.WiFi.Aerohive.Api.v1
 {
     /// <summary>
     /// The API's addresses: the monitor calls under the data centre (VPC) of an access credential,
-    /// for its owner; the authorization calls at the cloud's sign-in service.
+    /// for its owner; the authorization calls at the cloud's sign-in service, whose address the
+    /// setting AerohiveCloudUri may replace.
     /// </summary>
     internal static class Endpoints
     {
-        public const string CloudUri = "https://cloud.aerohive.com";
+        public static readonly string CloudUri = (ConfigurationManager.AppSettings["AerohiveCloudUri"] ?? "https://cloud.aerohive.com").TrimEnd('/');
 
         public static Uri GetDevicesUri(AccessCredential credential) => Monitor(credential, "devices");
 
