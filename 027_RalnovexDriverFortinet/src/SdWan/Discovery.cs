@@ -63,14 +63,24 @@ namespace Ralnovex.Driver.Fortinet.SdWan
             // gateway address.
             var addresses = new ConcurrentBag<DeviceAddress>();
             var uplinks = new ConcurrentDictionary<string, List<Network.NetworkInterface>>();
+            // A FortiGate that does not answer through the manager is discovered without its
+            // uplinks, tunnels and tests rather than failing the others.
             await TaskLimiter.RunAsync(devices, concurrency, async (device, token) =>
             {
-                foreach (var address in ModelMapper.MapDeviceIp(device.Name, await api.GetSystemInterfacesAsync(device.Name, vdom, token)))
+                uplinks[device.Id] = new List<Network.NetworkInterface>();
+                try
                 {
-                    addresses.Add(address);
-                }
+                    foreach (var address in ModelMapper.MapDeviceIp(device.Name, await api.GetSystemInterfacesAsync(device.Name, vdom, token)))
+                    {
+                        addresses.Add(address);
+                    }
 
-                uplinks[device.Id] = ModelMapper.Map(await api.GetAvailableInterfacesAsync(device.Name, vdom, null, 60, token), device.Host.Serial).ToList();
+                    uplinks[device.Id] = ModelMapper.Map(await api.GetAvailableInterfacesAsync(device.Name, vdom, null, 60, token), device.Host.Serial).ToList();
+                }
+                catch (FortinetApiException exception)
+                {
+                    log.WarnFormat("Could not read the interfaces of '{0}': {1}", device.Name, exception.Message);
+                }
             }, cancellationToken);
 
             var interfaceMapping = new Dictionary<string, string>();
@@ -84,35 +94,51 @@ namespace Ralnovex.Driver.Fortinet.SdWan
 
             await TaskLimiter.RunAsync(devices, concurrency, async (device, token) =>
             {
-                if (manager.IncludeInterfaces)
+                try
                 {
-                    device.Interfaces.AddRange(uplinks[device.Id]);
+                    await DiscoverLinksAsync(device, vdom, addresses.ToList(), devicesResponse, interfaceMapping, uplinks[device.Id], token);
                 }
-
-                if (manager.IncludeTunnels)
+                catch (FortinetApiException exception)
                 {
-                    var interfaces = await api.GetAvailableInterfacesAsync(device.Name, vdom, new AvailableInterfacesFilter(true, vdom), 60, token);
-                    var ipsecInterfaces = ModelMapper.Map(await api.GetVpnIpsecInterfacesAsync(device.Name, vdom, token));
-                    device.Tunnels.AddRange(ModelMapper.MapTunnels(device.Name, interfaces, ipsecInterfaces, addresses.ToList(), devicesResponse, interfaceMapping));
-                }
-
-                if (manager.IncludeTunnels && manager.IncludePerformanceTests && device.Tunnels.Count > 0)
-                {
-                    var healthChecks = ModelMapper.Map(await api.GetDeviceWanHealthCheckAsync(device.Name, vdom, null, 60, token));
-                    foreach (var tunnel in device.Tunnels)
-                    {
-                        var members = tunnel.Tag.Split(',');
-                        foreach (var healthCheck in healthChecks)
-                        {
-                            tunnel.PerformanceTests.AddRange(ModelMapper.MapPerformanceTests(healthCheck.Value, members, new WanProfileHealthCheckData { Name = healthCheck.Key }));
-                        }
-                    }
+                    log.WarnFormat("Could not read the tunnels of '{0}': {1}", device.Name, exception.Message);
                 }
             }, cancellationToken);
 
             var model = new FortiManager(manager.Id) { Name = manager.Name, Host = manager.Host };
             model.Children.Add(devices);
             return model;
+        }
+
+        /// <summary>
+        /// The device's uplinks, and its tunnels and their tests, as the manager's options select.
+        /// </summary>
+        private async Task DiscoverLinksAsync(FortinetEdgeDevice device, string vdom, List<DeviceAddress> addresses, DevicesResponse devicesResponse,
+            IReadOnlyDictionary<string, string> interfaceMapping, List<Network.NetworkInterface> uplinks, CancellationToken token)
+        {
+            if (manager.IncludeInterfaces)
+            {
+                device.Interfaces.AddRange(uplinks);
+            }
+
+            if (manager.IncludeTunnels)
+            {
+                var interfaces = await api.GetAvailableInterfacesAsync(device.Name, vdom, new AvailableInterfacesFilter(true, vdom), 60, token);
+                var ipsecInterfaces = ModelMapper.Map(await api.GetVpnIpsecInterfacesAsync(device.Name, vdom, token));
+                device.Tunnels.AddRange(ModelMapper.MapTunnels(device.Name, interfaces, ipsecInterfaces, addresses, devicesResponse, interfaceMapping));
+            }
+
+            if (manager.IncludeTunnels && manager.IncludePerformanceTests && device.Tunnels.Count > 0)
+            {
+                var healthChecks = ModelMapper.Map(await api.GetDeviceWanHealthCheckAsync(device.Name, vdom, null, 60, token));
+                foreach (var tunnel in device.Tunnels)
+                {
+                    var members = tunnel.Tag.Split(',');
+                    foreach (var healthCheck in healthChecks)
+                    {
+                        tunnel.PerformanceTests.AddRange(ModelMapper.MapPerformanceTests(healthCheck.Value, members, new WanProfileHealthCheckData { Name = healthCheck.Key }));
+                    }
+                }
+            }
         }
     }
 }
