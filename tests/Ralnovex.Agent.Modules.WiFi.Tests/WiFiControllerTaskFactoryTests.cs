@@ -62,31 +62,43 @@ namespace Ralnovex.Agent.Modules.WiFi.Tests
 
         public ControllerStandIn(string kind, bool https, int port = 0)
         {
-            var probe = new TcpListener(IPAddress.Loopback, port);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var config = Path.Combine(Path.GetTempPath(), "wifi-tests-config");
-            if (https)
+            // A port found free can be taken (by another test's connection) before the stand-in
+            // binds it, after the certificate is made: then the stand-in stops without its
+            // "listening" line, and it is tried again (on another port, unless fixed).
+            for (var attempt = 1; ; attempt++)
             {
-                var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/gateway-tls.sh"));
-                var tls = new ProcessStartInfo(script, Port.ToString()) { UseShellExecute = false };
-                tls.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-                using (var process = Process.Start(tls))
+                var probe = new TcpListener(IPAddress.Loopback, port);
+                probe.Start();
+                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                var config = Path.Combine(Path.GetTempPath(), "wifi-tests-config");
+                if (https)
                 {
-                    process.WaitForExit();
+                    var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/gateway-tls.sh"));
+                    var tls = new ProcessStartInfo(script, Port.ToString()) { UseShellExecute = false };
+                    tls.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
+                    using (var process = Process.Start(tls))
+                    {
+                        process.WaitForExit();
+                    }
                 }
-            }
 
-            var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, kind);
-            var start = new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.WiFiControllers.StandIn.exe")} serve --kind {kind} --url {(https ? "https" : "http")}://{(port == 0 ? "127.0.0.1" : "localhost")}:{Port}/ --data {data} --user admin --password {(kind == "aerohive" ? "lab-token" : "secret")}")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-            server = Process.Start(start);
-            server.StandardOutput.ReadLine();
+                var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, kind);
+                var start = new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.WiFiControllers.StandIn.exe")} serve --kind {kind} --url {(https ? "https" : "http")}://{(port == 0 ? "127.0.0.1" : "localhost")}:{Port}/ --data {data} --user admin --password {(kind == "aerohive" ? "lab-token" : "secret")}")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                };
+                start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
+                server = Process.Start(start);
+                if (server.StandardOutput.ReadLine()?.Contains("listening") == true || attempt == 3)
+                {
+                    break;
+                }
+
+                server.WaitForExit();
+                System.Threading.Thread.Sleep(1000);
+            }
         }
 
         public int Port { get; }
