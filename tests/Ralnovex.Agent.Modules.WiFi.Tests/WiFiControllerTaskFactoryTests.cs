@@ -17,6 +17,7 @@ using Ralnovex.Agent.Modules.WiFi.Contracts;
 using Ralnovex.Agent.Modules.WiFi.Handlers;
 using Ralnovex.Common.Adapters.Net.Http;
 using Ralnovex.Common.Utils.Adapters.Threading;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Agent.Modules.WiFi.Tests
@@ -24,89 +25,27 @@ namespace Ralnovex.Agent.Modules.WiFi.Tests
     /// <summary>
     /// The Meraki Dashboard stand-in of stubs/MerakiDashboard, on the Meraki driver's tests' data.
     /// </summary>
-    public sealed class Dashboard : IDisposable
+    public sealed class Dashboard : StandInProcess
     {
-        private readonly Process server;
-
         public Dashboard()
+            : base("Ralnovex.MerakiDashboard.StandIn.exe", port => $"serve --url http://127.0.0.1:{port}/api/v1/ --data {Data("meraki")} --key test:lab-key")
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/v1/";
-            probe.Stop();
-            var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "meraki");
-            server = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.MerakiDashboard.StandIn.exe")} serve --url {Url} --data {data} --key test:lab-key")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            server.StandardOutput.ReadLine();
         }
 
-        public string Url { get; }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
-        }
+        public string Url => $"http://127.0.0.1:{Port}/api/v1/";
     }
 
     /// <summary>
     /// The WiFi controllers' stand-in of stubs/WiFiControllers for one kind, on this folder's data
     /// of that kind; https with a certificate of stubs/gateway-tls.sh.
     /// </summary>
-    public sealed class ControllerStandIn : IDisposable
+    public sealed class ControllerStandIn : StandInProcess
     {
-        private readonly Process server;
-
         public ControllerStandIn(string kind, bool https, int port = 0)
+            : base("Ralnovex.WiFiControllers.StandIn.exe",
+                free => $"serve --kind {kind} --url {(https ? "https" : "http")}://{(port == 0 ? "127.0.0.1" : "localhost")}:{free}/ --data {Data(kind)} --user admin --password {(kind == "aerohive" ? "lab-token" : "secret")}",
+                https ? Path.Combine(Path.GetTempPath(), "wifi-tests-config") : null, port)
         {
-            // A port found free can be taken (by another test's connection) before the stand-in
-            // binds it, after the certificate is made: then the stand-in stops without its
-            // "listening" line, and it is tried again (on another port, unless fixed).
-            for (var attempt = 1; ; attempt++)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, port);
-                probe.Start();
-                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                var config = Path.Combine(Path.GetTempPath(), "wifi-tests-config");
-                if (https)
-                {
-                    var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/gateway-tls.sh"));
-                    var tls = new ProcessStartInfo(script, Port.ToString()) { UseShellExecute = false };
-                    tls.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-                    using (var process = Process.Start(tls))
-                    {
-                        process.WaitForExit();
-                    }
-                }
-
-                var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, kind);
-                var start = new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.WiFiControllers.StandIn.exe")} serve --kind {kind} --url {(https ? "https" : "http")}://{(port == 0 ? "127.0.0.1" : "localhost")}:{Port}/ --data {data} --user admin --password {(kind == "aerohive" ? "lab-token" : "secret")}")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                };
-                start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-                server = Process.Start(start);
-                if (server.StandardOutput.ReadLine()?.Contains("listening") == true || attempt == 3)
-                {
-                    break;
-                }
-
-                server.WaitForExit();
-                System.Threading.Thread.Sleep(1000);
-            }
-        }
-
-        public int Port { get; }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
         }
     }
 

@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Threading;
 using Ralnovex.Driver.CiscoCatalyst.SdWan;
 using Ralnovex.Driver.Samples;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Driver.CiscoCatalyst.Tests
@@ -17,54 +18,12 @@ namespace Ralnovex.Driver.CiscoCatalyst.Tests
     /// <summary>
     /// The vManage stand-in of stubs/vManage over https, answering from tests' vmanage folder.
     /// </summary>
-    public sealed class VManage : IDisposable
+    public sealed class VManage : StandInProcess
     {
-        private readonly Process server;
-
         public VManage()
+            : base("Ralnovex.VManage.StandIn.exe", port => $"serve --url https://127.0.0.1:{port}/ --data {Data("vmanage")} --user admin --password secret",
+                Path.Combine(Path.GetTempPath(), "vmanage-tests-config"))
         {
-            // A port found free can be taken (by another test's connection) before the stand-in
-            // binds it, after the certificate is made: then the stand-in stops without its
-            // "listening" line, and another port is tried.
-            for (var attempt = 1; ; attempt++)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-
-                var config = Path.Combine(Path.GetTempPath(), "vmanage-tests-config");
-                var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/gateway-tls.sh"));
-                var tls = new ProcessStartInfo(script, Port.ToString()) { UseShellExecute = false };
-                tls.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-                using (var process = Process.Start(tls))
-                {
-                    process.WaitForExit();
-                }
-
-                var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vmanage");
-                var start = new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.VManage.StandIn.exe")} serve --url https://127.0.0.1:{Port}/ --data {data} --user admin --password secret")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                };
-                start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-                server = Process.Start(start);
-                if (server.StandardOutput.ReadLine()?.Contains("listening") == true || attempt == 3)
-                {
-                    break;
-                }
-
-                server.WaitForExit();
-            }
-        }
-
-        public int Port { get; }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
         }
     }
 

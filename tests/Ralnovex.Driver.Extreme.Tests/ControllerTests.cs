@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Ralnovex.Driver.Samples;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Driver.Extreme.Tests
@@ -15,32 +16,14 @@ namespace Ralnovex.Driver.Extreme.Tests
     /// <summary>
     /// The ExtremeCloud IQ stand-in of stubs/ExtremeCloud, answering from tests' extreme folder.
     /// </summary>
-    public sealed class ExtremeCloud : IDisposable
+    public sealed class ExtremeCloud : StandInProcess
     {
-        private readonly Process server;
-
         public ExtremeCloud()
+            : base("Ralnovex.ExtremeCloud.StandIn.exe", port => $"serve --url http://127.0.0.1:{port}/ --data {Data("extreme")} --user ops@example.test --password secret")
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
-            var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "extreme");
-            server = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.ExtremeCloud.StandIn.exe")} serve --url {Url} --data {data} --user ops@example.test --password secret")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            server.StandardOutput.ReadLine();
         }
 
-        public string Url { get; }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
-        }
+        public string Url => $"http://127.0.0.1:{Port}/";
     }
 
     public sealed class ControllerTests : IClassFixture<ExtremeCloud>

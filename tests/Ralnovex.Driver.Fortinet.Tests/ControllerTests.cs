@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using Ralnovex.Driver.Fortinet.SdWan;
 using Ralnovex.Driver.Samples;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Driver.Fortinet.Tests
@@ -19,54 +20,12 @@ namespace Ralnovex.Driver.Fortinet.Tests
     /// The FortiManager stand-in of stubs/FortiManager over https, answering from tests'
     /// fortimanager folder.
     /// </summary>
-    public sealed class Manager : IDisposable
+    public sealed class Manager : StandInProcess
     {
-        private readonly Process server;
-
         public Manager()
+            : base("Ralnovex.FortiManager.StandIn.exe", port => $"serve --url https://127.0.0.1:{port}/ --data {Data("fortimanager")} --user admin --password secret",
+                Path.Combine(Path.GetTempPath(), "fortimanager-tests-config"))
         {
-            // A port found free can be taken (by another test's connection) before the stand-in
-            // binds it, after the certificate is made: then the stand-in stops without its
-            // "listening" line, and another port is tried.
-            for (var attempt = 1; ; attempt++)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-
-                var config = Path.Combine(Path.GetTempPath(), "fortimanager-tests-config");
-                var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/gateway-tls.sh"));
-                var tls = new ProcessStartInfo(script, Port.ToString()) { UseShellExecute = false };
-                tls.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-                using (var process = Process.Start(tls))
-                {
-                    process.WaitForExit();
-                }
-
-                var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fortimanager");
-                var start = new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.FortiManager.StandIn.exe")} serve --url https://127.0.0.1:{Port}/ --data {data} --user admin --password secret")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                };
-                start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-                server = Process.Start(start);
-                if (server.StandardOutput.ReadLine()?.Contains("listening") == true || attempt == 3)
-                {
-                    break;
-                }
-
-                server.WaitForExit();
-            }
-        }
-
-        public int Port { get; }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
         }
     }
 

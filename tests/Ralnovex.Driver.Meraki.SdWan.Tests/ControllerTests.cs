@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using Ralnovex.Driver.Network;
 using Ralnovex.Driver.Samples;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Driver.Meraki.SdWan.Tests
@@ -17,32 +18,14 @@ namespace Ralnovex.Driver.Meraki.SdWan.Tests
     /// The Meraki Dashboard stand-in of stubs/MerakiDashboard, answering from tests' meraki folder
     /// two items a page.
     /// </summary>
-    public sealed class Dashboard : IDisposable
+    public sealed class Dashboard : StandInProcess
     {
-        private readonly Process server;
-
         public Dashboard()
+            : base("Ralnovex.MerakiDashboard.StandIn.exe", port => $"serve --url http://127.0.0.1:{port}/api/v1/ --data {Data("meraki")} --key test:lab-key --per-page 2")
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/v1/";
-            probe.Stop();
-            var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "meraki");
-            server = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.MerakiDashboard.StandIn.exe")} serve --url {Url} --data {data} --key test:lab-key --per-page 2")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            server.StandardOutput.ReadLine();
         }
 
-        public string Url { get; }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
-        }
+        public string Url => $"http://127.0.0.1:{Port}/api/v1/";
     }
 
     public sealed class ControllerTests : IClassFixture<Dashboard>

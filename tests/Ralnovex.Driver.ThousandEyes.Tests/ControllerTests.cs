@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Ralnovex.Driver.Samples;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Driver.ThousandEyes.Tests
@@ -16,32 +17,14 @@ namespace Ralnovex.Driver.ThousandEyes.Tests
     /// The ThousandEyes API stand-in of stubs/ThousandEyes, answering from tests' thousandeyes
     /// folder two items a page.
     /// </summary>
-    public sealed class ThousandEyesApi : IDisposable
+    public sealed class ThousandEyesApi : StandInProcess
     {
-        private readonly Process server;
-
         public ThousandEyesApi()
+            : base("Ralnovex.ThousandEyes.StandIn.exe", port => $"serve --url http://127.0.0.1:{port}/v6/ --data {Data("thousandeyes")} --token lab-token --per-page 2")
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/v6/";
-            probe.Stop();
-            var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "thousandeyes");
-            server = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.ThousandEyes.StandIn.exe")} serve --url {Url} --data {data} --token lab-token --per-page 2")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            server.StandardOutput.ReadLine();
         }
 
-        public string Url { get; }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
-        }
+        public string Url => $"http://127.0.0.1:{Port}/v6/";
     }
 
     public sealed class ControllerTests : IClassFixture<ThousandEyesApi>
