@@ -71,30 +71,13 @@ namespace Ralnovex.Driver.Extreme.Tests
         }
 
         /// <summary>
-        /// One poll item, due now, through the poller the controller creates, for watches on the
-        /// two access points.
+        /// One poll, through the controller's own poller, for watches on the two access points.
         /// </summary>
         private static List<Sample> Poll(Controller controller)
         {
             controller.Watches.Add(new Watch { Id = 21, Type = WatchType.WirelessAccessPoint, ApiId = "101" });
             controller.Watches.Add(new Watch { Id = 22, Type = WatchType.WirelessAccessPoint, ApiId = "102" });
-            var queue = new BlockingCollection<PollItem<Controller>>();
-            var create = typeof(Controller).GetMethod("CreatePoller", BindingFlags.Instance | BindingFlags.NonPublic);
-            var collected = new BlockingCollection<Sample>();
-            using (var poller = (IPoller)create.Invoke(controller, new object[] { queue }))
-            {
-                ((ISampleSource)poller).SamplesCollected += (sender, e) => e.Samples.ForEach(collected.Add);
-                poller.Start();
-                var now = DateTime.UtcNow;
-                queue.Add(new PollItem<Controller>(controller.Id, controller, TimeSpan.FromMinutes(5), () => DateTime.UtcNow, null, now.AddMinutes(-5), TimeSpan.Zero, now));
-                var samples = new List<Sample>();
-                while (samples.Count < 2 && collected.TryTake(out var sample, TimeSpan.FromSeconds(30)))
-                {
-                    samples.Add(sample);
-                }
-
-                return samples;
-            }
+            return ControllerPoll.Poll(controller, TimeSpan.FromMinutes(5), 2);
         }
     }
 }

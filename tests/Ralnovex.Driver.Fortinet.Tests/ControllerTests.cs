@@ -87,28 +87,6 @@ namespace Ralnovex.Driver.Fortinet.Tests
             Assert.Equal(SampleQuality.Unreachable, samples.Single(sample => sample.WatchId == 1).SampleStatus.Quality);
         }
 
-        /// <summary>
-        /// One poll item, due now, through the poller the manager creates.
-        /// </summary>
-        private static List<Sample> Poll(FortiManager manager, int count)
-        {
-            var queue = new BlockingCollection<PollItem<FortiManager>>();
-            var create = typeof(FortiManager).GetMethod("CreatePoller", BindingFlags.Instance | BindingFlags.NonPublic);
-            var collected = new BlockingCollection<Sample>();
-            using (var poller = (IPoller)create.Invoke(manager, new object[] { queue }))
-            {
-                ((ISampleSource)poller).SamplesCollected += (sender, e) => e.Samples.ForEach(collected.Add);
-                poller.Start();
-                var now = DateTime.UtcNow;
-                queue.Add(new PollItem<FortiManager>(manager.Id, manager, TimeSpan.FromMinutes(3), () => DateTime.UtcNow, null, now.AddMinutes(-3), TimeSpan.Zero, now));
-                var samples = new List<Sample>();
-                while (samples.Count < count && collected.TryTake(out var sample, TimeSpan.FromSeconds(30)))
-                {
-                    samples.Add(sample);
-                }
-
-                return samples;
-            }
-        }
+        private static List<Sample> Poll(FortiManager manager, int count) => ControllerPoll.Poll(manager, TimeSpan.FromMinutes(3), count);
     }
 }

@@ -81,28 +81,6 @@ namespace Ralnovex.Driver.ThousandEyes.Tests
             Assert.All(samples, sample => Assert.Equal(SampleQuality.Partial, sample.SampleStatus.Quality));
         }
 
-        /// <summary>
-        /// One poll item, due now, through the poller the controller creates.
-        /// </summary>
-        private static List<Sample> Poll(Controller controller, int count)
-        {
-            var queue = new BlockingCollection<PollItem<Controller>>();
-            var create = typeof(Controller).GetMethod("CreatePoller", BindingFlags.Instance | BindingFlags.NonPublic);
-            var collected = new BlockingCollection<Sample>();
-            using (var poller = (IPoller)create.Invoke(controller, new object[] { queue }))
-            {
-                ((ISampleSource)poller).SamplesCollected += (sender, e) => e.Samples.ForEach(collected.Add);
-                poller.Start();
-                var now = DateTime.UtcNow;
-                queue.Add(new PollItem<Controller>(controller.Id, controller, TimeSpan.FromMinutes(5), () => DateTime.UtcNow, null, now.AddMinutes(-5), TimeSpan.Zero, now));
-                var samples = new List<Sample>();
-                while (samples.Count < count && collected.TryTake(out var sample, TimeSpan.FromSeconds(30)))
-                {
-                    samples.Add(sample);
-                }
-
-                return samples;
-            }
-        }
+        private static List<Sample> Poll(Controller controller, int count) => ControllerPoll.Poll(controller, TimeSpan.FromMinutes(5), count);
     }
 }
