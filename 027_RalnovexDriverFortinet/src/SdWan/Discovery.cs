@@ -92,11 +92,12 @@ namespace Ralnovex.Driver.Fortinet.SdWan
                 }
             }
 
+            var allAddresses = addresses.ToList();
             await TaskLimiter.RunAsync(devices, concurrency, async (device, token) =>
             {
                 try
                 {
-                    await DiscoverLinksAsync(device, vdom, addresses.ToList(), devicesResponse, interfaceMapping, uplinks[device.Id], token);
+                    await DiscoverLinksAsync(device, vdom, allAddresses, devicesResponse, interfaceMapping, uplinks[device.Id], token);
                 }
                 catch (FortinetApiException exception)
                 {
