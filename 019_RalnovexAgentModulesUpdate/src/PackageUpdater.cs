@@ -351,7 +351,7 @@ namespace Ralnovex.Agent.Modules.Update
 
             // Give the service some time to run an verify it's fully operational. Services that has
             // not been fully operational after this timeout will be considered to be in a 'failing' state.
-            using (var startNewServiceCancellationTokenSource = new CancellationTokenSource(timeout.ServiceStop))
+            using (var startNewServiceCancellationTokenSource = new CancellationTokenSource(timeout.ServiceStart))
             using (
                 var startNewServicelinkedCancellationTokenSource =
                     CancellationTokenSource.CreateLinkedTokenSource(

@@ -6,6 +6,8 @@ namespace Ralnovex.Agent.Modules.Update
 	{
 		static void Main()
 		{
+			// The framework logs before this assembly does, so the configuration is read here.
+			log4net.Config.XmlConfigurator.Configure();
 			// Runs UpdateAgentService under the Windows service host.
 			WindowsService.Run<UpdateAgentService>();
 		}

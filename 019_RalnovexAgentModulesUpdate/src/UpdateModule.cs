@@ -17,6 +17,7 @@ using Ralnovex.Agent.Framework;
 using Ralnovex.Agent.Framework.Configuration;
 using Ralnovex.Agent.Framework.Modules;
 using Ralnovex.Agent.Framework.Modules.Messages;
+using Ralnovex.Agent.Framework.Routers;
 using Ralnovex.Agent.Modules.Update.Messages;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Common.Utils;
@@ -142,7 +143,7 @@ namespace Ralnovex.Agent.Modules.Update
 
 		private void HandleUpdateMessage(IMessageEnvelope request, CancellationToken cancellationToken)
 		{
-			IMessageEnvelopeFactory factory = MessageEnvelopeFactory.Default;
+			var factory = MessageEnvelopeFactory.Default;
 			UpdateMessage input = factory.ReadContentAs<UpdateMessage>(request);
 			try
 			{
@@ -170,7 +171,7 @@ namespace Ralnovex.Agent.Modules.Update
 		private void SendAgentInformation(AgentUri destination, IFrameworkInstaller frameworkInstaller, TimeSpan? timeToLive, CancellationToken cancellationToken)
 		{
 			List<ServiceInformation> serviceInformation = new List<ServiceInformation>();
-			IEnumerable<ServiceInstallation> services = serviceInstallationRepository.Read(false, AgentServiceTypes.WindowsService | AgentServiceTypes.Container, cancellationToken);
+			IEnumerable<ServiceInstallation> services = serviceInstallationRepository.Read(false, AgentServiceTypes.Agent | AgentServiceTypes.Module, cancellationToken);
 			bool currentServiceFound = false;
 
 			log.Info("Sending agent service information:");
@@ -388,7 +389,7 @@ namespace Ralnovex.Agent.Modules.Update
 
 				try
 				{
-					IEnumerable<ServiceInstallation> conflicts = serviceInstallationRepository.ReadConflicts(AgentServiceTypes.WindowsService | AgentServiceTypes.Container, cancellationToken);
+					IEnumerable<ServiceInstallation> conflicts = serviceInstallationRepository.ReadConflicts(AgentServiceTypes.Agent | AgentServiceTypes.Module, cancellationToken);
 					foreach (ServiceInstallation conflict in conflicts)
 					{
 						log.InfoFormat("Found conflicting module: {0} {1}", conflict.Name, conflict.Version);
@@ -400,7 +401,7 @@ namespace Ralnovex.Agent.Modules.Update
 						}
 					}
 
-					IEnumerable<ServiceInstallation> installations = serviceInstallationRepository.Read(false, AgentServiceTypes.Service, cancellationToken);
+					IEnumerable<ServiceInstallation> installations = serviceInstallationRepository.Read(false, AgentServiceTypes.Module, cancellationToken);
 					foreach (ServiceInstallation installation in installations)
 					{
 						ModuleName module = new ModuleName(installation.Name, installation.Version);

@@ -2,7 +2,7 @@
 // Installer: here a product is a registry key HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\
 // Installer\Products\{ProductCode} whose string values are the product's installer properties
 // (ProductName, VersionString, Publisher, InstallDate as yyyyMMdd, InstallLocation, LocalPackage,
-// ...), as stubs/install-product.sh records them in Mono's registry.
+// ...), as the stand-in Installer records them when it installs a package (see Installer.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

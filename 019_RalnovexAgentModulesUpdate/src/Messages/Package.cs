@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 
-using Ralnovex.Agent.Messaging.Serialization;
 
 namespace Ralnovex.Agent.Modules.Update.Messages
 {

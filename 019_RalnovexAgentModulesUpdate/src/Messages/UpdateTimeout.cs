@@ -18,8 +18,8 @@ namespace Ralnovex.Agent.Modules.Update.Messages
 		public UpdateTimeout(TimeSpan download, TimeSpan serviceStart, TimeSpan serviceStop)
 		{
 			if (download < TimeSpan.Zero) throw new ArgumentOutOfRangeException("download", "Download timeout must be >= 0 ms.");
-			if (serviceStart < TimeSpan.Zero) throw new ArgumentOutOfRangeException("serviceStart", "Download timeout must be >= 0 ms.");
-			if (serviceStop < TimeSpan.Zero) throw new ArgumentOutOfRangeException("serviceStop", "Download timeout must be >= 0 ms.");
+			if (serviceStart < TimeSpan.Zero) throw new ArgumentOutOfRangeException("serviceStart", "ServiceStart timeout must be >= 0 ms.");
+			if (serviceStop < TimeSpan.Zero) throw new ArgumentOutOfRangeException("serviceStop", "ServiceStop timeout must be >= 0 ms.");
 
 			this.download = download;
 			this.serviceStart = serviceStart;

@@ -6,7 +6,7 @@ namespace Ralnovex.Agent.Framework.Configuration
     /// The agent service's own settings; StopModules tells the agent whether to stop its modules
     /// when it stops (true unless something, such as an uninstall, turns it off).
     /// </summary>
-    public sealed class AgentServiceSettings : ServiceSettings
+    public sealed class AgentServiceSettings : ServiceSettings, IAgentServiceSettings
     {
         public AgentServiceSettings(Version version)
             : base(Modules.ServiceInstallation.AgentName, version)

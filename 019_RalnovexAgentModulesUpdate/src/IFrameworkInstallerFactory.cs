@@ -1,0 +1,7 @@
+namespace Ralnovex.Agent.Modules.Update
+{
+    public interface IFrameworkInstallerFactory
+    {
+        IFrameworkInstaller Create();
+    }
+}
