@@ -9,6 +9,7 @@
 // installation here needs a reboot.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -49,9 +50,53 @@ namespace WixToolset.Dtf.WindowsInstaller
 
         /// <summary>
         /// Installs the package, or with REMOVE=ALL removes its product; the command line holds
-        /// NAME=value properties (a value with spaces in double quotes).
+        /// NAME=value properties (a value with spaces in double quotes). As Windows Installer's
+        /// service does, the installation runs in a process of its own (this assembly's Main), so
+        /// that the calling process takes in the registry keys it writes as another process's.
         /// </summary>
         public static void InstallProduct(string packagePath, string commandLine)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + typeof(Installer).Assembly.Location + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardError = true,
+            };
+            using (var process = Process.Start(start))
+            {
+                process.StandardInput.WriteLine(packagePath);
+                process.StandardInput.WriteLine(commandLine ?? string.Empty);
+                process.StandardInput.Close();
+                var error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    var parts = error.Split(new[] { ' ' }, 2);
+                    throw new InstallerException(int.TryParse(parts[0], out var code) ? code : 1603, parts.Length > 1 ? parts[1].Trim() : error);
+                }
+            }
+        }
+
+        private static int Main()
+        {
+            try
+            {
+                Run(Console.ReadLine(), Console.ReadLine());
+                return 0;
+            }
+            catch (InstallerException exception)
+            {
+                Console.Error.Write(exception.ErrorCode + " " + exception.Message);
+                return 1;
+            }
+            catch (Exception exception)
+            {
+                Console.Error.Write("1603 " + exception);
+                return 1;
+            }
+        }
+
+        private static void Run(string packagePath, string commandLine)
         {
             var properties = Regex.Matches(commandLine ?? string.Empty, "(\\w+)=(\"([^\"]*)\"|\\S*)").Cast<Match>()
                 .ToDictionary(match => match.Groups[1].Value, match => match.Groups[3].Success ? match.Groups[3].Value : match.Groups[2].Value);

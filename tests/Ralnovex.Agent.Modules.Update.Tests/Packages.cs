@@ -9,9 +9,8 @@ using WixToolset.Dtf.WindowsInstaller;
 namespace Ralnovex.Agent.Modules.Update.Tests
 {
     /// <summary>
-    /// A private registry for this test run, and module packages built with wixl from
-    /// stubs/module.wxs (the package install.sh builds) and installed through the Windows Installer
-    /// stand-in, as install.sh installs them.
+    /// A private registry for this test run, and module packages built by stubs/package.sh and
+    /// installed through the Windows Installer stand-in, as install.sh builds and installs them.
     /// </summary>
     internal static class Packages
     {
@@ -28,20 +27,29 @@ namespace Ralnovex.Agent.Modules.Update.Tests
         internal static string InstallFolder => Path.Combine(Root, "Agent");
 
         /// <summary>
-        /// Builds the package of a module whose program is a file of its own and installs it into
-        /// the install folder; returns its product code.
+        /// Builds the package of a module (by default one whose program is a file of its own) with
+        /// stubs/package.sh and installs it into the install folder; returns its product code.
         /// </summary>
-        internal static string Install(string name, string version)
+        internal static string Install(string name, string version, string program = null)
         {
-            var source = Path.Combine(Root, name + "-" + version);
-            Directory.CreateDirectory(source);
-            File.WriteAllText(Path.Combine(source, "module.exe"), name + " " + version);
-            File.WriteAllText(Path.Combine(source, "files.wxs"), "<Wix xmlns=\"http://schemas.microsoft.com/wix/2006/wi\"><Fragment><ComponentGroup Id=\"Files\" /></Fragment></Wix>");
-            var code = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
-            var wxs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/module.wxs");
-            Run(source, "wixl", $"-D Name={name} -D Version={version} -D ProductCode={code} -D UpgradeCode={{{Guid.NewGuid()}}} -D Source=. -D Program=module.exe -o package.msi \"{wxs}\" files.wxs");
-            Installer.InstallProduct(Path.Combine(source, "package.msi"), $"INSTALLFOLDER=\"{InstallFolder}\"");
-            return code;
+            var package = Build(name, version, program);
+            Installer.InstallProduct(package, $"INSTALLFOLDER=\"{InstallFolder}\"");
+            return Installer.OpenPackage(package, true).GetProductProperty("ProductCode");
+        }
+
+        internal static string Build(string name, string version, string program = null)
+        {
+            var folder = Path.Combine(Root, name + "-" + version);
+            Directory.CreateDirectory(folder);
+            if (program == null)
+            {
+                program = Path.Combine(folder, "module.exe");
+                File.WriteAllText(program, name + " " + version);
+            }
+
+            var package = Path.Combine(folder, "package.msi");
+            Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/package.sh"), $"{name} {version} \"{program}\" \"{package}\"");
+            return package;
         }
 
         internal static bool IsInstalled(string productCode)
@@ -49,9 +57,9 @@ namespace Ralnovex.Agent.Modules.Update.Tests
             return new ProductInstallation(productCode).IsInstalled;
         }
 
-        private static void Run(string folder, string program, string arguments)
+        private static void Run(string program, string arguments)
         {
-            using (var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, WorkingDirectory = folder, RedirectStandardError = true }))
+            using (var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true }))
             {
                 var error = process.StandardError.ReadToEnd();
                 process.WaitForExit();
