@@ -71,6 +71,14 @@ namespace System.ServiceProcess
         {
             var args = Environment.GetCommandLineArgs().Skip(1).ToArray();
             var processId = Process.GetCurrentProcess().Id;
+            // The service manager knows an own-process service by the name it started it under
+            // (see ServiceController.Start), whatever name the program gives it.
+            var startedAs = Environment.GetEnvironmentVariable(ServiceController.StartedAsVariable);
+            if (services.Length == 1 && !string.IsNullOrEmpty(startedAs))
+            {
+                services[0].ServiceName = startedAs;
+            }
+
             foreach (var service in services)
             {
                 ServiceRegistry.SetState(service.ServiceName, ServiceControllerStatus.StartPending, processId);

@@ -35,6 +35,11 @@ namespace System.ServiceProcess
 
     public class ServiceController : Component
     {
+        /// <summary>
+        /// The environment variable that gives a started service the name it was started under.
+        /// </summary>
+        internal const string StartedAsVariable = "STANDIN_SERVICE_NAME";
+
         private string displayName;
         private Process startedProcess;
         private int stoppedProcessId;
@@ -145,7 +150,9 @@ namespace System.ServiceProcess
             // stays its parent to reap it when it ends, whatever becomes of this process.
             var arguments = new List<string> { "--fork", "--wait", "mono", Quote(imagePath) };
             arguments.AddRange((args ?? new string[0]).Select(Quote));
-            startedProcess = Process.Start(new ProcessStartInfo("setsid", string.Join(" ", arguments)) { UseShellExecute = false });
+            var start = new ProcessStartInfo("setsid", string.Join(" ", arguments)) { UseShellExecute = false };
+            start.EnvironmentVariables[StartedAsVariable] = ServiceName;
+            startedProcess = Process.Start(start);
             stoppedProcessId = 0;
         }
 

@@ -18,13 +18,24 @@ namespace Ralnovex.Agent.Modules.Update.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), "ralnovex-update-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(folder, "registry"));
-            Directory.CreateDirectory(folder);
+            // MSMQ, installed by stubs/msmq-setup.sh, for the modules that run as services.
+            Environment.SetEnvironmentVariable("MSMQ_ROOT", Path.Combine(folder, "msmq"));
+            Run(Path.Combine(Stubs, "msmq-setup.sh"), string.Empty);
             return folder;
         });
 
         internal static string Root => root.Value;
 
         internal static string InstallFolder => Path.Combine(Root, "Agent");
+
+        private static string Stubs => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs");
+
+        /// <summary>
+        /// The Proxy module's program in its build folder.
+        /// </summary>
+        internal static string ProxyProgram => Path.GetFullPath(Path.Combine(
+            AppDomain.CurrentDomain.BaseDirectory, "../../../../../016_RalnovexAgentModulesProxy/bin",
+            new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "Ralnovex.Agent.Modules.Proxy.exe"));
 
         /// <summary>
         /// Builds the package of a module (by default one whose program is a file of its own) with
@@ -48,7 +59,7 @@ namespace Ralnovex.Agent.Modules.Update.Tests
             }
 
             var package = Path.Combine(folder, "package.msi");
-            Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/package.sh"), $"{name} {version} \"{program}\" \"{package}\"");
+            Run(Path.Combine(Stubs, "package.sh"), $"{name} {version} \"{program}\" \"{package}\"");
             return package;
         }
 
