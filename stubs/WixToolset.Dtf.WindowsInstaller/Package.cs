@@ -16,7 +16,7 @@ namespace WixToolset.Dtf.WindowsInstaller
         internal static List<Dictionary<string, string>> Table(string path, string table)
         {
             var rows = new List<Dictionary<string, string>>();
-            if (!Run("msiinfo", out var output, "export", path, table))
+            if (!Run("msiinfo", out var output, "export", Native(path), table))
             {
                 return rows;
             }
@@ -35,15 +35,24 @@ namespace WixToolset.Dtf.WindowsInstaller
 
         internal static bool IsPackage(string path)
         {
-            return System.IO.File.Exists(path) && Run("msiinfo", out _, "export", path, "Property");
+            return System.IO.File.Exists(path) && Run("msiinfo", out _, "export", Native(path), "Property");
         }
 
         internal static void Extract(string path, string folder)
         {
-            if (!Run("msiextract", out var output, "-C", folder, path))
+            if (!Run("msiextract", out var output, "-C", Native(folder), Native(path)))
             {
                 throw new InstallerException(1603, "Could not extract the files of " + path + ": " + output);
             }
+        }
+
+        /// <summary>
+        /// The path as the tools take it: a Windows path's backslashes are this system's separators,
+        /// as Mono's MONO_IOMAP takes them for the program's own file access.
+        /// </summary>
+        private static string Native(string path)
+        {
+            return path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         private static bool Run(string program, out string output, params string[] arguments)
