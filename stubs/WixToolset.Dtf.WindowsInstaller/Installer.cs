@@ -184,12 +184,12 @@ namespace WixToolset.Dtf.WindowsInstaller
             var cache = Path.Combine(dataFolder, "Installer", productCode + ".msi");
             Directory.CreateDirectory(Path.GetDirectoryName(cache));
             File.Copy(path, cache, true);
-            string Property(string name) => Package.Table(path, "Property").Where(row => row["Property"] == name).Select(row => row["Value"]).FirstOrDefault() ?? string.Empty;
+            using (var session = new Session(path))
             using (var key = Registry.LocalMachine.CreateSubKey(ProductInstallation.ProductsKey + @"\" + productCode))
             {
-                key.SetValue("ProductName", Property("ProductName"));
-                key.SetValue("VersionString", Property("ProductVersion"));
-                key.SetValue("Publisher", Property("Manufacturer"));
+                key.SetValue("ProductName", session.GetProductProperty("ProductName"));
+                key.SetValue("VersionString", session.GetProductProperty("ProductVersion"));
+                key.SetValue("Publisher", session.GetProductProperty("Manufacturer"));
                 key.SetValue("InstallDate", DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
                 key.SetValue("InstallLocation", directories.ContainsKey("INSTALLFOLDER") ? Resolve("INSTALLFOLDER", target, true) : target);
                 key.SetValue("LocalPackage", cache);
