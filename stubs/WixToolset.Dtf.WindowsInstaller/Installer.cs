@@ -100,27 +100,25 @@ namespace WixToolset.Dtf.WindowsInstaller
         {
             var properties = Regex.Matches(commandLine ?? string.Empty, "(\\w+)=(\"([^\"]*)\"|\\S*)").Cast<Match>()
                 .ToDictionary(match => match.Groups[1].Value, match => match.Groups[3].Success ? match.Groups[3].Value : match.Groups[2].Value);
-            string productCode;
             using (var session = OpenPackage(packagePath, true))
             {
-                productCode = session.GetProductProperty("ProductCode");
-            }
+                var productCode = session.GetProductProperty("ProductCode");
+                if (properties.TryGetValue("REMOVE", out var remove) && remove == "ALL")
+                {
+                    Remove(productCode);
+                    return;
+                }
 
-            if (properties.TryGetValue("REMOVE", out var remove) && remove == "ALL")
-            {
-                Remove(productCode);
-                return;
-            }
+                if (new ProductInstallation(productCode).IsInstalled)
+                {
+                    Remove(productCode);
+                }
 
-            if (new ProductInstallation(productCode).IsInstalled)
-            {
-                Remove(productCode);
+                Install(packagePath, session, productCode, properties);
             }
-
-            Install(packagePath, productCode, properties);
         }
 
-        private static void Install(string path, string productCode, Dictionary<string, string> properties)
+        private static void Install(string path, Session session, string productCode, Dictionary<string, string> properties)
         {
             var directories = Package.Table(path, "Directory").ToDictionary(row => row["Directory"]);
             var components = Package.Table(path, "Component").ToDictionary(row => row["Component"]);
@@ -184,7 +182,6 @@ namespace WixToolset.Dtf.WindowsInstaller
             var cache = Path.Combine(dataFolder, "Installer", productCode + ".msi");
             Directory.CreateDirectory(Path.GetDirectoryName(cache));
             File.Copy(path, cache, true);
-            using (var session = new Session(path))
             using (var key = Registry.LocalMachine.CreateSubKey(ProductInstallation.ProductsKey + @"\" + productCode))
             {
                 key.SetValue("ProductName", session.GetProductProperty("ProductName"));

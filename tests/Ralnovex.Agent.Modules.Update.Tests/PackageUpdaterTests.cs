@@ -5,7 +5,6 @@ using System.Threading;
 using Ralnovex.Agent.Framework.Configuration;
 using Ralnovex.Agent.Framework.ServiceProcess;
 using Ralnovex.Agent.Modules.Update.Messages;
-using WixToolset.Dtf.WindowsInstaller;
 using Xunit;
 
 namespace Ralnovex.Agent.Modules.Update.Tests
@@ -64,7 +63,7 @@ namespace Ralnovex.Agent.Modules.Update.Tests
 
             Assert.ThrowsAny<Exception>(() => updater.Update(new UpdateTimeout(TimeSpan.FromMinutes(1), TimeSpan.FromSeconds(20), TimeSpan.FromMinutes(1)), CancellationToken.None));
 
-            Assert.False(Packages.IsInstalled(Installer.OpenPackage(package, true).GetProductProperty("ProductCode")));
+            Assert.False(Packages.IsInstalled(Packages.ProductCode(package)));
             Assert.True(Packages.IsInstalled(old));
             Assert.Equal(ServiceControllerStatus.Running, Status("8.2.0.0"));
         }
@@ -73,15 +72,14 @@ namespace Ralnovex.Agent.Modules.Update.Tests
         {
             foreach (var version in new[] { "8.2.0.0", "8.3.0.0" })
             {
-                var package = Path.Combine(Packages.Root, "Proxy-" + version, "package.msi");
-                if (File.Exists(package) && Packages.IsInstalled(Installer.OpenPackage(package, true).GetProductProperty("ProductCode")))
+                if (Packages.IsInstalled("Proxy", version))
                 {
                     using (var service = services.CreateModuleServiceManager(new ModuleName("Proxy", new Version(version))))
                     {
                         service.Stop(CancellationToken.None);
                     }
 
-                    Installer.InstallProduct(package, "REMOVE=ALL");
+                    Packages.Uninstall("Proxy", version);
                 }
             }
         }

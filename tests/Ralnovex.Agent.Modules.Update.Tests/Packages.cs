@@ -45,7 +45,7 @@ namespace Ralnovex.Agent.Modules.Update.Tests
         {
             var package = Build(name, version, program);
             Installer.InstallProduct(package, $"INSTALLFOLDER=\"{InstallFolder}\"");
-            return Installer.OpenPackage(package, true).GetProductProperty("ProductCode");
+            return ProductCode(package);
         }
 
         internal static string Build(string name, string version, string program = null)
@@ -58,9 +58,39 @@ namespace Ralnovex.Agent.Modules.Update.Tests
                 File.WriteAllText(program, name + " " + version);
             }
 
-            var package = Path.Combine(folder, "package.msi");
+            var package = PackagePath(name, version);
             Run(Path.Combine(Stubs, "package.sh"), $"{name} {version} \"{program}\" \"{package}\"");
             return package;
+        }
+
+        /// <summary>
+        /// Uninstalls the module's package built by Build, when it is installed.
+        /// </summary>
+        internal static void Uninstall(string name, string version)
+        {
+            if (IsInstalled(name, version))
+            {
+                Installer.InstallProduct(PackagePath(name, version), "REMOVE=ALL");
+            }
+        }
+
+        internal static bool IsInstalled(string name, string version)
+        {
+            var package = PackagePath(name, version);
+            return File.Exists(package) && IsInstalled(ProductCode(package));
+        }
+
+        private static string PackagePath(string name, string version)
+        {
+            return Path.Combine(Root, name + "-" + version, "package.msi");
+        }
+
+        internal static string ProductCode(string package)
+        {
+            using (var session = Installer.OpenPackage(package, true))
+            {
+                return session.GetProductProperty("ProductCode");
+            }
         }
 
         internal static bool IsInstalled(string productCode)

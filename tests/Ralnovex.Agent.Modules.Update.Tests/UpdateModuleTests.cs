@@ -68,7 +68,7 @@ namespace Ralnovex.Agent.Modules.Update.Tests
             }
             finally
             {
-                WixToolset.Dtf.WindowsInstaller.Installer.InstallProduct(Path.Combine(Packages.Root, "Proxy-8.4.0.0", "package.msi"), "REMOVE=ALL");
+                Packages.Uninstall("Proxy", "8.4.0.0");
             }
         }
 
@@ -89,7 +89,7 @@ namespace Ralnovex.Agent.Modules.Update.Tests
             Assert.Null(Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\HL.Agent.Proxy-8.1.0.0", "ImagePath", null));
             var (_, response) = NextInformation();
             Assert.Equal(new[] { new Version(8, 3, 0, 0) }, response.ServiceInformation.Where(information => information.Installation.Name == "Proxy").Select(information => information.Installation.Version));
-            WixToolset.Dtf.WindowsInstaller.Installer.InstallProduct(Path.Combine(Packages.Root, "Proxy-8.3.0.0", "package.msi"), "REMOVE=ALL");
+            Packages.Uninstall("Proxy", "8.3.0.0");
         }
 
         public void Dispose()
