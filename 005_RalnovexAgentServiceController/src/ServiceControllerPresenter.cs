@@ -284,7 +284,7 @@ namespace Ralnovex.Agent.Service.Controller
 		}
 
 		/// <summary>
-		/// Closed and Offline both show as not connected, with no tooltip.
+		/// Disconnected and ServerError both show as not connected, with no tooltip.
 		/// </summary>
 		private string GetGatewayConnectionStateText( GatewayConnectionState connectionState, out string connectionToolTip )
 		{
@@ -308,8 +308,8 @@ namespace Ralnovex.Agent.Service.Controller
 					break;
 
 				case GatewayConnectionState.ServerError:
-					stateText = Strings.ConnectionStatusServerError;
-					connectionToolTip = Strings.ConnectionStatusToolTipServerError;
+					stateText = Strings.ConnectionStatusNotConnected;
+					connectionToolTip = string.Empty;
 					break;
 
 				case GatewayConnectionState.ServerMaintenance:

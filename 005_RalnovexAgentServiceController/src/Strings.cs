@@ -32,11 +32,6 @@ namespace Ralnovex.Agent.Service.Controller
             get { return ResourceManager.GetString("ConnectionStatusServerMaintenance", Culture); }
         }
 
-        internal static string ConnectionStatusServerError
-        {
-            get { return ResourceManager.GetString("ConnectionStatusServerError", Culture); }
-        }
-
         internal static string ConnectionStatusToolTipForbidden
         {
             get { return ResourceManager.GetString("ConnectionStatusToolTipForbidden", Culture); }
@@ -45,11 +40,6 @@ namespace Ralnovex.Agent.Service.Controller
         internal static string ConnectionStatusToolTipServerMaintenance
         {
             get { return ResourceManager.GetString("ConnectionStatusToolTipServerMaintenance", Culture); }
-        }
-
-        internal static string ConnectionStatusToolTipServerError
-        {
-            get { return ResourceManager.GetString("ConnectionStatusToolTipServerError", Culture); }
         }
 
         internal static string ConnectionStatusToolTipUnauthorized

@@ -21,12 +21,6 @@ public class RestartTool
     {
         LoggingConfigurator.ConfigureLogging();
 
-        if( CommandLine.ShouldDisplayUsage( args ) )
-        {
-            Console.WriteLine( CommandLine.FormatUsage( typeof( RestartToolCommandLine ) ) );
-            return 0;
-        }
-
         RestartToolCommandLine cmdLine = CommandLineParser.Parse<RestartToolCommandLine>( args );
 
         ServiceManagerFactory serviceManagerFactory = new();

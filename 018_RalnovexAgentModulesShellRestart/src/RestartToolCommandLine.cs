@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Configuration;
 
 using Ralnovex.Common.Utils;
@@ -17,7 +16,6 @@ internal class RestartToolCommandLine : CommandLine
     /// </summary>
     private const string KeyDeletionPath = "Deletion";
 
-    [Description( "The module whose service is restarted, e.g. Proxy" )]
     [ConfigurationProperty( KeyModuleName, IsRequired = true )]
     public string ModuleName
     {
@@ -25,7 +23,6 @@ internal class RestartToolCommandLine : CommandLine
         set => base[KeyModuleName] = value;
     }
 
-    [Description( "The module version, #.#.#.#" )]
     [ConfigurationProperty( KeyModuleVersion, IsRequired = true )]
     public string ModuleVersion
     {
@@ -33,7 +30,6 @@ internal class RestartToolCommandLine : CommandLine
         set => base[KeyModuleVersion] = value;
     }
 
-    [Description( "The agent name the module is started for" )]
     [ConfigurationProperty( KeyAgentName, IsRequired = true )]
     public string AgentName
     {
@@ -44,7 +40,6 @@ internal class RestartToolCommandLine : CommandLine
     /// <summary>
     /// Optional, so a restart without deletion only stops and starts the service.
     /// </summary>
-    [Description( "Paths to delete while the service is stopped, separated by ';'; a last segment with * or ? is a file mask" )]
     [ConfigurationProperty( KeyDeletionPath, IsRequired = false )]
     public string DeletionPath
     {

@@ -172,7 +172,7 @@ namespace Ralnovex.Agent.Service
 			var eventReceiver =
 				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Gateway), messageSerialiser);
 			// The dispatcher's forward receiver and the resolver's event receiver are separate
-			// receivers on the same Events path.
+			// receivers on the same Gateway path.
 			var forwardReceiver =
 				msmqFactory.OpenReceiver(localPathBuilder.GetMessageQueuePath(AgentQueue.Gateway), messageSerialiser);
 			IQueueResolver queueResolver = new AgentQueueResolver(eventReceiver, updateReceiver,

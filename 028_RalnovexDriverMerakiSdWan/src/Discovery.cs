@@ -475,8 +475,8 @@ namespace Ralnovex.Driver.Meraki.SdWan
 
                                 if (destinationTunnel != null)
                                 {
-                                    // Mesh-to-spoke pairs are skipped; other combinations,
-                                    // including spoke-to-mesh, become tunnels.
+                                    // Hub-to-spoke pairs are skipped; other combinations,
+                                    // including spoke-to-hub, become tunnels.
                                     if (!(deviceTunnel.VpnMode == TunnelModeStatus.Hub && destinationTunnel.VpnMode == TunnelModeStatus.Spoke))
                                     {
                                         Tunnel mapped = modelMapper.ToTunnel(deviceTunnel, destinationTunnel, peer.Reachability);

@@ -93,6 +93,7 @@ namespace Ralnovex.Agent.Modules.Poller.Tests
             private readonly BlockingCollection<IMessageEnvelope> routed = new BlockingCollection<IMessageEnvelope>();
             private readonly CancellationTokenSource stop = new CancellationTokenSource();
             private readonly HttpListener upstream = new HttpListener();
+            private readonly StartedProcesses pollers = new StartedProcesses();
             private readonly IAgentModule module;
 
             public RunningModule()
@@ -136,13 +137,25 @@ namespace Ralnovex.Agent.Modules.Poller.Tests
             public void Dispose()
             {
                 // Cancelling stops the poller on this thread, waiting the 45 s it is given to stop by
-                // itself, so it is killed meanwhile.
+                // itself, so the poller this test started is killed meanwhile.
                 var stopping = Task.Run(stop.Cancel);
-                Process.Start(new ProcessStartInfo("pkill", "-f pollercli.exe") { UseShellExecute = false }).WaitForExit();
+                foreach (var poller in pollers)
+                {
+                    try
+                    {
+                        poller.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // It has exited already.
+                    }
+                }
+
                 stopping.Wait();
                 module.Wait();
                 upstream.Close();
                 Directory.Delete(Environment.GetPollerDataPath(PollerName), true);
+                File.Delete(Path.Combine(Environment.GetPollerModuleDataPath(), "configuration.json"));
             }
 
             /// <summary>
@@ -153,7 +166,7 @@ namespace Ralnovex.Agent.Modules.Poller.Tests
                 var directoryInfoFactory = new DirectoryInfoFactory();
                 var fileStreamFactory = new FileStreamFactory();
                 var environment = new PollerBesideTheTests(Environment);
-                var processFactory = new PollerProcessFactory(TimeSpan.FromSeconds(45), new ProcessFactory(), new DelayFactory(), environment);
+                var processFactory = new PollerProcessFactory(TimeSpan.FromSeconds(45), pollers, new DelayFactory(), environment);
                 var taskFactory = new PollerTaskFactory(processFactory, environment, new IniFileSettingsWriter(fileStreamFactory, directoryInfoFactory));
                 var watchManager = new WatchManager<PollerConfiguration>(taskFactory, new PollerConfigurationEqualityComparer(), cancellationToken);
                 var repository = new ConfigurationRepository<PollerConfigurationResponse>(Path.Combine(Environment.GetPollerModuleDataPath(), "configuration.json"), fileStreamFactory, directoryInfoFactory);
@@ -248,6 +261,23 @@ namespace Ralnovex.Agent.Modules.Poller.Tests
                 public string GetPollerDataPath(string name) => environment.GetPollerDataPath(name);
 
                 public bool IsGuiPollerInstalled() => environment.IsGuiPollerInstalled();
+            }
+
+            /// <summary>
+            /// Starts processes as the module's ProcessFactory does, and keeps them so that the test can end its own.
+            /// </summary>
+            private sealed class StartedProcesses : ConcurrentBag<IProcess>, IProcessFactory
+            {
+                private readonly ProcessFactory factory = new ProcessFactory();
+
+                public IProcess Create(ProcessStartInfo startInfo, bool enableRaisingEvents)
+                {
+                    var process = factory.Create(startInfo, enableRaisingEvents);
+                    Add(process);
+                    return process;
+                }
+
+                public IProcess Create(int processIdentifier) => factory.Create(processIdentifier);
             }
 
             private sealed class RecordingRouterManager : IRouterManager, IMessageRouter

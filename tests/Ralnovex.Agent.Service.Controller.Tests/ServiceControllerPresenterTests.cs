@@ -140,7 +140,7 @@ namespace Ralnovex.Agent.Service.Controller.Tests
                 [HttpStatusCode.Unauthorized] = Strings.ConnectionStatusUnauthorized,
                 [HttpStatusCode.ServiceUnavailable] = Strings.ConnectionStatusServerMaintenance,
                 [HttpStatusCode.NotFound] = Strings.ConnectionStatusNotConnected,
-                [HttpStatusCode.InternalServerError] = Strings.ConnectionStatusServerError,
+                [HttpStatusCode.InternalServerError] = Strings.ConnectionStatusNotConnected,
             };
             var view = new RecordingView();
             var presenter = new ServiceControllerPresenter(view, new ServiceControllerModel(), cancellation.Token);

@@ -35,7 +35,7 @@ namespace Ralnovex.Agent.Service.Tests
         [Fact]
         public void ActivationIsStoredAndTheNextStartUsesIt()
         {
-            var code = ActivationCodeFor("ABC234");
+            var code = Run("mono", "Ralnovex.Gateway.StandIn.exe register ABC234 --data " + Path.Combine(folder, "gateway"), "", TimeSpan.FromSeconds(60)).Trim();
 
             var activated = RunAgent("/activationCode " + code);
             Assert.Contains("Started Agent service.", activated);
@@ -59,15 +59,6 @@ namespace Ralnovex.Agent.Service.Tests
             var malformed = RunAgent("/activationCode ABCD-1234");
             Assert.Contains("is not in the format", malformed);
             Assert.Null(XDocument.Load(ConfigFile).Root.Element("GatewayConfiguration").Element("credentials"));
-        }
-
-        /// <summary>
-        /// A code made the way ActivationCode makes them, through its own Create.
-        /// </summary>
-        private static string ActivationCodeFor(string agentName)
-        {
-            var create = typeof(Security.ActivationCode).GetMethod("Create", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new[] { typeof(string), typeof(string) }, null);
-            return create.Invoke(null, new object[] { agentName, "KMNPQRSTWX" }).ToString();
         }
 
         /// <summary>

@@ -127,7 +127,9 @@ namespace Ralnovex.Agent.Tests
             }
         }
 
-        private ProcessStartInfo StandIn(string arguments)
+        private ProcessStartInfo StandIn(string arguments) => StandIn(arguments, data);
+
+        private static ProcessStartInfo StandIn(string arguments, string data)
         {
             var start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ralnovex.Gateway.StandIn.exe") + " " + arguments + " --data " + data)
             {
@@ -137,9 +139,14 @@ namespace Ralnovex.Agent.Tests
             return start;
         }
 
-        private string GatewayCommand(string arguments)
+        private string GatewayCommand(string arguments) => GatewayCommand(arguments, data);
+
+        /// <summary>
+        /// Runs a command of the gateway stand-in on the data folder given; returns what it printed.
+        /// </summary>
+        internal static string GatewayCommand(string arguments, string data)
         {
-            using (var process = Process.Start(StandIn(arguments)))
+            using (var process = Process.Start(StandIn(arguments, data)))
             {
                 var output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();

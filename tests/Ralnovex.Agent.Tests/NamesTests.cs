@@ -1,6 +1,6 @@
 using System;
+using System.IO;
 using System.Security.Cryptography;
-using System.Text;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Security;
 using Xunit;
@@ -12,8 +12,7 @@ namespace Ralnovex.Agent.Tests
         [Fact]
         public void ActivationCodeNamesTheAgentAndRejectsABadCheckDigit()
         {
-            var crc = Crc16.ComputeHash(Encoding.ASCII.GetBytes("ABC234KMNPQRSTWX")).ToString("X4");
-            var code = "ABC2-34KM-NPQR-STWX-" + crc;
+            var code = GatewayDispatcherTests.GatewayCommand("register ABC234", Path.Combine(QueueEnvironment.Root, "gateway-names")).Trim();
 
             var parsed = ActivationCode.Parse(code.ToLowerInvariant());
             Assert.Equal(new AgentName("ABC234"), parsed.AgentName);
