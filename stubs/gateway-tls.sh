@@ -20,5 +20,10 @@ if [ ! -f "$listener/$port.cer" ] || [ ! -f "$listener/$port.pvk" ]; then
   openssl rsa -in "$work/key.pem" -outform PVK -pvk-none -out "$listener/$port.pvk" 2>/dev/null
 fi
 openssl x509 -inform DER -in "$listener/$port.cer" -out "$work/cert.pem"
-cp "$work/cert.pem" "$trust/$(openssl x509 -in "$work/cert.pem" -noout -subject_hash).0"
+# Every "localhost" certificate has the same subject hash: each port's copy takes the next free
+# suffix (.0, .1, ...), and the suffix that already holds this certificate is kept.
+hash=$(openssl x509 -in "$work/cert.pem" -noout -subject_hash)
+n=0
+while [ -f "$trust/$hash.$n" ] && ! cmp -s "$work/cert.pem" "$trust/$hash.$n"; do n=$((n + 1)); done
+cp "$work/cert.pem" "$trust/$hash.$n"
 echo "Gateway certificate for localhost on port $port: $listener/$port.cer (trusted)"

@@ -3,14 +3,20 @@
 //                                                            run the gateway (and the poller's server)
 //   register [AGENT] [--display NAME]                        issue an activation code
 //   send AGENT DESTINATION TYPE [JSON] [--from MODULE]       queue an envelope for the agent (an object
-//                                                            field takes "$type" for its class)
+//                                                            field takes "$type" for its class; members
+//                                                            by their data-contract names, no constructor
+//                                                            needed, an IP address as its text)
 //   list AGENT                                               show what the agent posted
 // The data folder is --data DIR, or GATEWAY_DATA, default /var/tmp/ralnovex-gateway.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using Ralnovex.Agent;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Security;
@@ -66,7 +72,7 @@ namespace Ralnovex.Gateway.StandIn
                     return 0;
                 case "send" when words.Count >= 4:
                     var type = Type.GetType(words[3], true);
-                    var content = JsonConvert.DeserializeObject(words.Count > 4 ? words[4] : "{}", type, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
+                    var content = JsonConvert.DeserializeObject(words.Count > 4 ? words[4] : "{}", type, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, ContractResolver = new ContentContractResolver(), Converters = { new IPAddressConverter() } });
                     var envelope = MessageEnvelopeFactory.Default.CreateMessageEnvelope(content);
                     envelope.Header.Source = AgentUri.CreateGatewayUri(new GatewayName("standin"), new ModuleName(options.TryGetValue("from", out var from) ? from : "Gateway", new Version(8, 2, 0, 0)));
                     envelope.Header.Destination = words[2] == "none" ? null : AgentUri.Parse(words[2]);
@@ -90,11 +96,11 @@ namespace Ralnovex.Gateway.StandIn
                         {
                             try
                             {
-                                shown = JsonConvert.SerializeObject(typeof(MessageEnvelopeFactory).GetMethod(nameof(MessageEnvelopeFactory.ReadContentAs)).MakeGenericMethod(contentType).Invoke(MessageEnvelopeFactory.Default, new object[] { received.Value }));
+                                shown = JsonConvert.SerializeObject(typeof(MessageEnvelopeFactory).GetMethod(nameof(MessageEnvelopeFactory.ReadContentAs)).MakeGenericMethod(contentType).Invoke(MessageEnvelopeFactory.Default, new object[] { received.Value }), new IPAddressConverter());
                             }
-                            catch (System.Reflection.TargetInvocationException ex)
+                            catch (Exception ex)
                             {
-                                shown = "(content not read: " + ex.InnerException?.Message + ")";
+                                shown = "(" + received.Value.ContentStream.Length + " bytes, not shown: " + (ex.InnerException ?? ex).Message + ")";
                             }
                         }
 
@@ -106,6 +112,44 @@ namespace Ralnovex.Gateway.StandIn
                     Console.Error.WriteLine("Usage: serve [--url URL] [--instance NAME] [--relay URL] | register [AGENT] [--display NAME] | send AGENT DESTINATION TYPE [JSON] [--from MODULE] | list AGENT   (--data DIR)");
                     return 2;
             }
+        }
+
+        /// <summary>
+        /// Fills a content as the agent's serialisers do: an object without a parameterless
+        /// constructor is made without one, and a property with a private setter is set.
+        /// </summary>
+        private sealed class ContentContractResolver : DefaultContractResolver
+        {
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                var contract = base.CreateObjectContract(objectType);
+                if (contract.DefaultCreator == null && !objectType.IsAbstract)
+                {
+                    contract.DefaultCreator = () => FormatterServices.GetUninitializedObject(objectType);
+                }
+
+                return contract;
+            }
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                property.Writable |= (member as PropertyInfo)?.GetSetMethod(true) != null;
+                return property;
+            }
+        }
+
+        /// <summary>
+        /// An IP address as its text.
+        /// </summary>
+        private sealed class IPAddressConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) => typeof(IPAddress).IsAssignableFrom(objectType);
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) =>
+                reader.Value == null ? null : IPAddress.Parse((string)reader.Value);
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => writer.WriteValue(value.ToString());
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for System.ServiceProcess.ServiceController (Linux has no Windows service manager). A
 // service is what the installer recorded under HKLM\SYSTEM\CurrentControlSet\Services\<name> in
 // Mono's registry (see ServiceRegistry and ServiceInstaller). Start runs "mono <ImagePath> <args>"
-// in a session of its own (setsid); Stop sends that process SIGTERM, which the hosted ServiceBase answers
+// in a session of its own (setsid), in the folder /; Stop sends that process SIGTERM, which the hosted ServiceBase answers
 // with OnStop. Status is what the hosting process last recorded, or Stopped once it has gone.
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -147,10 +147,11 @@ namespace System.ServiceProcess
             }
 
             // setsid runs the service in a session of its own, as the service manager would, and
-            // stays its parent to reap it when it ends, whatever becomes of this process.
+            // stays its parent to reap it when it ends, whatever becomes of this process. It runs in
+            // a fixed folder, not the caller's, which an update may delete.
             var arguments = new List<string> { "--fork", "--wait", "mono", Quote(imagePath) };
             arguments.AddRange((args ?? new string[0]).Select(Quote));
-            var start = new ProcessStartInfo("setsid", string.Join(" ", arguments)) { UseShellExecute = false };
+            var start = new ProcessStartInfo("setsid", string.Join(" ", arguments)) { UseShellExecute = false, WorkingDirectory = "/" };
             start.EnvironmentVariables[StartedAsVariable] = ServiceName;
             startedProcess = Process.Start(start);
             stoppedProcessId = 0;
