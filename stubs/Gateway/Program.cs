@@ -1,6 +1,7 @@
 // The gateway stand-in's command line (see GatewayServer.cs):
-//   serve [--url http://127.0.0.1:8780/] [--instance NAME] [--relay https://localhost:443/]
-//                                                            run the gateway (and the poller's server)
+//   serve [--url http://127.0.0.1:8780/] [--instance NAME] [--relay https://localhost:443/] [--snmp-proxy PORT]
+//                                                            run the gateway (and the poller's server,
+//                                                            and the SNMP proxy: see SnmpProxy.cs)
 //   register [AGENT] [--display NAME]                        issue an activation code
 //   send AGENT DESTINATION TYPE [JSON] [--from MODULE]       queue an envelope for the agent (an object
 //                                                            field takes "$type" for its class; members
@@ -54,6 +55,11 @@ namespace Ralnovex.Gateway.StandIn
                             e.Cancel = true;
                             stop.Cancel();
                         };
+                        if (options.TryGetValue("snmp-proxy", out var proxyPort))
+                        {
+                            new SnmpProxy(store).Start(int.Parse(proxyPort), stop.Token);
+                        }
+
                         new GatewayServer(store, options.TryGetValue("instance", out var instance) ? instance : "gateway-standin")
                             .Run(options.TryGetValue("url", out var url) ? url : "http://127.0.0.1:8780/", options.TryGetValue("relay", out var relay) ? relay : null, stop.Token);
                     }
@@ -109,7 +115,7 @@ namespace Ralnovex.Gateway.StandIn
 
                     return 0;
                 default:
-                    Console.Error.WriteLine("Usage: serve [--url URL] [--instance NAME] [--relay URL] | register [AGENT] [--display NAME] | send AGENT DESTINATION TYPE [JSON] [--from MODULE] | list AGENT   (--data DIR)");
+                    Console.Error.WriteLine("Usage: serve [--url URL] [--instance NAME] [--relay URL] [--snmp-proxy PORT] | register [AGENT] [--display NAME] | send AGENT DESTINATION TYPE [JSON] [--from MODULE] | list AGENT   (--data DIR)");
                     return 2;
             }
         }
