@@ -121,15 +121,16 @@ namespace Ralnovex.Gateway.StandIn
         }
 
         /// <summary>
-        /// Fills a content as the agent's serialisers do: an object without a parameterless
-        /// constructor is made without one, and a property with a private setter is set.
+        /// Fills a content as the agent's serialisers do: an object with no constructor that
+        /// Json.NET can use (none without parameters and not just one with) is made without one,
+        /// and a property with a private setter is set.
         /// </summary>
         private sealed class ContentContractResolver : DefaultContractResolver
         {
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 var contract = base.CreateObjectContract(objectType);
-                if (contract.DefaultCreator == null && !objectType.IsAbstract)
+                if (contract.DefaultCreator == null && contract.CreatorParameters.Count == 0 && !objectType.IsAbstract)
                 {
                     contract.DefaultCreator = () => FormatterServices.GetUninitializedObject(objectType);
                 }
