@@ -63,13 +63,18 @@ namespace Ralnovex.Gateway.StandIn
         }
 
         /// <summary>
-        /// The ids and envelopes of a box, oldest first.
+        /// The ids and envelopes of a box, oldest first; only those with an id above after.
         /// </summary>
-        public IList<KeyValuePair<long, IMessageEnvelope>> Read(string box, string agentName)
+        public IList<KeyValuePair<long, IMessageEnvelope>> Read(string box, string agentName, long after = 0)
         {
             var result = new List<KeyValuePair<long, IMessageEnvelope>>();
             foreach (var file in Directory.GetFiles(Box(box, agentName), "*.env").OrderBy(file => file))
             {
+                if (long.Parse(Path.GetFileNameWithoutExtension(file)) <= after)
+                {
+                    continue;
+                }
+
                 var content = Load(file);
                 foreach (var envelope in content.ReadAsMessageEnvelopesAsync().GetAwaiter().GetResult())
                 {

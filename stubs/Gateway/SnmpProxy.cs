@@ -58,12 +58,14 @@ namespace Ralnovex.Gateway.StandIn
                 });
                 envelope.Header.Source = AgentUri.CreateGatewayUri(new GatewayName("standin"), new ModuleName("SnmpProxy", new Version(8, 2, 0, 0)));
                 envelope.Header.Destination = AgentUri.Parse("agent://" + redirect.AgentName + "/Proxy/8.2.0.0/Udp");
+                // Ids are ticks: only what the agent posts from now on can be the answer.
+                var since = DateTime.UtcNow.Ticks;
                 store.Queue(redirect.AgentName, envelope);
 
                 var deadline = DateTime.UtcNow + replyTimeout;
                 while (DateTime.UtcNow < deadline)
                 {
-                    var response = store.Read("inbox", redirect.AgentName).Select(received => received.Value)
+                    var response = store.Read("inbox", redirect.AgentName, since).Select(received => received.Value)
                         .Where(received => MessageEnvelopeFactory.Default.HasContentType<UdpProxyResponse>(received))
                         .Select(received => MessageEnvelopeFactory.Default.ReadContentAs<UdpProxyResponse>(received))
                         .FirstOrDefault(received => received.Context == context);
