@@ -14,8 +14,17 @@ work=$(mktemp -d)
 trap 'rm -rf "$work"' EXIT
 mkdir -p "$listener" "$trust"
 if [ ! -f "$listener/$port.cer" ] || [ ! -f "$listener/$port.pvk" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=localhost" \
-    -addext "subjectAltName=DNS:localhost" -keyout "$work/key.pem" -out "$work/cert.pem" 2>/dev/null
+  # The .pvk stores the private exponent at the modulus's 256 bytes and the primes and CRT numbers
+  # at 128, and Mono hands them on to its TLS at that length: one that begins with a zero byte it
+  # does not need in DER makes the key refused and every handshake reset. The key is made again
+  # until each of them needs its full length (the 4th INTEGER at least 256 bytes, the next 5 128).
+  while :; do
+    openssl genrsa -traditional -out "$work/key.pem" 2048 2>/dev/null
+    openssl asn1parse -in "$work/key.pem" | awk '/INTEGER/ { n++; sub(/.*l= */, "")
+      if ($1 < (n == 4 ? 256 : n > 4 ? 128 : 0)) short = 1 } END { exit short }' && break
+  done
+  openssl req -x509 -new -key "$work/key.pem" -days 365 -subj "/CN=localhost" \
+    -addext "subjectAltName=DNS:localhost" -out "$work/cert.pem"
   openssl x509 -in "$work/cert.pem" -outform DER -out "$listener/$port.cer"
   openssl rsa -in "$work/key.pem" -outform PVK -pvk-none -out "$listener/$port.pvk" 2>/dev/null
 fi

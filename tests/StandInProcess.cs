@@ -47,17 +47,7 @@ namespace Ralnovex.Tests
                 }
 
                 server = Process.Start(start);
-                if (server.StandardOutput.ReadLine()?.Contains("listening") == true)
-                {
-                    if (tlsConfig != null)
-                    {
-                        WarmUp();
-                    }
-
-                    break;
-                }
-
-                if (attempt == 3)
+                if (server.StandardOutput.ReadLine()?.Contains("listening") == true || attempt == 3)
                 {
                     break;
                 }
@@ -68,26 +58,6 @@ namespace Ralnovex.Tests
         }
 
         public int Port { get; }
-
-        /// <summary>
-        /// One https request, whatever its answer, so that the stand-in has made its first TLS
-        /// handshake before the test's first call (which a driver may not try again).
-        /// </summary>
-        private void WarmUp()
-        {
-            try
-            {
-                var request = (HttpWebRequest)WebRequest.Create($"https://127.0.0.1:{Port}/");
-                request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
-                request.Timeout = 10000;
-                using (request.GetResponse())
-                {
-                }
-            }
-            catch (WebException)
-            {
-            }
-        }
 
         /// <summary>
         /// A file or folder beside the tests.

@@ -86,7 +86,21 @@ namespace Ralnovex.Agent.Modules.Update
                 settingsFactory(OldVersion).StopModules = false;
             }
 
-            base.Verify(timeout, cancellationToken);
+            try
+            {
+                base.Verify(timeout, cancellationToken);
+            }
+            catch
+            {
+                // The update is rolled back and the old agent started again, to stop its modules
+                // when it stops.
+                if (OldVersion > ZeroVersion)
+                {
+                    settingsFactory(OldVersion).StopModules = true;
+                }
+
+                throw;
+            }
         }
     }
 }

@@ -68,8 +68,28 @@ namespace Ralnovex.Agent.Modules.Update.Tests
             Assert.Equal(ServiceControllerStatus.Running, Status("8.2.0.0"));
         }
 
+        [Fact]
+        public void AFailedAgentUpdateHasTheOldAgentStopItsModulesAgain()
+        {
+            // Both versions have the agent's configuration, and neither a program that runs.
+            var configuration = Path.Combine(Path.GetDirectoryName(Packages.ProxyProgram), "../../../../021_RalnovexAgentService/bin",
+                new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "Ralnovex.Agent.Service.exe.config");
+            foreach (var version in new[] { "8.2.0.0", "8.4.0.0" })
+            {
+                File.Copy(configuration, Path.Combine(Directory.CreateDirectory(Path.Combine(Packages.Root, "Agent-" + version)).FullName, "module.exe.config"));
+            }
+
+            Packages.Install("Agent", "8.2.0.0");
+            var updater = new PackageUpdaterFactory(agent).Create(Packages.Build("Agent", "8.4.0.0"));
+
+            Assert.ThrowsAny<Exception>(() => updater.Update(new UpdateTimeout(TimeSpan.FromMinutes(1), TimeSpan.FromSeconds(20), TimeSpan.FromMinutes(1)), CancellationToken.None));
+
+            Assert.True(new AgentServiceSettings(new Version(8, 2, 0, 0)).StopModules);
+        }
+
         public void Dispose()
         {
+            Packages.Uninstall("Agent", "8.2.0.0");
             foreach (var version in new[] { "8.2.0.0", "8.3.0.0" })
             {
                 if (Packages.IsInstalled("Proxy", version))
