@@ -92,8 +92,8 @@ namespace Ralnovex.Agent.Modules.Update
             }
             catch
             {
-                // The update is rolled back and the old agent started again, to stop its modules
-                // when it stops.
+                // The update is rolled back and the old agent started again: when it stops, it
+                // stops its modules again.
                 if (OldVersion > ZeroVersion)
                 {
                     settingsFactory(OldVersion).StopModules = true;
