@@ -2,15 +2,14 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ralnovex.Agent.Framework.Modules;
-using Ralnovex.Agent.Framework.Routers;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Modules.Device.Contracts;
 using Ralnovex.Driver;
 using Ralnovex.Driver.Samples;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Agent.Modules.Device.Tests
@@ -94,26 +93,6 @@ namespace Ralnovex.Agent.Modules.Device.Tests
         {
             stop.Cancel();
             module.Wait();
-        }
-
-        private sealed class RecordingRouterManager : IRouterManager, IMessageRouter
-        {
-            private readonly BlockingCollection<IMessageEnvelope> posted;
-
-            public RecordingRouterManager(BlockingCollection<IMessageEnvelope> posted)
-            {
-                this.posted = posted;
-            }
-
-            public IMessageRouter GetRouter(IMessageEnvelope message) => this;
-
-            public void RouteAsync(IMessageEnvelope message) => posted.Add(message);
-
-            public Task<IMessageEnvelope> Route(IMessageEnvelope message, CancellationToken cancellationToken) => throw new NotSupportedException();
-
-            public void Dispose()
-            {
-            }
         }
     }
 }

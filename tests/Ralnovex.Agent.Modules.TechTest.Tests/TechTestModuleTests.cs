@@ -3,12 +3,11 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 using Ralnovex.Agent.Framework.Modules;
-using Ralnovex.Agent.Framework.Routers;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Modules.TechTest.Contracts;
 using Ralnovex.Agent.Snmp.Tests;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Agent.Modules.TechTest.Tests
@@ -92,26 +91,6 @@ namespace Ralnovex.Agent.Modules.TechTest.Tests
         public void Dispose()
         {
             stop.Cancel();
-        }
-
-        private sealed class RecordingRouterManager : IRouterManager, IMessageRouter
-        {
-            private readonly BlockingCollection<IMessageEnvelope> routed;
-
-            public RecordingRouterManager(BlockingCollection<IMessageEnvelope> routed)
-            {
-                this.routed = routed;
-            }
-
-            public IMessageRouter GetRouter(IMessageEnvelope message) => this;
-
-            public void RouteAsync(IMessageEnvelope message) => routed.Add(message);
-
-            public Task<IMessageEnvelope> Route(IMessageEnvelope message, CancellationToken cancellationToken) => throw new NotSupportedException();
-
-            public void Dispose()
-            {
-            }
         }
     }
 }

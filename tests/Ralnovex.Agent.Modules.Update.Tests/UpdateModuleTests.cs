@@ -4,11 +4,10 @@ using System.IO;
 using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
-using System.Threading.Tasks;
 using Ralnovex.Agent.Framework.Modules;
-using Ralnovex.Agent.Framework.Routers;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Modules.Update.Messages;
+using Ralnovex.Tests;
 using Xunit;
 
 namespace Ralnovex.Agent.Modules.Update.Tests
@@ -96,26 +95,6 @@ namespace Ralnovex.Agent.Modules.Update.Tests
         {
             stop.Cancel();
             module.Wait();
-        }
-
-        private sealed class RecordingRouterManager : IRouterManager, IMessageRouter
-        {
-            private readonly BlockingCollection<IMessageEnvelope> posted;
-
-            public RecordingRouterManager(BlockingCollection<IMessageEnvelope> posted)
-            {
-                this.posted = posted;
-            }
-
-            public IMessageRouter GetRouter(IMessageEnvelope message) => this;
-
-            public void RouteAsync(IMessageEnvelope message) => posted.Add(message);
-
-            public Task<IMessageEnvelope> Route(IMessageEnvelope message, CancellationToken cancellationToken) => throw new NotSupportedException();
-
-            public void Dispose()
-            {
-            }
         }
     }
 }

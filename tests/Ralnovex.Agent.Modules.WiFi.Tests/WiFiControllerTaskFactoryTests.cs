@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Ralnovex.Agent.Driver.WiFi.Contracts;
 using Ralnovex.Agent.Framework;
 using Ralnovex.Agent.Framework.Modules;
-using Ralnovex.Agent.Framework.Routers;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Modules.WiFi.Contracts;
 using Ralnovex.Agent.Modules.WiFi.Handlers;
@@ -176,26 +175,6 @@ namespace Ralnovex.Agent.Modules.WiFi.Tests
                     stop.Cancel();
                     Task.WaitAny(task, Task.Delay(TimeSpan.FromSeconds(10)));
                 }
-            }
-        }
-
-        private sealed class RecordingRouterManager : IRouterManager, IMessageRouter
-        {
-            private readonly BlockingCollection<IMessageEnvelope> posted;
-
-            public RecordingRouterManager(BlockingCollection<IMessageEnvelope> posted)
-            {
-                this.posted = posted;
-            }
-
-            public IMessageRouter GetRouter(IMessageEnvelope message) => this;
-
-            public void RouteAsync(IMessageEnvelope message) => posted.Add(message);
-
-            public Task<IMessageEnvelope> Route(IMessageEnvelope message, CancellationToken cancellationToken) => throw new NotSupportedException();
-
-            public void Dispose()
-            {
             }
         }
     }
