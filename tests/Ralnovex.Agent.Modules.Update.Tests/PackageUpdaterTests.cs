@@ -72,8 +72,7 @@ namespace Ralnovex.Agent.Modules.Update.Tests
         public void AFailedAgentUpdateHasTheOldAgentStopItsModulesAgain()
         {
             // Both versions have the agent's configuration, and neither a program that runs.
-            var configuration = Path.Combine(Path.GetDirectoryName(Packages.ProxyProgram), "../../../../021_RalnovexAgentService/bin",
-                new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "Ralnovex.Agent.Service.exe.config");
+            var configuration = Packages.Built("021_RalnovexAgentService", "Ralnovex.Agent.Service.exe.config");
             foreach (var version in new[] { "8.2.0.0", "8.4.0.0" })
             {
                 File.Copy(configuration, Path.Combine(Directory.CreateDirectory(Path.Combine(Packages.Root, "Agent-" + version)).FullName, "module.exe.config"));

@@ -33,9 +33,14 @@ namespace Ralnovex.Agent.Modules.Update.Tests
         /// <summary>
         /// The Proxy module's program in its build folder.
         /// </summary>
-        internal static string ProxyProgram => Path.GetFullPath(Path.Combine(
-            AppDomain.CurrentDomain.BaseDirectory, "../../../../../016_RalnovexAgentModulesProxy/bin",
-            new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "Ralnovex.Agent.Modules.Proxy.exe"));
+        internal static string ProxyProgram => Built("016_RalnovexAgentModulesProxy", "Ralnovex.Agent.Modules.Proxy.exe");
+
+        /// <summary>
+        /// A file in the build folder of a project of the solution, in this build's configuration.
+        /// </summary>
+        internal static string Built(string project, string file) => Path.GetFullPath(Path.Combine(
+            AppDomain.CurrentDomain.BaseDirectory, "../../../../..", project, "bin",
+            new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", file));
 
         /// <summary>
         /// Builds the package of a module (by default one whose program is a file of its own) with
