@@ -50,7 +50,7 @@ namespace TorteTro
 			get { return position; }
 			set
 			{
-				if (position < 0 || position >= datagram.Length)
+				if (value < 0 || value > datagram.Length)
 					throw new ArgumentOutOfRangeException("value", "The position must be within the packet.");
 
 				position = value;
