@@ -78,8 +78,8 @@ namespace TorteTro
 					length = this.ReadUInt16();
 			}
 
-			// A variable length that decodes to 0 makes ReadBytes throw.
-			var bytes = this.ReadBytes(length);
+			// A variable length that decodes to 0 gives an empty value without calling ReadBytes.
+			var bytes = length == 0 ? new byte[0] : this.ReadBytes(length);
 
 			return new DataValue(bytes, field.FieldType);
 		}
@@ -128,20 +128,23 @@ namespace TorteTro
 			var readLength = FlowSetHeaderSize;
 
 			OptionsTemplate template;
-			// Only one options template is read per set. Whatever remains is treated as padding
+			// Options templates are read until at most 2 bytes remain. Whatever remains is treated as padding
 			// and may be at most 2 zero bytes, or the set is rejected.
-			readLength += ReadOptionsTemplate(out template);
+			do
+			{
+				readLength += ReadOptionsTemplate(out template);
 
-			if (readLength > flowSetHeader.Length)
-				throw new ProtocolViolationException("The flowset header length is incorrect.");
+				if (readLength > flowSetHeader.Length)
+					throw new ProtocolViolationException("The flowset header length is incorrect.");
+
+				templates.Add(template);
+			} while (flowSetHeader.Length - readLength > MaximumOptionTemplatePaddingSize);
 
 			// Any remaining bytes are assumed to be padding.
 			var paddingSize = flowSetHeader.Length - readLength;
 
 			if (paddingSize > MaximumOptionTemplatePaddingSize)
 				throw new ProtocolViolationException("There is an unexpected number of padding bytes in the flowset.");
-
-			templates.Add(template);
 
 			// Skip any padding to get to the next template.
 			ReadPadding(paddingSize);
