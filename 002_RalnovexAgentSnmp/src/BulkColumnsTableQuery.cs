@@ -58,10 +58,12 @@ internal sealed class BulkColumnsTableQuery<T>(
                 g => g.Key,
                 g => g.ToList());
 
-        // A chunk is kept only while its first variable is still under the first column. Once the
-        // walk runs past that column, the rows are dropped.
+        // A chunk is kept only while it holds every column and its first variable is still under
+        // the first column. Once the walk runs past that column, the rows are dropped; a chunk cut
+        // short is requested again by the next query.
         var response = variablesByRow
-            .Where(row => row.Value.First().Id.IsDescendantOf(Mapper.Variables.First().Id))
+            .Where(row => row.Value.Count == Mapper.Variables.Count
+                && row.Value.First().Id.IsDescendantOf(Mapper.Variables.First().Id))
             .SelectMany(x => x.Value).ToList();
 
         return response;
