@@ -181,6 +181,14 @@ namespace Ralnovex.Agent.Snmp
 				// 0.26.43.60.77.94.
 				index = ((PhysicalAddress) value).GetAddressBytes().Select(Convert.ToUInt32).ToArray();
 			}
+			else if (value is IPAddress)
+			{
+				index = ((IPAddress) value).GetAddressBytes().Select(Convert.ToUInt32).ToArray();
+			}
+			else if (value is int[] || value is byte[] || value is long[] || value is ulong[])
+			{
+				index = ((Array) value).Cast<object>().Select(Convert.ToUInt32).ToArray();
+			}
 			else
 			{
 				throw new NotSupportedException("Cannot convert index of type: " + type);
