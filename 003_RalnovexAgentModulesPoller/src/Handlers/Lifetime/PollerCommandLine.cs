@@ -27,10 +27,10 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.Lifetime
         public string ToCommandLineArguments()
         {
             // With no data path, no switches are emitted, so the mutex name is dropped too. For
-            // example, DataPath "C:\d" and MutexName "Global\p" give "--root-data-path=C:\d
+            // example, DataPath "C:\d" and MutexName "Global\p" give "--root-data-path="C:\d"
             // --mutex-name=Global\p".
             if (!string.IsNullOrWhiteSpace(DataPath))
-                return "--root-data-path=" + DataPath + " --mutex-name=" + MutexName;
+                return "--root-data-path=\"" + DataPath + new string('\\', DataPath.Length - DataPath.TrimEnd('\\').Length) + "\" --mutex-name=" + MutexName;
 
             return string.Empty;
         }
