@@ -24,6 +24,7 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.Lifetime
         private readonly string signalName;
         private readonly TimeSpan stopTimeout;
         private bool disposed;
+        private int stopCount;
         private IProcess process;
         private PollerSignal shutdownSignal;
 
@@ -102,6 +103,8 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.Lifetime
                 if (this.process == null)
                     throw new InvalidOperationException("The process has not been started.");
 
+                this.stopCount++;
+
                 try
                 {
                     // Exited is unhooked first, so this deliberate exit does not trigger a
@@ -178,13 +181,26 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.Lifetime
         {
             try
             {
+                int generation;
+                lock (this.processLock)
+                {
+                    generation = this.stopCount;
+                }
+
                 var delay = TimeSpan.FromSeconds(30);
 
                 log.InfoFormat("Waiting {0} before restarting process.", delay);
                 await this.delayFactory.CreateDelay(delay, cancellationToken);
 
                 log.InfoFormat("Restarting process.");
-                this.Start(true);
+                lock (this.processLock)
+                {
+                    // A Stop during the wait means the current process is not the one that exited.
+                    if (generation != this.stopCount)
+                        return;
+
+                    this.Start(true);
+                }
             }
             catch (Exception ex)
             {
@@ -252,7 +268,17 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.Lifetime
                 log.DebugFormat("Exit code: " + process.ExitCode);
 
             // The token is cancelled by Dispose, which cuts short the 30-second wait.
-            await this.RestartProcessAsync(this.cancellationTokenSource.Token);
+            CancellationToken token;
+            try
+            {
+                token = this.cancellationTokenSource.Token;
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+
+            await this.RestartProcessAsync(token);
         }
 
         private void ProcessErrorDataReceived(object sender, DataReceivedEventArgs e)
