@@ -194,9 +194,9 @@ namespace Ralnovex.Agent.Modules.Poller.TProxy.Compression {
                     {
                         using (var source = task.Result)
                         {
-                            // Capacity guess of four times the compressed size; source.Length
-                            // throws if the stream cannot seek.
-                            var destination = new MemoryStream((int)source.Length * 4);
+                            // Capacity guess of four times the compressed size when the stream
+                            // can seek; otherwise the MemoryStream grows as needed.
+                            var destination = source.CanSeek ? new MemoryStream((int)source.Length * 4) : new MemoryStream();
 
                             Decompress(source, destination, cancellationToken);
                             destination.Position = 0;
