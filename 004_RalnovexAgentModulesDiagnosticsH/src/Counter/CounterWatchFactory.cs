@@ -107,6 +107,8 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Counter
                 }
                 catch (Exception ex)
                 {
+                    counter?.Dispose();
+                    counter = null;
                     log.Error("Unable to create performance counter: " + path, ex);
                     this.SendTestResult(new CounterResult(configuration.Id, ex));
                 }
