@@ -38,7 +38,7 @@ namespace Ralnovex.Agent.Modules.Diagnostics.Handlers.Logging
                     var paths = FindConfigs(installation.InstallLocation);
                     // Only files whose path contains the module name are returned, and the match
                     // is case-sensitive.
-                    foreach (var path in paths.Where(f => f.Contains(module)))
+                    foreach (var path in paths.Where(f => string.IsNullOrEmpty(module) || f.Contains(module)))
                     {
                         yield return new LogConfiguration(path);
                     }
