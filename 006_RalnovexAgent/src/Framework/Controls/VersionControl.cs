@@ -16,6 +16,7 @@ namespace Ralnovex.Agent.Framework.Controls
         internal NumericUpDown VersionMinorControl;
         internal NumericUpDown VersionMajorControl;
         private Version version = new Version(1, 0, 0, 0);
+        private bool updatingUi;
 
         public VersionControl()
         {
@@ -55,10 +56,26 @@ namespace Ralnovex.Agent.Framework.Controls
 
         private void UpdateUi()
         {
-            this.VersionMajorControl.Value = this.Version.Major;
-            this.VersionMinorControl.Value = this.Version.Minor;
-            this.VersionBuildControl.Value = this.Version.Build;
-            this.VersionRevisionControl.Value = this.Version.Revision;
+            this.updatingUi = true;
+            try
+            {
+                this.VersionMajorControl.Value = this.Version.Major;
+                this.VersionMinorControl.Value = this.Version.Minor;
+                this.VersionBuildControl.Value = Math.Max(0, this.Version.Build);
+                this.VersionRevisionControl.Value = Math.Max(0, this.Version.Revision);
+            }
+            finally
+            {
+                this.updatingUi = false;
+            }
+        }
+
+        private void Version_ValueChanged(object sender, EventArgs e)
+        {
+            if (!this.updatingUi)
+            {
+                Version_MouseUp(sender, null);
+            }
         }
 
         private void Version_MouseUp(object sender, MouseEventArgs e)
@@ -104,6 +121,7 @@ namespace Ralnovex.Agent.Framework.Controls
             this.VersionRevisionControl.Size = new System.Drawing.Size(54, 20);
             this.VersionRevisionControl.TabIndex = 4;
             this.VersionRevisionControl.MouseUp += new MouseEventHandler(Version_MouseUp);
+            this.VersionRevisionControl.ValueChanged += new EventHandler(Version_ValueChanged);
             //
             //VersionBuildControl
             //
@@ -113,6 +131,7 @@ namespace Ralnovex.Agent.Framework.Controls
             this.VersionBuildControl.Size = new System.Drawing.Size(54, 20);
             this.VersionBuildControl.TabIndex = 3;
             this.VersionBuildControl.MouseUp += new MouseEventHandler(Version_MouseUp);
+            this.VersionBuildControl.ValueChanged += new EventHandler(Version_ValueChanged);
             //
             //VersionMinorControl
             //
@@ -122,6 +141,7 @@ namespace Ralnovex.Agent.Framework.Controls
             this.VersionMinorControl.Size = new System.Drawing.Size(54, 20);
             this.VersionMinorControl.TabIndex = 2;
             this.VersionMinorControl.MouseUp += new MouseEventHandler(Version_MouseUp);
+            this.VersionMinorControl.ValueChanged += new EventHandler(Version_ValueChanged);
             //
             //VersionMajorControl
             //
@@ -132,6 +152,7 @@ namespace Ralnovex.Agent.Framework.Controls
             this.VersionMajorControl.TabIndex = 1;
             this.VersionMajorControl.Value = new decimal(new int[] { 1, 0, 0, 0});
             this.VersionMajorControl.MouseUp += new MouseEventHandler(Version_MouseUp);
+            this.VersionMajorControl.ValueChanged += new EventHandler(Version_ValueChanged);
             //
             //VersionControl
             //
