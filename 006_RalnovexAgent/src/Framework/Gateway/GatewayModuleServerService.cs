@@ -63,10 +63,9 @@ namespace Ralnovex.Agent.Framework.Gateway
 
         internal static byte[] SerializeEnvelopeContent(IMessageEnvelope envelope)
         {
-            var formatter = new BinaryFormatter();
             using (var ms = new MemoryStream())
             {
-                formatter.Serialize(ms, envelope.ContentStream);
+                envelope.ContentStream.CopyTo(ms);
                 return ms.ToArray();
             }
         }
