@@ -203,13 +203,13 @@ namespace Ralnovex.Agent.Framework.Modules
         /// </summary>
         private bool ProcessMessage(IMessageEnvelope message, CancellationToken cancellationToken)
         {
-            if (Intercept(message))
-            {
-                return true;
-            }
-
             try
             {                
+                if (Intercept(message))
+                {
+                    return true;
+                }
+
                 // The envelope is disposed after Handle returns or throws.
                 using (message)
                 {
@@ -375,7 +375,7 @@ namespace Ralnovex.Agent.Framework.Modules
                     assemblyCache.Clear();                    
                     foreach (Assembly assembly in assemblies)
                     {
-                        assemblyCache.Add(assembly.FullName, assembly);
+                        assemblyCache[assembly.FullName] = assembly;
                     }                    
                 }
 
