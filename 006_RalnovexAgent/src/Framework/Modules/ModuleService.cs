@@ -220,7 +220,7 @@ namespace Ralnovex.Agent.Framework.Modules
                             // Polls once a second. Each pass asks the service control manager for
                             // another second, so the stop is not treated as hung while the module
                             // finishes.
-                            while (task.Wait(1000) == false)
+                            while (task.Wait(1000) == false && cancellation.IsCancellationRequested == false)
                             {
                                 if (IsConsoleHosted == false)
                                 {
