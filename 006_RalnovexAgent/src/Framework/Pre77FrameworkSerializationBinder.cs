@@ -57,7 +57,7 @@ namespace Ralnovex.Agent.Framework
                 }
             }
 
-            return Type.GetType(typeName + ", " + assemblyName);
+            return GetTypeFromPre77Name(typeName + ", " + assemblyName, false);
         }
 
         public override void BindToName(Type serializedType, out string assemblyName, out string typeName)
