@@ -47,7 +47,7 @@ namespace Ralnovex.Agent.Messaging
                 Source = (AgentUri)info.GetValue("Source", typeof(AgentUri));
                 Destination = (AgentUri)info.GetValue("Destination", typeof(AgentUri));
                 Identifier = info.GetString("Identifier");
-                CreationDate = (DateTime?)info.GetValue("CreationDate", typeof(DateTime?));
+                CreationDate = (DateTimeOffset?)info.GetValue("CreationDate", typeof(DateTimeOffset?));
                 CorrelationIdentifier = info.GetString("CorrelationIdentifier");
                 
                 var mediaTypeString = info.GetString("MediaType");
