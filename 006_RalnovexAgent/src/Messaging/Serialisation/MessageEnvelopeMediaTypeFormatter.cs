@@ -130,7 +130,7 @@ namespace Ralnovex.Agent.Messaging.Serialisation
                 var capacity = GetCapacityFromHeadersOrDefault(content);
                 if (capacity > 0)
                 {
-                    buffer = new MemoryStream(capacity);
+                    buffer = new MemoryStream();
                     readStream.Position = 0;
                     try
                     {
@@ -207,7 +207,7 @@ namespace Ralnovex.Agent.Messaging.Serialisation
                 }
             };
 
-            output.Parameters.Add(new NameValueHeaderValue(TimeToLiveHeaderName, messageHeader.TimeToLive?.TotalSeconds.ToString(CultureInfo.InvariantCulture)));
+            output.Parameters.Add(new NameValueHeaderValue(TimeToLiveHeaderName, ((Int64?)messageHeader.TimeToLive?.TotalSeconds)?.ToString(CultureInfo.InvariantCulture)));
             output.Size = messageHeader.ContentLength;
             output.CreationDate = messageHeader.CreationDate;
             output.Name = messageHeader.Identifier != default(String) ? Uri.EscapeDataString(messageHeader.Identifier) : default(String);
