@@ -139,7 +139,7 @@ namespace Ralnovex.Agent
 
         public override string ToString()
         {
-            return Name + DefaultNameValueSeparator + Version.ToString(4);
+            return Name + DefaultNameValueSeparator + Version.ToString();
         }
 
 
