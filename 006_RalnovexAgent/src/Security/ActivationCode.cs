@@ -513,13 +513,14 @@ namespace Ralnovex.Agent.Security
         /// </returns>
         public static bool IsUserNameValid(string userName)
         {
-            // Unlike Create, this accepts a digit or lowercase letter as the first character.
+            // Like Create, this requires an uppercase generator letter as the first character.
             if (userName == null || userName.Length != UserNameLength)
             {
                 return false;
             }
 
-            return userName.All(ch => Array.BinarySearch(unambiguousCharacters, ch) >= 0);
+            return Array.BinarySearch(alphabetGeneratorCharacters, userName[0]) >= 0 &&
+                   userName.Skip(1).All(ch => Array.BinarySearch(unambiguousCharacters, ch) >= 0);
         }
 
         private static string ExtractCrc(string activationCode)
