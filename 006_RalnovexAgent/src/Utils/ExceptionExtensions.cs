@@ -91,8 +91,19 @@ namespace Ralnovex.Agent.Utils
                     if (aggregateException != null)
                     {
                         // The aggregate is replaced by the result of GetBaseException and tested
-                        // again.
+                        // again. An aggregate that is its own base is decided by its inner exceptions.
                         exception = aggregateException.GetBaseException();
+                        if (exception == aggregateException)
+                        {
+                            foreach (var ex in aggregateException.InnerExceptions)
+                            {
+                                if (IsCancellationRequested(cancellationToken, ex))
+                                {
+                                    return true;
+                                }
+                            }
+                            break;
+                        }
                         continue;
                     }
                     break;
