@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -92,10 +93,10 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries.Cisco
 
             log.InfoFormat("[{0}] IPSLA supported: true", Context.Binding.EndPoint);
             IDictionary<ObjectIdentifier, Variable> map = response.Pdu().Variables.ToMapping();
-            // Keys are the requested roots, which the mapping is expected to hold once the
-            // response passed the check above.
-            Variable probeCapacityVariable = map[rttMonApplProbeCapacity];
-            Variable versionVariable = map[rttMonApplVersion];
+            // Each value is the instance found under its requested root, which the response is
+            // expected to hold once it passed the check above.
+            Variable probeCapacityVariable = map.Values.First(v => v.Id.IsDescendantOf(rttMonApplProbeCapacity));
+            Variable versionVariable = map.Values.First(v => v.Id.IsDescendantOf(rttMonApplVersion));
             // This cast throws if the device answers the capacity with another SNMP type.
             int capacity = ((Lextm.SharpSnmpLib.Integer32)probeCapacityVariable.Data).ToInt32();
             string version = versionVariable.Data.ToString();
