@@ -216,12 +216,22 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
                     {
                         if (parentTask.Status == TaskStatus.RanToCompletion)
                         {
-                            var response = await parentTask;
-                            var variables = response.Variables();
-                            // Element 6 of sysObjectID is the enterprise number under 1.3.6.1.4.1.
-                            // For 1.3.6.1.4.1.2021.250.10 this is 2021.
-                            var enterpriseNumber = (EnterpriseNumber)variables[0].Data.ToObjectIdentifier().ToNumerical()[6];
-                            completionSource.TrySetResult(enterpriseNumber);
+                            try
+                            {
+                                var response = await parentTask;
+                                var variables = response.Variables();
+                                // Element 6 of sysObjectID is the enterprise number under 1.3.6.1.4.1.
+                                // For 1.3.6.1.4.1.2021.250.10 this is 2021.
+                                var enterpriseNumber = (EnterpriseNumber)variables[0].Data.ToObjectIdentifier().ToNumerical()[6];
+                                completionSource.TrySetResult(enterpriseNumber);
+                            }
+                            catch (Exception ex)
+                            {
+                                if (Interlocked.Decrement(ref tasksLeft) == 0)
+                                {
+                                    completionSource.TrySetException(ex);
+                                }
+                            }
                         }
                         else
                         {
@@ -243,7 +253,10 @@ namespace Ralnovex.Agent.Modules.TechTest.Queries
 
                     try
                     {
-                        await completionSource.Task;
+                        using (cancellationToken.Register(() => completionSource.TrySetCanceled()))
+                        {
+                            await completionSource.Task;
+                        }
                     }
                     catch
                     {
