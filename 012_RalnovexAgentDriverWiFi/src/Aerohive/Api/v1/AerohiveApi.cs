@@ -469,9 +469,10 @@ namespace Ralnovex.Agent.Driver.WiFi.Aerohive.Api.v1
                     AerohiveDto<AerohiveDto<object>> wrappedError =
                         JsonConvert.DeserializeObject<AerohiveDto<AerohiveDto<object>>>(content);
                     // The error body nests one Aerohive envelope inside another, so the message is
-                    // read from the outer Error. This throws if the body has no Error object.
-                    string message = wrappedError.Error.Message != null
-                        ? "Outh2 authentication failed: " + wrappedError.Error.Message
+                    // read from the outer Error, or from the inner Error when the outer one is absent.
+                    string errorMessage = wrappedError?.Error?.Message ?? wrappedError?.Data?.Error?.Message;
+                    string message = errorMessage != null
+                        ? "Outh2 authentication failed: " + errorMessage
                         : "Oath2 authentication failed.";
                     throw new AuthenticationException(message);
                 }
