@@ -8,8 +8,8 @@ namespace Ralnovex.Agent.Driver.WiFi.Contracts
     [DebuggerDisplay("Received: {Received} Sent: {Sent}")]
     public struct Traffic
     {
-        private const int BytesPerKB = 1024;
-        private const int BytesPerKiB = 1000;
+        private const int BytesPerKB = 1000;
+        private const int BytesPerKiB = 1024;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Traffic"/> structure.

@@ -5,7 +5,7 @@ namespace Ralnovex.Driver.Network
     /// </summary>
     public readonly struct Traffic
     {
-        private const ulong bytesPerKB = 1024;
+        private const ulong bytesPerKB = 1000;
 
         public Traffic(ulong received, ulong sent)
         {
@@ -18,7 +18,7 @@ namespace Ralnovex.Driver.Network
         public ulong Sent { get; }
 
         /// <summary>
-        /// From kilobytes (1024 bytes each, as 012's Traffic.FromKB).
+        /// From kilobytes (1000 bytes each, as 012's Traffic.FromKB).
         /// </summary>
         public static Traffic FromKB(ulong receivedKB, ulong sentKB) => new Traffic(receivedKB * bytesPerKB, sentKB * bytesPerKB);
     }
