@@ -270,12 +270,14 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
                 log.InfoFormat("Unable to query clients: {0}", e.Message);
             }
 
+            cancellationToken.ThrowIfCancellationRequested();
+
             var clients = new List<MerakiClient>();
 
             foreach (var query in clientQueries)
             {
                 // A failed network contributes no clients instead of failing the whole refresh.
-                if (query.Value.IsFaulted)
+                if (query.Value.Status != TaskStatus.RanToCompletion)
                 {
                     continue;
                 }
@@ -352,10 +354,12 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
                 }
             }
 
-            // Only tasks that did not fault are read. Reading Result on a faulted task would throw
-            // again.
+            cancellationToken.ThrowIfCancellationRequested();
+
+            // Only tasks that completed are read. Reading Result on a faulted or cancelled task would
+            // throw again.
             var organizationDevices = devicesTasks
-                .Where(query => query.IsFaulted == false)
+                .Where(query => query.Status == TaskStatus.RanToCompletion)
                 .SelectMany(query => query.Result).ToList();
 
             LogDuplicates(organizationDevices, nameof(QueryOrganizationDevicesAsync), deviceComparer);
@@ -397,8 +401,10 @@ namespace Ralnovex.Agent.Driver.WiFi.Meraki.v1
                 }
             }
 
+            cancellationToken.ThrowIfCancellationRequested();
+
             var organizationDeviceStatuses = deviceStatusesQueries
-                .Where(query => query.IsFaulted == false)
+                .Where(query => query.Status == TaskStatus.RanToCompletion)
                 .SelectMany(query => query.Result).ToList();
 
             LogDuplicates(organizationDeviceStatuses, nameof(QueryDeviceStatusesAsync), deviceStatusComparer);
