@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Ralnovex.Agent.Driver.WiFi.Contracts;
 using Ralnovex.Agent.Driver.WiFi.Ubiquiti.Api.v0.Dto;
@@ -21,7 +22,8 @@ namespace Ralnovex.Agent.Driver.WiFi.Ubiquiti.Api.v0
             var devicesList = devices.ToList();
             // One entry for each radio of each device. It is enumerated only once, when the
             // utilisation dictionary is built.
-            var channels = devicesList.SelectMany(collectionSelector: d => d.RadioTableStats,
+            var channels = devicesList.Where(d => d.RadioTableStats != null)
+                                      .SelectMany(collectionSelector: d => d.RadioTableStats,
                                                   resultSelector: (d, r) => new ChannelDto()
                                                   {
                                                       ApMac = d.Mac,
@@ -49,7 +51,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Ubiquiti.Api.v0
                    {
                        Channels = null,
                        Congestion = 0,
-                       Cpu = device.SystemStats != null ? Convert.ToInt32(Convert.ToDouble(device.SystemStats.Cpu)) : 0,
+                       Cpu = device.SystemStats != null ? Convert.ToInt32(Convert.ToDouble(device.SystemStats.Cpu, CultureInfo.InvariantCulture)) : 0,
                        Identifier = device.Mac.ToString(),
                        Location = string.Empty,
                        Model = device.Model,
