@@ -12,7 +12,7 @@ namespace Ralnovex.Agent.Modules.NetFlow.Aggregation
     /// protobuf, so member numbers 1 to 4 must stay stable.
     /// </summary>
     [DataContract]
-    [ProtoContract]
+    [ProtoContract(SkipConstructor = true)]
     public sealed class ConversationSlim
     {
         [DataMember]
