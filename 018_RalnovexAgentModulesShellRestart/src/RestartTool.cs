@@ -71,7 +71,7 @@ public class RestartTool
 
     /// <summary>
     /// Each attempt gets its own 30 second token; only a cancellation triggers another try, so
-    /// other exceptions end the loop, and after three timeouts the method returns without raising.
+    /// other exceptions end the loop, and after three timeouts the last cancellation is rethrown.
     /// </summary>
     private static void StartService( string agentName, IServiceManager moduleManager, ILog log )
     {
@@ -91,6 +91,8 @@ public class RestartTool
             catch( OperationCanceledException )
             {
                 PrintMessage( log, $"The service couldn't start. {retry + 1}/{numberOfTimesToRetry}" );
+
+                if( retry == numberOfTimesToRetry - 1 ) throw;
             }
         }
     }
