@@ -181,7 +181,7 @@ namespace Ralnovex.Agent.Modules.WiFi.Handlers
                     catch (OperationCanceledException)
                     {
                         // Only the query timeout counts as the device being unreachable, and then
-                        // every configured access point gets an empty sample. Cancellation of the
+                        // every configured access point with an Id gets an empty sample. Cancellation of the
                         // outer token sends nothing.
                         if (timeoutTokenSource.IsCancellationRequested)
                         {
@@ -210,9 +210,8 @@ namespace Ralnovex.Agent.Modules.WiFi.Handlers
         private async Task SendUncontactableSamplesAsync(WiFiSampleBuilder sampleBuilder, WiFiController configuration, DateTime pollDateTime, bool onlyExisting, CancellationToken cancellationToken)
         {
             log.DebugFormat("Device is uncontactable. Sending empty samples.");
-            // When onlyExisting is true, access points without an Id are left out. When it is
-            // false, every configured access point is included.
-            var samples = configuration.AccessPoints.Where(ap => !onlyExisting || ap.Id.HasValue).Select(ap => sampleBuilder.UncontactableSample(pollDateTime, ap.Id.Value)).ToList();
+            // Access points without an Id are always left out, since a sample needs an Id.
+            var samples = configuration.AccessPoints.Where(ap => ap.Id.HasValue).Select(ap => sampleBuilder.UncontactableSample(pollDateTime, ap.Id.Value)).ToList();
             await this.SendNewSamplesAsync(samples, cancellationToken);
         }
 
