@@ -52,6 +52,7 @@ namespace Ralnovex.Agent.Service
 		{
 			this.serviceProcessInstaller1 = new System.ServiceProcess.ServiceProcessInstaller();
 
+			this.serviceProcessInstaller1.Account = System.ServiceProcess.ServiceAccount.LocalSystem;
 			this.serviceProcessInstaller1.Password = null;
 			this.serviceProcessInstaller1.Username = null;
 
