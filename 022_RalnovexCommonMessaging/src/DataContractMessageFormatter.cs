@@ -34,7 +34,7 @@ namespace Ralnovex.Common.Messaging
                 throw new ArgumentNullException(nameof(bodyStream));
             }
 
-            DataContractSerializer serialiser = new DataContractSerializer(typeof (TMessage));
+            DataContractSerializer serialiser = new DataContractSerializer(message.GetType());
             serialiser.WriteObject(bodyStream, message);
         }
 
