@@ -33,6 +33,7 @@ namespace Ralnovex.Common.Messaging.Msmq
             return x.EntryType == y.EntryType
                 && x.GenericAccessRights == y.GenericAccessRights
                 && x.StandardAccessRights == y.StandardAccessRights
+                && (x as MessageQueueAccessControlEntry)?.MessageQueueAccessRights == (y as MessageQueueAccessControlEntry)?.MessageQueueAccessRights
                 && x.Trustee.TrusteeType == y.Trustee.TrusteeType
                 && StringComparer.OrdinalIgnoreCase.Equals(x.Trustee.Name, y.Trustee.Name)
                 && StringComparer.OrdinalIgnoreCase.Equals(x.Trustee.SystemName, y.Trustee.SystemName);
