@@ -215,7 +215,7 @@ namespace Ralnovex.Common.Messaging.Msmq
         /// A clone owns a separate MessageQueue and move handle, so disposing one leaves the other
         /// usable.
         /// </summary>
-        private MicrosoftMessageQueuing(MicrosoftMessageQueuing source) : this(source.queue.Path, source.queue.AccessMode, source.formatter, source.compressor, source.factory, true) { }
+        private MicrosoftMessageQueuing(MicrosoftMessageQueuing source) : this(source.queue.Path, source.queue.AccessMode, source.formatter, source.compressor, source.factory, source.compressionEnabled) { }
         IMessageQueueReceiver<MsmqMessageHandle> IMessageQueueReceiver<MsmqMessageHandle>.Clone() {
             return new MicrosoftMessageQueuing(this);
         }
@@ -372,6 +372,7 @@ namespace Ralnovex.Common.Messaging.Msmq
                     }
                     catch(InvalidOperationException) {
                         // No message in this queue has that lookup id.
+                        scope.Complete();
                         return false;
                     }
                 }
