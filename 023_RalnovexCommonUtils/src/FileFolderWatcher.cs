@@ -99,8 +99,14 @@ namespace Ralnovex.Common.Utils
         /// </summary>
         private void OnCreated(object source, FileSystemEventArgs e)
         {
-            if (AllowEvents)
-                CreatedFileInFolderEvent();
+            Action action = null;
+            lock (syncLock)
+            {
+                if (eventsAllowed)
+                    action = callAction;
+            }
+            if (action != null)
+                action();
         }
     }
 }
