@@ -330,14 +330,16 @@ namespace Ralnovex.Common.Utils.Globalization
 
         public string GetCountryCodeAndAbbrKey(TimeZoneInfo timeZoneInfo, CultureInfo cultureInfo)
         {
-            // Takes the last three characters, for example "-GB" from "en-GB". Single throws
+            // Takes the last three characters, for example "-GB" from "en-GB". Returns null
             // unless exactly one entry matches both the culture's region and the zone ID.
             var cultureCountryCode = cultureInfo.Name.Substring(cultureInfo.Name.Length - 3);
             var timeZoneId = timeZoneInfo.Id;
 
-            return RalnovexTimeZones.Single(ralnovexTimeZone =>
+            var matches = RalnovexTimeZones.Where(ralnovexTimeZone =>
                 ralnovexTimeZone.Value.Culture.Substring(ralnovexTimeZone.Value.Culture.Length - 3) == cultureCountryCode &&
-                ralnovexTimeZone.Value.StandardName == timeZoneId).Value.CountryCodeAbbrKey;
+                ralnovexTimeZone.Value.StandardName == timeZoneId).Take(2).ToList();
+
+            return matches.Count == 1 ? matches[0].Value.CountryCodeAbbrKey : null;
         }
     }
 }
