@@ -192,7 +192,7 @@ namespace Ralnovex.Common.Utils.IoC
                 case LifestyleType.Scoped:
                     // Scoped components are allowed only with the default lifetime-scope accessor.
                     var scopeAccessorType = model.GetScopeAccessorType();
-                    if (scopeAccessorType != typeof(LifetimeScopeAccessor))
+                    if (scopeAccessorType != null && scopeAccessorType != typeof(LifetimeScopeAccessor))
                     {
                         throw new ArgumentException("Lifestyle type not supported: " + model);
                     }
