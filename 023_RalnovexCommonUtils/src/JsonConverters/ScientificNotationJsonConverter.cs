@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Newtonsoft.Json;
 
@@ -12,9 +13,9 @@ namespace Ralnovex.Common.Utils.JsonConverters
     {
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            // Formatting uses the current culture, so the decimal separator depends on the thread
-            // culture. Raw output bypasses JSON escaping.
-            writer.WriteRawValue(string.Format("{0:E4}", value));
+            // Formatting uses the invariant culture, so the decimal separator is always a period.
+            // Raw output bypasses JSON escaping.
+            writer.WriteRawValue(string.Format(CultureInfo.InvariantCulture, "{0:E4}", value));
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
