@@ -32,7 +32,7 @@ namespace Ralnovex.Common.Utils.Tests
             var args = written.ToCommandLineArgs();
             var read = CommandLineParser.Parse<SampleCommandLine>(new[] { "service.exe", "/activationCode", "AB CD\\1", "/debugger+", "/name", "agent" });
 
-            Assert.Equal(new[] { "/activationCode", "\"AB CD\\\\1\"", "/debugger+", "/name", "agent" }, args);
+            Assert.Equal(new[] { "/activationCode", "\"AB CD\\1\"", "/debugger+", "/name", "agent" }, args);
             Assert.Equal("AB CD\\1", read.ActivationCode);
             Assert.Equal("agent", read.Name);
             Assert.True(read.LaunchDebugger);

@@ -219,7 +219,7 @@ namespace Ralnovex.Common.Utils.Parser
         {
             try
             {
-                return property.Converter.ConvertFrom(value);
+                return property.Converter.ConvertFromInvariantString(value);
             }
             catch (Exception ex)
             {
@@ -259,6 +259,7 @@ namespace Ralnovex.Common.Utils.Parser
             // Doubling the length leaves room for a backslash before every character without
             // growing the buffer.
             StringBuilder text = new StringBuilder(argument.Length * 2);
+            int backslashes = 0;
 
             foreach (var ch in argument)
             {
@@ -274,19 +275,20 @@ namespace Ralnovex.Common.Utils.Parser
                         quoteAppended = true;
                         break;
                     case '"':
-                    case '\\':
-                        text.Append('\\');
+                        text.Append('\\', backslashes + 1);
                         break;
                     default:
                         break;
                 }
 
+                backslashes = ch == '\\' ? backslashes + 1 : 0;
                 text.Append(ch);
             }
 
             if (quoteAppended)
             {
                 text.Insert(0, '"');
+                text.Append('\\', backslashes);
                 text.Append('"');
             }
 
