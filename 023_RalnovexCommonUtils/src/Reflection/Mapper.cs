@@ -81,7 +81,7 @@ namespace Ralnovex.Common.Utils.Reflection
                 // copied when NonPublic is in the flags; without it such properties are skipped.
                 MethodInfo getter = property.GetGetMethod(nonPublic);
 
-                if ((setter != null) && (getter != null))
+                if ((setter != null) && (getter != null) && (property.GetIndexParameters().Length == 0))
                 {
                     MethodCallExpression getterExpression = Expression.Call(sourceExpression, getter);
 
