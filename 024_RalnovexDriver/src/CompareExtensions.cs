@@ -23,17 +23,15 @@ namespace Ralnovex.Driver
                 return false;
             }
 
-            // Equal counts do not prove equal multisets. Except works on distinct items, so {a, a,
-            // b} and {a, b, b} are reported equivalent.
+            // Equal counts do not prove equal multisets, so each item of the first is matched
+            // against one still unmatched item of the second.
             if (first.Count != second.Count)
             {
                 return false;
             }
 
-            var comparer = EqualityComparer<T>.Default;
-            return
-                !first.Except(second, comparer).Any() &&
-                !second.Except(first, comparer).Any();
+            var remaining = new List<T>(second);
+            return first.All(item => remaining.Remove(item));
         }
 
         /// <summary>
