@@ -179,7 +179,7 @@ namespace Ralnovex.Driver
 		/// <returns>System.String.</returns>
 		public string Merge(IDevice device, string type, string json)
 		{
-			var original = JObject.FromObject(device);
+			var original = JObject.FromObject(device, JsonSerializer.Create(typeSettings));
 
 			var incoming = JsonConvert.DeserializeObject<JObject>(json);
 			incoming["$type"] = type;
