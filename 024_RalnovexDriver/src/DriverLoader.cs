@@ -44,7 +44,16 @@ namespace Ralnovex.Driver
 
 			foreach (var file in pending)
 			{
-				var name = AssemblyName.GetAssemblyName(file);
+				AssemblyName name;
+				try
+				{
+					name = AssemblyName.GetAssemblyName(file);
+				}
+				catch (BadImageFormatException)
+				{
+					log.InfoFormat("Skipping non-managed file: {0}", file);
+					continue;
+				}
 
 				Assembly existing;
 				if (loaded.TryFindExactAssembly(name, out existing))
