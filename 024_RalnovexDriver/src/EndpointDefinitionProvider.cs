@@ -114,7 +114,7 @@ namespace Ralnovex.Driver
                 {
                     LocalParameterName = i.GetType().GetMember(i.ToString()).First().GetCustomAttribute<HideOnLocalParameterAttribute>(true)?.LocalParameterName ?? string.Empty,
                     Name = i.GetType().GetMember(i.ToString()).First().Name,
-                    DisplayName = i.GetType().GetMember(i.ToString()).First().GetCustomAttribute<DisplayAttribute>().Name,
+                    DisplayName = i.GetType().GetMember(i.ToString()).First().GetCustomAttribute<DisplayAttribute>()?.Name ?? i.ToString(),
                     ShowForAdminOnly = i.GetType().GetMember(i.ToString()).First().GetCustomAttribute<EnableForAdminOnly>(false) != null,
                 };
 
