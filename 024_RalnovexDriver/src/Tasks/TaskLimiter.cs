@@ -19,17 +19,22 @@ namespace Ralnovex.Driver.Tasks
             {
                 var tasks = new List<Task>();
 
-                foreach (var item in items)
+                try
                 {
-                    // This blocks the loop until a slot frees up; maxTasks must be at least 1 or
-                    // the first wait never returns.
-                    await semaphore.WaitAsync(cancellationToken);
+                    foreach (var item in items)
+                    {
+                        // This blocks the loop until a slot frees up; maxTasks must be at least 1 or
+                        // the first wait never returns.
+                        await semaphore.WaitAsync(cancellationToken);
 
-                    var task = RunTaskAsync(item, action, semaphore, cancellationToken, log);
-                    tasks.Add(task);
+                        var task = RunTaskAsync(item, action, semaphore, cancellationToken, log);
+                        tasks.Add(task);
+                    }
                 }
-
-                await Task.WhenAll(tasks);
+                finally
+                {
+                    await Task.WhenAll(tasks);
+                }
             }
         }
 
