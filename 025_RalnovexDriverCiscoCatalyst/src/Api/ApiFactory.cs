@@ -77,7 +77,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.Api
 		                                                             string type)
 		{
 			var uri = FormatUri(hostname);
-			var key = $"{uri}/policy?maxRequests={rate.Requests}&period={rate.Period.TotalSeconds}&retryDelay={retryDelay.TotalMilliseconds}&retryCount={retryCount}&requestTimeout={requestTimeout}";
+			var key = $"{uri}/policy?maxRequests={rate.Requests}&period={rate.Period.TotalSeconds}&retryDelay={retryDelay.TotalMilliseconds}&retryCount={retryCount}&requestTimeout={requestTimeout}&concurrency={concurrentRequests}";
 			log.InfoFormat("{0} policy: key = {1}", type, key);
 			var context = new Context(key);
 			var wasCached = true;
