@@ -83,8 +83,8 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan
                 int hashCode = (DeviceName != null ? DeviceName.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (WatchApiId != null ? WatchApiId.GetHashCode() : 0);
                 // An empty tunnel name adds 0, so system watches hash on device and watch only. A
-                // null TunnelName goes to the else branch and throws.
-                hashCode = hashCode ^ (TunnelName != string.Empty ? TunnelName.GetHashCode() : 0);
+                // null TunnelName also adds 0.
+                hashCode = hashCode ^ (!string.IsNullOrEmpty(TunnelName) ? TunnelName.GetHashCode() : 0);
                 return hashCode;
             }
         }
