@@ -211,7 +211,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan
                     return ipv6Address;
 
                 default:
-                    return ipv6Address ?? ipAddress;
+                    return ipv6Address != null && ipv6Address != "0.0.0.0" ? ipv6Address : ipAddress;
             }
         }
 
