@@ -396,6 +396,7 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan
                 if (tunnels.TryGetValue(watch.ApiId, out var tunnel))
                 {
                     var currentAggregate = MapTunnelAggregate(device.Name, tunnel.DestinationId, bfdSessions, tunnelStatistics);
+                    lock (lastSessionStatuses)
                     if (lastSessionStatuses.TryGetValue(key, out var previous))
                     {
                         // The aggregate sent is built from the difference between the previous and
