@@ -119,8 +119,8 @@ internal static class SampleMapper
         return new LinkHealthSample(WatchType.WanLinkMultipath)
         {
             CpuUtilisation = processorUtilisation,
-            BandwidthDownstream = watch.Speed?.UpKbps ?? availableKilobitsPerSecond,
-            BandwidthUpstream = watch.Speed?.DownKbps ?? availableKilobitsPerSecond,
+            BandwidthDownstream = watch.Speed?.DownKbps ?? availableKilobitsPerSecond,
+            BandwidthUpstream = watch.Speed?.UpKbps ?? availableKilobitsPerSecond,
             BytesIn = bytesIn,
             BytesOut = bytesOut,
             DiscardsInPpm = discardsInPpm,
