@@ -98,7 +98,7 @@ namespace Ralnovex.Driver.Extreme.Api
                 Check(self, CheckPermissionsAsync(HttpMethod.Get, self, cancellationToken)),
                 Check(devices, CheckPermissionsAsync(HttpMethod.Get, devices, cancellationToken)),
                 Check(account, CheckPermissionsAsync(HttpMethod.Get, account, cancellationToken)),
-                Check(switchAccount, CheckPermissionsAsync(HttpMethod.Get, switchAccount, cancellationToken)));
+                Check(switchAccount, CheckPermissionsAsync(HttpMethod.Post, switchAccount, cancellationToken)));
 
             // Only one exception survives when several checks fail; which one depends on
             // completion order.
