@@ -94,7 +94,7 @@ namespace Ralnovex.Driver.Fortinet.Api {
             IQueryFilter filter = null,
             int timeout = 60,
             CancellationToken cancellationToken = default) {
-            var deviceFilter = new VdomFilter(vdom);
+            IQueryFilter deviceFilter = filter ?? new VdomFilter(vdom);
             var r = new DeviceWanHealthCheckRequest(adminDomain, device, session, deviceFilter, timeout);
             return await RequestAsync<DeviceWanHealthCheckResponse>(r, cancellationToken);
         }
@@ -291,7 +291,7 @@ namespace Ralnovex.Driver.Fortinet.Api {
         /// Case-insensitive. The pattern also matches the space after the colon that indented
         /// output adds.
         /// </summary>
-        private static readonly Regex passwordRegex = new Regex("\"passwd\":\\s*\"\\S*\"",
+        private static readonly Regex passwordRegex = new Regex("\"passwd\":\\s*\"(?:[^\"\\\\]|\\\\.)*\"",
             RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         private static readonly Regex sessionRegex = new Regex("\"session\":\\s*\"\\S*\"",
