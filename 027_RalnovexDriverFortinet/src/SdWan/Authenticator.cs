@@ -52,7 +52,7 @@ namespace Ralnovex.Driver.Fortinet.SdWan
           // measured from it.
           lastLogin = now;
         }
-        else await ReauthenticateAsync(cancellationToken);
+        else if (!await ReauthenticateAsync(cancellationToken)) return false;
 
         isLoggedIn = true;
         return true;
