@@ -269,7 +269,7 @@ namespace Ralnovex.Driver.Fortinet.SdWan
                     var tunnel = MapTunnel(deviceName, ipsec.Key, allInterfaces, ipsecList, destinationDevice);
                     // Tunnel names are "<device>_to_<destination>", so two gateways that resolve
                     // to the same destination device collide here. The later one only adds its
-                    // member names to the first tunnel's Tag; its status is not merged.
+                    // member names to the first tunnel's Tag; an up status is carried over.
                     var found = tunnels.FirstOrDefault(existing => existing.Name == tunnel.Name);
                     if (found == null)
                     {
@@ -280,6 +280,10 @@ namespace Ralnovex.Driver.Fortinet.SdWan
                         // Some profiles will have multiple member paths between the same profiles.
                         // For example a path for fiber and one for 4G LTE.
                         found.Tag += $",{tunnel.Tag}";
+                        if (tunnel.Status == Entity::TunnelStatus.Reachable)
+                        {
+                            found.Status = Entity::TunnelStatus.Reachable;
+                        }
                     }
                 }
 
