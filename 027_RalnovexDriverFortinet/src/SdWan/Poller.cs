@@ -456,6 +456,13 @@ namespace Ralnovex.Driver.Fortinet.SdWan
             {
                 var key = new CacheKey(device, watch);
                 lastVirtualWanMemberStatuses.TryRemove(key, out _);
+                if (device.Tunnels.TryGetValue(watch.ApiId, out Tunnel tunnel) && tunnel != null)
+                {
+                    foreach (string tunnelName in tunnel.Tag.Split(','))
+                    {
+                        lastVirtualWanMemberStatuses.TryRemove(new CacheKey(device, watch, tunnelName), out _);
+                    }
+                }
             }
         }
 
