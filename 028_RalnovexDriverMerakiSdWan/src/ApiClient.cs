@@ -76,7 +76,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
 			// Other queries
 			IReadOnlyDictionary<string, bool> switchDetailedMonitorSettingsLookup = switchDetailedMonitorSettings ?? new Dictionary<string, bool>();
 			// This continuation runs even when discoverSwitches is false; it then sees the empty
-			// map and queries statuses for an empty serial list.
+			// map and returns an empty status map without querying.
 			Task<IReadOnlyDictionary<string, List<SwitchPortStatusDto>>> switchPortStatusesTask = switchPortsTask.ContinueWith(parent =>
 			{
 				var all = parent.Result;
@@ -85,9 +85,11 @@ namespace Ralnovex.Driver.Meraki.SdWan
 				if (all == null)
 					return Task.FromResult<IReadOnlyDictionary<string, List<SwitchPortStatusDto>>>(null);
 				// A serial missing from the per-switch settings falls back to
-				// defaultSwitchPortDetailedMonitoring; a listed serial uses its own value. The
-				// query is lazy and only runs once QuerySwitchPortStatusesAsync enumerates it.
-				var enabled = all.Keys.Where(serial => !switchDetailedMonitorSettingsLookup.TryGetValue(serial, out var setting) ? defaultSwitchPortDetailedMonitoring : setting);
+				// defaultSwitchPortDetailedMonitoring; a listed serial uses its own value. With no
+				// serial selected, no status query is made.
+				var enabled = all.Keys.Where(serial => !switchDetailedMonitorSettingsLookup.TryGetValue(serial, out var setting) ? defaultSwitchPortDetailedMonitoring : setting).ToList();
+				if (enabled.Count == 0)
+					return Task.FromResult<IReadOnlyDictionary<string, List<SwitchPortStatusDto>>>(new Dictionary<string, List<SwitchPortStatusDto>>());
 				return QuerySwitchPortStatusesAsync(logContext, enabled, cancellationToken);
 			}, TaskContinuationOptions.OnlyOnRanToCompletion).Unwrap();
 			// Tunnels need both devices and uplinks; uplinksTask here is either the real query or
