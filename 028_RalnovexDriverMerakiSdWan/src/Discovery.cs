@@ -119,6 +119,12 @@ namespace Ralnovex.Driver.Meraki.SdWan
             to.ExcludeWifiTraffic = from.ExcludeWifiTraffic;
             to.ExcludeSwitchTrafficAndErrors = from.ExcludeSwitchTrafficAndErrors;
             to.ExcludeWifiClientCount = from.ExcludeWifiClientCount;
+            to.Filter = from.Filter;
+            to.AutoDiscoverSwitches = from.AutoDiscoverSwitches;
+            to.AutoDiscoverWiFi = from.AutoDiscoverWiFi;
+            to.AutoDiscoverCellular = from.AutoDiscoverCellular;
+            to.AutoDiscoverCameras = from.AutoDiscoverCameras;
+            to.AutoDiscoverSensors = from.AutoDiscoverSensors;
 
             foreach (IDevice device in to.Children.OfType<IDevice>())
             {
@@ -133,8 +139,8 @@ namespace Ralnovex.Driver.Meraki.SdWan
 
         private static HashSet<string> CreateFilter(string filter)
         {
-            // Null or empty switches filtering off; a value such as "A, B" keeps the space before
-            // B, so B will not match.
+            // Null or empty switches filtering off; entries such as "A, B" are trimmed before
+            // matching.
             if (string.IsNullOrEmpty(filter))
             {
                 return null;
@@ -143,7 +149,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
             try
             {
                 return new HashSet<string>(
-                    filter.Split(','),
+                    filter.Split(',').Select(entry => entry.Trim()),
                     StringComparer.OrdinalIgnoreCase
                 );
             }
