@@ -96,7 +96,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
 
             if (inventoryDto == null)
             {
-                throw new ArgumentNullException(nameof(inventoryDto));
+                log?.DebugFormat("No inventory entry for device {0}; mapping without inventory data.", deviceDto.Serial);
             }
 
             if (networkMapping.TryGetValue(deviceDto.NetworkId, out var networkName) == false)
