@@ -26,12 +26,16 @@ namespace Ralnovex.Driver.Meraki.SdWan
         }
 
         /// <summary>
-        /// Every ControllerIsUp watch on the controller's children gets an unreachable sample, not
-        /// just the camera and sensor watches.
+        /// Every ControllerIsUp watch on the controller's camera and sensor children gets an
+        /// unreachable sample.
         /// </summary>
         public IEnumerable<Sample> CreateErrorSamples(PollItem<Controller> item)
         {
-            var watches  = item.Target.Children.Watches(WatchType.ControllerIsUp).ToList();
+            var watches  = item.Target.Children.OfType<Camera>()
+                                 .Cast<IDevice>()
+                                 .Concat(item.Target.Children.OfType<Sensor>()
+                                 .Cast<IDevice>())
+                                 .Watches(WatchType.ControllerIsUp).ToList();
 
             var results = new List<Sample>();
 
@@ -100,9 +104,8 @@ namespace Ralnovex.Driver.Meraki.SdWan
                 {
                     log.ErrorFormat("{0}: Error producing Device Status samples: {1}", deviceStatusContextData, error);
 
-                    // Error samples here come from CreateErrorSamples, so they cover all
-                    // ControllerIsUp watches on the controller's children, not only those on
-                    // cameras and sensors.
+                    // Error samples here come from CreateErrorSamples, so they cover the
+                    // ControllerIsUp watches on the controller's cameras and sensors.
                     return CreateErrorSamples(item);
                 }
 
