@@ -6,6 +6,7 @@ using Ralnovex.Driver.Samples;
 using log4net;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -254,9 +255,9 @@ namespace Ralnovex.Driver.Meraki.SdWan
             if (string.IsNullOrEmpty(value))
                 return null;
 
-            // This parse uses the current culture, so the decimal separator depends on the host's
-            // settings.
-            if (!double.TryParse(value, out double doubleValue))
+            // This parse uses the invariant culture, so the decimal separator does not depend on the
+            // host's settings.
+            if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double doubleValue))
                 return null;
 
             return (int)(Math.Round(doubleValue));
