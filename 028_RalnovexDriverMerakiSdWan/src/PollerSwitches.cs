@@ -225,8 +225,9 @@ namespace Ralnovex.Driver.Meraki.SdWan
                     var packetData = (await this.api.GetDeviceSwitchPortsStatusesPacketsAsync(switchDevice.Id, item.Interval, switchContext, cancellationToken))
                         .ToDictionary(data => data.PortId);
                     // When the bulk status query returned nothing for this switch, portStatuses
-                    // stays null.
-                    switchPortStatuses.TryGetValue(switchDevice.Id, out var portStatuses);
+                    // is empty and every port is marked missing.
+                    if (!switchPortStatuses.TryGetValue(switchDevice.Id, out var portStatuses))
+                        portStatuses = new Dictionary<string, SwitchPortStatusDto>();
                     uplinkSample = CreateSwitchUplinkSample(item, switchDevice, deviceAvailabilities);
                     ethernetPortSample = CreateSwitchSample(item, switchDevice, packetData, portStatuses, this.stabilityMetricCache, switchPortUsage);
                 }
