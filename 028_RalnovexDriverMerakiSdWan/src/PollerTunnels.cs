@@ -36,7 +36,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
             }
 
             var samples = item.Target.Children.Watches.Where(watch => watch.Type == WatchType.Tunnel)
-                .Select(watch => SampleBuilder.ForTunnel(item.SampleDate, watch.Id).Graph.MustardBlip().Create()).ToList();
+                .Select(watch => SampleBuilder.ForTunnel(item.SampleDate, watch.Id).Graph.MaroonBlip(false).Create()).ToList();
 
             log.DebugFormat("Producing {0} tunnel poll error samples(s) for \t[PollingId:{1}]\t[Name:{2}]\t[ApiId:{3}]", item.PollItemId, samples.Count, item.Target.Name, item.Target.Id);
 
@@ -62,7 +62,8 @@ namespace Ralnovex.Driver.Meraki.SdWan
                 var controller = item.Target;
                 // With no tunnel watch on any device, no API calls are made and an empty result is
                 // returned.
-                if (!controller.Children.OfType<Device>().ToList().Watches(WatchType.Tunnel).Any())
+                if (!controller.Children.OfType<Device>().ToList().Watches(WatchType.Tunnel).Any()
+                    && !controller.Children.OfType<Device>().ToList().Watches(WatchType.TunnelMos).Any())
                 {
                     return new List<Sample>();
                 }
