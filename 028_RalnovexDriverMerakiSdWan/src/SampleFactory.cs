@@ -53,9 +53,8 @@ namespace Ralnovex.Driver.Meraki.SdWan
                 return null;
             }
 
-            // The port count is 0 here, unlike CreateSwitchErrorSamples, which passes the switch's
-            // real port count.
-            return SampleBuilder.ForSwitch(item.SampleDate, switchWatch.Id, 0)
+            // The switch's real port count is passed, as in CreateSwitchErrorSamples.
+            return SampleBuilder.ForSwitch(item.SampleDate, switchWatch.Id, switchDevice.Ports.Count)
                                 .WhenPollingFails()
                                 .Create();
         }
