@@ -8,7 +8,7 @@ namespace Ralnovex.Driver.Meraki.Api.v1.Dto
         /// Bound to the JSON "id" field of the record's network object.
         /// </summary>
         [JsonProperty("id")]
-        public string Id { get; }
+        public string Id { get; private set; }
 
         public DeviceAvailabilityNetwork()
         {
