@@ -18,11 +18,12 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6.Agents
         }
 
         /// <summary>
-        /// The request URI is a fixed path and does not include accountGroupId.
+        /// The request URI includes accountGroupId as the aid query parameter when it is given.
         /// </summary>
         public Task<AgentList> GetAgentsAsync(int? accountGroupId = null, CancellationToken cancellationToken = default)
         {
-            return GetAsync<AgentList>("agents.json", cancellationToken);
+            var uri = accountGroupId.HasValue ? "agents.json?aid=" + accountGroupId.Value : "agents.json";
+            return GetAsync<AgentList>(uri, cancellationToken);
         }
     }
 }
