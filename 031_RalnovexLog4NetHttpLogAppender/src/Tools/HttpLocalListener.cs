@@ -71,8 +71,8 @@ namespace Ralnovex.Log4Net.HttpLogAppender.Tools
             if (this.listenerTask != null)
             {
                 this.cancellation.Cancel();
-                // If a request already completed this source and it was not reset, the SetResult
-                // call on close down throws inside the listener task.
+                // If a request already completed this source and it was not reset, the close down
+                // signal leaves it completed as it is.
                 await this.ClosingDownTask.Task;
                 this.listenerTask.Wait(5000);
             }
@@ -144,13 +144,13 @@ namespace Ralnovex.Log4Net.HttpLogAppender.Tools
                             Console.WriteLine(ex.Message);
                         }
                         // Signalled even when decoding failed, so a waiting test is released
-                        // rather than blocked; a second request without a reset makes SetResult
-                        // throw.
-                        this.httpCommandCompleted.SetResult(true);
+                        // rather than blocked; a second request without a reset leaves the
+                        // earlier result in place.
+                        this.httpCommandCompleted.TrySetResult(true);
                     }
                 }
                 this.httpListener.Close();
-                this.ClosingDownTask.SetResult(true);
+                this.ClosingDownTask.TrySetResult(true);
             }
         }
 
