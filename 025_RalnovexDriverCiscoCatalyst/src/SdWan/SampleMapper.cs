@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Ralnovex.Driver.CiscoCatalyst.Api.Dto;
 using Ralnovex.Driver.CiscoCatalyst.SdWan.PollingCache;
 using Ralnovex.Driver.Network;
@@ -195,14 +196,14 @@ internal static class SampleMapper
         switch (cpuUtilizationType)
         {
             case CpuUtilizationType.System:
-                return (float.TryParse(deviceData.CpuSystem, out var valueSystem)) ? valueSystem : default;
+                return (float.TryParse(deviceData.CpuSystem, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var valueSystem)) ? valueSystem : default;
             case CpuUtilizationType.Total:
                 // Total load is derived from idle time, e.g. idle "12.5" gives 87.5.
-                return 100.0f - ((float.TryParse(deviceData.CpuIdle, out var valueIdle)) ? valueIdle : default);
+                return 100.0f - ((float.TryParse(deviceData.CpuIdle, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var valueIdle)) ? valueIdle : default);
             // Unrecognised types fall through to the user CPU figure.
             default:
             case CpuUtilizationType.Default:
-                return (float.TryParse(deviceData.CpuUser, out var valueUser)) ? valueUser : default;
+                return (float.TryParse(deviceData.CpuUser, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var valueUser)) ? valueUser : default;
         }
     }
 
