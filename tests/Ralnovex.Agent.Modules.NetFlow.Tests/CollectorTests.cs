@@ -176,6 +176,31 @@ namespace Ralnovex.Agent.Modules.NetFlow.Tests
             return header.Concat(body).ToArray();
         }
 
+        [Fact]
+        public void AnIpfixOptionsTemplateSetKeepsEveryTemplateItCarries()
+        {
+            var body = new List<byte>();
+            void Short(int v) { body.Add((byte)(v >> 8)); body.Add((byte)v); }
+
+            Short(3); Short(4 + 2 * 14);
+            foreach (var id in new[] { 257, 258 })
+            {
+                Short(id); Short(2); Short(1);
+                Short(10); Short(4);
+                Short(1); Short(8);
+            }
+
+            var header = new List<byte>();
+            void HeaderShort(int v) { header.Add((byte)(v >> 8)); header.Add((byte)v); }
+            HeaderShort(10); HeaderShort(16 + body.Count);
+            header.AddRange(new byte[12]);
+
+            var reader = new PacketReaderFactory().Create(new RawPacket(header.Concat(body).ToArray(), new IPEndPoint(IPAddress.Loopback, 2055)));
+            var set = (OptionsTemplateFlowSet)reader.ReadFlowSet(reader.ReadHeader(), new TemplateDictionary());
+
+            Assert.Equal(new[] { 257, 258 }, set.Select(template => (int)template.Id));
+        }
+
         /// <summary>
         /// Runs a collector for the handler on a free port while send exports to that port, and
         /// gives it a second to take the datagrams in.

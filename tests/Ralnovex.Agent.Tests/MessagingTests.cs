@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
+using System.Threading.Tasks;
 using ProtoBuf;
 using Ralnovex.Agent.Framework.Modules;
 using Ralnovex.Agent.Messaging;
 using Ralnovex.Agent.Messaging.Serialisation;
+using Ralnovex.Agent.Utils;
 using Xunit;
 
 namespace Ralnovex.Agent.Tests
@@ -116,6 +119,33 @@ namespace Ralnovex.Agent.Tests
 
             Assert.Equal(new[] { "type:one", "action:reset" }, handler.Calls);
             Assert.Throws<InvalidOperationException>(() => selector.Add(new SampleHandler()));
+        }
+
+        [Fact]
+        public void HeaderKeepsItsCreationDateThroughBinarySerialisation()
+        {
+            var header = MessageEnvelopeFactory.Default.CreateMessageEnvelope(new BinaryRequest { Text = "binary" }).Header;
+            var formatter = new BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, header);
+            stream.Position = 0;
+
+            Assert.Equal(header.CreationDate, ((MessageHeader)formatter.Deserialize(stream)).CreationDate);
+        }
+
+        [Fact]
+        public void CancellationIsFoundAmongTheExceptionsOfAnAggregate()
+        {
+            using (var source = new CancellationTokenSource())
+            {
+                source.Cancel();
+                var aggregate = new AggregateException(new InvalidOperationException(), new OperationCanceledException(source.Token));
+
+                var decided = Task.Run(() => ExceptionExtensions.IsCancellationRequested(source.Token, aggregate));
+
+                Assert.True(decided.Wait(TimeSpan.FromSeconds(10)));
+                Assert.True(decided.Result);
+            }
         }
     }
 }
