@@ -296,8 +296,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
 				return null;
 			}
 
-			// Issue #953
-			//   This argument throws a 400 BadRequest error when there are no managedDevices allocated to the organizationId
+			// This argument throws a 400 BadRequest error when there are no managedDevices allocated to the organizationId
 			if (!CouldHaveTunnels(discoverUplinks, uplinks, devices))
 			{
 				return new List<TunnelStatusDto>();
