@@ -454,7 +454,7 @@ namespace TorteTro
                 throw new InvalidCastException("Unsigned byte values must be " + 1 + " byte in length.");
             }
 
-            return (byte)this.rawValue[0];
+            return this.rawValue[0];
         }
 
         /// <summary>

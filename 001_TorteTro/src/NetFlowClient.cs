@@ -75,7 +75,7 @@ namespace TorteTro
 
 			// LongRunning because Receive blocks in ReceiveFrom for the client's whole life. The
 			// token only keeps the task from starting if cancellation has already happened.
-			collectorTask = Task.Factory.StartNew((Action)Receive, cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+			collectorTask = Task.Factory.StartNew(Receive, cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 		}
 
 		/// <summary>

@@ -108,9 +108,9 @@ namespace Ralnovex.Agent.Modules.NetFlow
          // tick.
          this.handlers = new List<IPacketHandler>
          {
-            (IPacketHandler)this.aggregationHandler,
-            (IPacketHandler)this.appDiscoveryHandler,
-            (IPacketHandler)this.seenFlowsHandler
+            this.aggregationHandler,
+            this.appDiscoveryHandler,
+            this.seenFlowsHandler
          };
 
          // Saved handler state is loaded before the collector opens, so the first packets already

@@ -125,7 +125,7 @@ namespace Ralnovex.Common.Utils
                     {
                         // The product fits in a long, and the checked add makes a group larger
                         // than uint.MaxValue fail.
-                        current = checked(current + (uint)unchecked((long)powersOf85[spaces] * (c - FirstCharacter)));
+                        current = checked(current + (uint)unchecked(powersOf85[spaces] * (c - FirstCharacter)));
                     }
                     catch (OverflowException ex)
                     {

@@ -220,7 +220,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
                 Name = uplink.Interface,
                 Index = interfaceIndex,
                 IsApiPolled = isApiPolled,
-                PollInterval = isApiPolled ? Poller.PollInterval : (TimeSpan?)null,
+                PollInterval = isApiPolled ? Poller.PollInterval : null,
                 Status = ModelMapper.ToNetworkInterfaceStatus(uplink.Status, readyAsDormant),
                 InterfaceType = isCellular ? NetworkInterfaceType.Cellular : NetworkInterfaceType.Wired
             };

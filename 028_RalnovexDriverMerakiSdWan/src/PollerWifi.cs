@@ -127,7 +127,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
 
             var traffic = Traffic.FromKB(usage.ReceivedKbps ?? 0, usage.SentKbps ?? 0);
             var seconds = interval.TotalSeconds;
-            return ((ulong) traffic.Received * (ulong) seconds, (ulong) traffic.Sent * (ulong) seconds);
+            return (traffic.Received * (ulong) seconds, traffic.Sent * (ulong) seconds);
         }
 
         private static void CreateDownSample(Watch watch,

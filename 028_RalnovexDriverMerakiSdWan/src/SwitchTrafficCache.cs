@@ -75,7 +75,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
             {
                 // Null-conditional checks guard against a port entry that exists but is null, or
                 // one whose UsageInKB is null; either case yields null rather than a result.
-                if (((object)previousPort?.UsageInKB == null) == false && ((object)currentPort?.UsageInKB == null) == false)
+                if ((previousPort?.UsageInKB == null) == false && (currentPort?.UsageInKB == null) == false)
                 {
                     // The previous short sample is subtracted from the current long sample. If the
                     // previous short sample showed 120 KB sent and the current long sample shows

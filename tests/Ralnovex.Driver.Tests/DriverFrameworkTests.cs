@@ -89,11 +89,11 @@ namespace Ralnovex.Driver.Tests
                 poller.SamplesCollected += (sender, e) => e.Samples.ForEach(samples.Enqueue);
                 scheduler.Items.AddRange(edges);
                 queue.Add(new PollItem<Edge>(edges[0], edges[0], interval, () => DateTime.UtcNow, null, DateTime.UtcNow.AddSeconds(-10), TimeSpan.Zero, DateTime.UtcNow.AddSeconds(-9)));
-                ((IPoller)poller).Start();
+                poller.Start();
                 ((IScheduler<Edge>)scheduler).Start();
                 Thread.Sleep(TimeSpan.FromSeconds(3.6));
                 ((IScheduler<Edge>)scheduler).Stop();
-                ((IPoller)poller).Stop();
+                poller.Stop();
 
                 Assert.Equal(2, poller.MostAtOnce);
                 Assert.Single(poller.Missed);

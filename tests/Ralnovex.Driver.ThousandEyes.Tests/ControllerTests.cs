@@ -72,7 +72,7 @@ namespace Ralnovex.Driver.ThousandEyes.Tests
             var samples = Poll(controller, 6);
             Assert.Equal(InterfaceState.Up, samples.Single(sample => sample.WatchId == 1).SampleStatus.InterfaceState);
             Assert.Equal(InterfaceState.OperationallyDown, samples.Single(sample => sample.WatchId == 4).SampleStatus.InterfaceState);
-            Assert.Equal(new[] { 12, 14 }, samples.Where(sample => sample.WatchId == 2).Cast<PerformancePrecisionSample>().Select(sample => (int)sample.LatencyAvg).OrderBy(latency => latency));
+            Assert.Equal(new[] { 12, 14 }, samples.Where(sample => sample.WatchId == 2).Cast<PerformancePrecisionSample>().Select(sample => sample.LatencyAvg).OrderBy(latency => latency));
             var http = samples.Where(sample => sample.WatchId == 3).Cast<HttpServerSample>().OrderBy(sample => sample.TimestampUtc).ToList();
             Assert.Equal(new[] { "None", "Tls" }, http.Select(sample => sample.ErrorCode.ToString()));
 

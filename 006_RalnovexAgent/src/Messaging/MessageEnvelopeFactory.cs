@@ -97,7 +97,7 @@ namespace Ralnovex.Agent.Messaging
 
             if (typeof(Stream).IsAssignableFrom(content.GetType()))
             {
-                return CreateMessageEnvelope((Stream)(object)content);
+                return CreateMessageEnvelope((Stream)content);
             }
 
             return CreateMessageEnvelope(content, content.GetType(), serialiser);

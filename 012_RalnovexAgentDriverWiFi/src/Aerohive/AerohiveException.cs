@@ -83,10 +83,10 @@ namespace Ralnovex.Agent.Driver.WiFi.Aerohive
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            info.AddValue("Code", (object)this.Code);
-            info.AddValue("ApiMessage", (object)this.ApiMessage);
-            info.AddValue("MoreInfo", (object)this.MoreInfo);
-            info.AddValue("RawMessage", (object)this.RawMessage);
+            info.AddValue("Code", this.Code);
+            info.AddValue("ApiMessage", this.ApiMessage);
+            info.AddValue("MoreInfo", this.MoreInfo);
+            info.AddValue("RawMessage", this.RawMessage);
             info.AddValue("Status", this.Status);
         }
     }

@@ -27,7 +27,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Converters
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             // ToString writes the hyphenated form, which this reader parses back.
-            writer.WriteValue(value == null ? (string)null : ((Guid)value).ToString());
+            writer.WriteValue(value == null ? null : ((Guid)value).ToString());
         }
     }
 }

@@ -27,6 +27,6 @@ namespace Ralnovex.Agent.Driver.WiFi.Converters
         /// Writes the address in its canonical text form, which can differ from the text that was
         /// read.
         /// </summary>
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteValue(value == null ? (string)null : ((IPAddress)value).ToString()); }
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteValue(value == null ? null : ((IPAddress)value).ToString()); }
     }
 }

@@ -34,6 +34,6 @@ namespace Ralnovex.Agent.Driver.WiFi.Converters
         /// ToString writes bare uppercase hex digits, so colon-separated input is not written back
         /// in its original form.
         /// </summary>
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteValue(value == null ? (string)null : ((PhysicalAddress)value).ToString()); }
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteValue(value == null ? null : ((PhysicalAddress)value).ToString()); }
     }
 }

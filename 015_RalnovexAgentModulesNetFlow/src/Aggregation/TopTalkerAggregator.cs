@@ -44,7 +44,7 @@ namespace Ralnovex.Agent.Modules.NetFlow.Aggregation
                 TopPortTalkersIn =
                     GetTopPortTalkers(
                         conversations,
-                        conversation => (decimal)conversation.BytesInbound(period),
+                        conversation => conversation.BytesInbound(period),
                         watchId,
                         startTime,
                         period,
@@ -53,7 +53,7 @@ namespace Ralnovex.Agent.Modules.NetFlow.Aggregation
                 TopPortTalkersOut =
                     GetTopPortTalkers(
                         conversations,
-                        conversation => (decimal)conversation.BytesOutbound(period),
+                        conversation => conversation.BytesOutbound(period),
                         watchId,
                         startTime,
                         period,

@@ -1097,7 +1097,7 @@ namespace Ralnovex.Common.Messaging.Msmq
                         // requested is passed as null. Any exception it throws, including one
                         // raised through the cancellation token, is reported as a poisoned message
                         // carrying the message handle.
-                        message = (T)(object)this.formatter.Deserialise(bodyStream, headerStream, cancellationToken);
+                        message = (T)this.formatter.Deserialise(bodyStream, headerStream, cancellationToken);
                     }
                     catch(Exception ex) {
                         throw CreatePoisonedMessageException(msmqMessage, "Message could not be deserialised", ex);
@@ -1158,7 +1158,7 @@ namespace Ralnovex.Common.Messaging.Msmq
 
             // On failure the out value is zero, which is never a valid type because Base is
             // missing.
-            messageType = (MessageFlags)0;
+            messageType = 0;
             return false;
         }
 

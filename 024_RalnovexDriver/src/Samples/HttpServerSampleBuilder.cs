@@ -28,7 +28,7 @@ namespace Ralnovex.Driver.Samples
             errorCode = HttpServerErrorCode.None;
             // A status code of 0 means no HTTP response was recorded. WithStatusCode accepts it
             // alongside 100 to 599.
-            statusCode = (HttpStatusCode) 0;
+            statusCode = 0;
             totalTime = TimeSpan.Zero;
         }
 

@@ -367,8 +367,8 @@ namespace Ralnovex.Driver.CiscoCatalyst.SdWan
                                  performance.From, tunnel.DestinationId, performance.To, out var appRouteData))
                         continue;
                     var sample = SampleBuilder.ForPrecisionSample(item.SampleDate, performanceStats.Id)
-                                              .WithJitter((float)appRouteData.MeanJitter)
-                                              .WithLatency((float)appRouteData.MeanLatency, (float)appRouteData.MeanLatency, (float)appRouteData.MeanLatency)
+                                              .WithJitter(appRouteData.MeanJitter)
+                                              .WithLatency(appRouteData.MeanLatency, appRouteData.MeanLatency, appRouteData.MeanLatency)
                                               .WithPacketLossPercentage(1000, 1000 - (appRouteData.MeanLoss * 10))
                                               .WhenSampleCollected()
                                               .Create();

@@ -114,7 +114,7 @@ namespace Ralnovex.Agent.Driver.WiFi.Ruckus.Api.v9
                 IPAddress = client.IpAddress,
                 MacAddress = client.ClientMac,
                 Name = client.Hostname,
-                SignalNoiseRatio = client.Snr != null ? (float)client.Snr : (float?)null,
+                SignalNoiseRatio = client.Snr != null ? (float)client.Snr : null,
                 Traffic = new Traffic(client.RxBytes, client.TxBytes)
             };
 

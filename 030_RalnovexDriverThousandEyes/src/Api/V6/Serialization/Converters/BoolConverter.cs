@@ -29,7 +29,7 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6.Serialization.Converters
             if (objectType == typeof(bool?))
             {
                 // Only the exact text "1" is true; "true", 2 or "0" all read as false.
-                bool? result = reader.Value != null ? (bool?) (reader.Value.ToString() == "1") : null;
+                bool? result = reader.Value != null ? reader.Value.ToString() == "1" : null;
                 return result;
             }
 
