@@ -60,10 +60,10 @@ namespace Ralnovex.Driver.Meraki.SdWan
                 log.DebugFormat("{0}: Start producing tunnel samples", logContext);
 
                 var controller = item.Target;
-                // With no tunnel watch on any device, no API calls are made and an empty result is
-                // returned.
-                if (!controller.Children.OfType<Device>().ToList().Watches(WatchType.Tunnel).Any()
-                    && !controller.Children.OfType<Device>().ToList().Watches(WatchType.TunnelMos).Any())
+                // With no tunnel or tunnel MOS watch on any device, no API calls are made and an
+                // empty result is returned.
+                var devices = controller.Children.OfType<Device>().ToList();
+                if (!devices.Watches(WatchType.Tunnel).Any() && !devices.Watches(WatchType.TunnelMos).Any())
                 {
                     return new List<Sample>();
                 }
