@@ -31,11 +31,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
         /// </summary>
         public IEnumerable<Sample> CreateErrorSamples(PollItem<Controller> item)
         {
-            var watches  = item.Target.Children.OfType<Camera>()
-                                 .Cast<IDevice>()
-                                 .Concat(item.Target.Children.OfType<Sensor>()
-                                 .Cast<IDevice>())
-                                 .Watches(WatchType.ControllerIsUp).ToList();
+            var watches  = CamerasAndSensors(item.Target).Watches(WatchType.ControllerIsUp).ToList();
 
             var results = new List<Sample>();
 
@@ -54,6 +50,15 @@ namespace Ralnovex.Driver.Meraki.SdWan
             return results;
         }
 
+        private static List<IDevice> CamerasAndSensors(Controller controller)
+        {
+            return controller.Children.OfType<Camera>()
+                             .Cast<IDevice>()
+                             .Concat(controller.Children.OfType<Sensor>()
+                             .Cast<IDevice>())
+                             .ToList();
+        }
+
         public async Task<IEnumerable<Sample>> PollAsync(PollItem<Controller> item, LogContext logContext, Task<IReadOnlyDictionary<string, DeviceAvailabilityDto>> deviceAvailabilities, CancellationToken cancellationToken)
         {
             if (item == null) throw new ArgumentNullException(nameof(item));
@@ -67,11 +72,7 @@ namespace Ralnovex.Driver.Meraki.SdWan
 
                 // Only cameras and sensors are covered here. Other device types have their own
                 // pollers.
-                var devices = controller.Children.OfType<Camera>()
-                                 .Cast<IDevice>()
-                                 .Concat(controller.Children.OfType<Sensor>()
-                                 .Cast<IDevice>())
-                                 .ToList();
+                var devices = CamerasAndSensors(controller);
                 var watches = devices.Watches(WatchType.ControllerIsUp).ToList();
 
                 var shouldPollDeviceStatus = watches.Count > 0;
