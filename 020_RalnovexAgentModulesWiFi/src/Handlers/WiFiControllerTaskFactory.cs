@@ -187,7 +187,7 @@ namespace Ralnovex.Agent.Modules.WiFi.Handlers
                         {
                             // The empty samples carry the same pollDateTime that a successful poll
                             // would have used, so the timeline has no gap.
-                            await this.SendUncontactableSamplesAsync(sampleBuilder, configuration, pollDateTime, onlyExisting: false, cancellationToken);
+                            await this.SendUncontactableSamplesAsync(sampleBuilder, configuration, pollDateTime, cancellationToken);
                         }
                     }
                     catch (Exception exception)
@@ -195,7 +195,7 @@ namespace Ralnovex.Agent.Modules.WiFi.Handlers
                         log.ErrorFormat("There was an error querying the access points.\nController: {1}\n: {0}", exception, configuration);
                         // Any other failure sends empty samples only for configured access points
                         // that already have an Id.
-                        await this.SendUncontactableSamplesAsync(sampleBuilder, configuration, pollDateTime, onlyExisting: true, cancellationToken);
+                        await this.SendUncontactableSamplesAsync(sampleBuilder, configuration, pollDateTime, cancellationToken);
                     }
                     finally
                     {
@@ -207,7 +207,7 @@ namespace Ralnovex.Agent.Modules.WiFi.Handlers
             cancellationToken.ThrowIfCancellationRequested();
         }
 
-        private async Task SendUncontactableSamplesAsync(WiFiSampleBuilder sampleBuilder, WiFiController configuration, DateTime pollDateTime, bool onlyExisting, CancellationToken cancellationToken)
+        private async Task SendUncontactableSamplesAsync(WiFiSampleBuilder sampleBuilder, WiFiController configuration, DateTime pollDateTime, CancellationToken cancellationToken)
         {
             log.DebugFormat("Device is uncontactable. Sending empty samples.");
             // Access points without an Id are always left out, since a sample needs an Id.
