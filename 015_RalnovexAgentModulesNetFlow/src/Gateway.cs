@@ -37,7 +37,7 @@ namespace Ralnovex.Agent.Modules.NetFlow
 
          Type type = message.GetType();
 
-         IMessageEnvelope messageEnvelope = MessageEnvelopeFactory.Default.CreateMessageEnvelope(message, type, null);
+         IMessageEnvelope messageEnvelope = MessageEnvelopeFactory.Default.CreateMessageEnvelope(message, type, (IMessageSerialiser)null);
          {
             // The last segment of the destination is the CLR type name, such as Statistics or
             // UnknownExportersCollection.
@@ -62,7 +62,7 @@ namespace Ralnovex.Agent.Modules.NetFlow
             throw new ArgumentException("'action' cannot be a whitespace string.", nameof(action));
          }
 
-         IMessageEnvelope messageEnvelope = MessageEnvelopeFactory.Default.CreateMessageEnvelope(null, null);
+         IMessageEnvelope messageEnvelope = MessageEnvelopeFactory.Default.CreateMessageEnvelope((object)null, (IMessageSerialiser)null);
          {
             messageEnvelope.Header.Destination = AgentUri.CreateGatewayUri(GatewayName.Any, this.context.ModuleName, action.Trim());
             messageEnvelope.Header.TimeToLive = timeToLive;

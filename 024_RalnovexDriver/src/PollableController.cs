@@ -246,7 +246,7 @@ namespace Ralnovex.Driver
             scheduler.Items.Clear();
             if (typeof(T) == GetType())
             {
-                var item = Clone.Device((T)(IDevice)this, true, true);
+                var item = Clone.Device((T) (IDevice) this, true, true);
                 scheduler.Items.Add(item);
             }
             else

@@ -40,7 +40,7 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6.TestData
             // The cast to Enum lets the nullable direction reach the Enum overload of
             // WithParameter.
             var query = ToQueryString(testId, window, accountGroupId)
-                .WithParameter("direction", direction);
+                .WithParameter("direction", (Enum) direction);
 
             var uri = $"net/metrics/{testId}.json{query}";
             return GetAsync<EndToEndData>(uri, cancellationToken);
@@ -58,7 +58,7 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6.TestData
             }
 
             var query = ToQueryString(testId, from, to, accountGroupId)
-                .WithParameter("direction", direction);
+                .WithParameter("direction", (Enum) direction);
 
             var uri = $"net/metrics/{testId}.json{query}";
             return GetAsync<EndToEndData>(uri, cancellationToken);
