@@ -60,7 +60,7 @@ namespace Ralnovex.Common.Messaging
                 throw new ArgumentNullException(nameof(bodyStream));
             }
 
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = MessageSerializationBinder.Default };
             return formatter.Deserialize(bodyStream);
         }
     }

@@ -57,7 +57,7 @@ namespace Ralnovex.Agent.Framework
                 }
             }
 
-            return GetTypeFromPre77Name(typeName + ", " + assemblyName, false);
+            return Common.Messaging.MessageSerializationBinder.CheckType(GetTypeFromPre77Name(typeName + ", " + assemblyName, true));
         }
 
         public override void BindToName(Type serializedType, out string assemblyName, out string typeName)

@@ -72,7 +72,7 @@ namespace Ralnovex.Agent.Framework.Gateway
 
         internal static object DeserializeObject(byte[] obj)
         {
-            var formatter = new BinaryFormatter();
+            var formatter = new BinaryFormatter { Binder = Common.Messaging.MessageSerializationBinder.Default };
             using (var ms = new MemoryStream(obj))
             {
                 return formatter.Deserialize(ms);

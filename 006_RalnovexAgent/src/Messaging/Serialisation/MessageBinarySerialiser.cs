@@ -12,7 +12,7 @@ namespace Ralnovex.Agent.Messaging.Serialisation
 
         protected virtual BinaryFormatter CreateSerialiser()
         {
-            return new BinaryFormatter();
+            return new BinaryFormatter { Binder = Common.Messaging.MessageSerializationBinder.Default };
         }
 
         public virtual void Serialise(object content, Type type, Stream destination)
