@@ -30,10 +30,12 @@ namespace Ralnovex.Driver
 		public DeviceSerializer()
 		{
 			var resolver = new CamelCasePropertyNamesContractResolver();
+			var binder = new DeviceSerializationBinder();
 
 			typeSettings = new JsonSerializerSettings
 			{
 				TypeNameHandling = TypeNameHandling.All,
+				SerializationBinder = binder,
 				ContractResolver = resolver,
 				Formatting = Formatting.Indented,
 				MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead
@@ -47,7 +49,7 @@ namespace Ralnovex.Driver
 				MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead
 			};
 
-			typeSerializer = new JsonSerializer {TypeNameHandling = typeSettings.TypeNameHandling, MetadataPropertyHandling = typeSettings.MetadataPropertyHandling};
+			typeSerializer = new JsonSerializer {TypeNameHandling = typeSettings.TypeNameHandling, MetadataPropertyHandling = typeSettings.MetadataPropertyHandling, SerializationBinder = binder};
 		}
 
 		/// <summary>
