@@ -79,7 +79,7 @@ namespace Ralnovex.Agent.Modules.WiFi.Handlers
         }
 
         /// <summary>
-        /// Flags the sample with Exists and SampleFullQuality both false and all counters zero.
+        /// Flags the sample with AccessPointUncontactable true, Exists and SampleFullQuality both false and all counters zero.
         /// </summary>
         public WapSample UncontactableSample(DateTime timestamp, int watchId)
         {
@@ -98,7 +98,7 @@ namespace Ralnovex.Agent.Modules.WiFi.Handlers
                 SignalPoorClientsCount = 0,
                 LastChange = 1,
                 SampleFullQuality = false,
-                AccessPointUncontactable = false,
+                AccessPointUncontactable = true,
                 Exists = false,
                 OutUtilizationMc = 0
             };
