@@ -27,20 +27,26 @@ namespace Ralnovex.Common.Utils.Adapters.Diagnostics
         #region IProcess Members
 
         /// <summary>
-        /// Each add also hooks the relay onto the Process, and each remove unhooks one relay. The
-        /// other three events work the same way.
+        /// The first add hooks the relay onto the Process, and the remove of the last handler unhooks
+        /// it, so each handler gets each event once. The other three events work the same way.
         /// </summary>
         public event EventHandler Disposed
         {
             add
             {
+                if (disposedHandler == null)
+                {
+                    process.Disposed += Process_Disposed;
+                }
                 disposedHandler += value;
-                process.Disposed += Process_Disposed;
             }
             remove
             {
                 disposedHandler -= value;
-                process.Disposed -= Process_Disposed;
+                if (disposedHandler == null)
+                {
+                    process.Disposed -= Process_Disposed;
+                }
             }
         }
 
@@ -48,13 +54,19 @@ namespace Ralnovex.Common.Utils.Adapters.Diagnostics
         {
             add
             {
+                if (errorDataReceivedHandler == null)
+                {
+                    process.ErrorDataReceived += Process_ErrorDataReceived;
+                }
                 errorDataReceivedHandler += value;
-                process.ErrorDataReceived += Process_ErrorDataReceived;
             }
             remove
             {
                 errorDataReceivedHandler -= value;
-                process.ErrorDataReceived -= Process_ErrorDataReceived;
+                if (errorDataReceivedHandler == null)
+                {
+                    process.ErrorDataReceived -= Process_ErrorDataReceived;
+                }
             }
         }
 
@@ -65,13 +77,19 @@ namespace Ralnovex.Common.Utils.Adapters.Diagnostics
         {
             add
             {
+                if (exitedHandler == null)
+                {
+                    process.Exited += Process_Exited;
+                }
                 exitedHandler += value;
-                process.Exited += Process_Exited;
             }
             remove
             {
                 exitedHandler -= value;
-                process.Exited -= Process_Exited;
+                if (exitedHandler == null)
+                {
+                    process.Exited -= Process_Exited;
+                }
             }
         }
 
@@ -79,13 +97,19 @@ namespace Ralnovex.Common.Utils.Adapters.Diagnostics
         {
             add
             {
+                if (outputDataReceivedHandler == null)
+                {
+                    process.OutputDataReceived += Process_OutputDataReceived;
+                }
                 outputDataReceivedHandler += value;
-                process.OutputDataReceived += Process_OutputDataReceived;
             }
             remove
             {
                 outputDataReceivedHandler -= value;
-                process.OutputDataReceived -= Process_OutputDataReceived;
+                if (outputDataReceivedHandler == null)
+                {
+                    process.OutputDataReceived -= Process_OutputDataReceived;
+                }
             }
         }
 
