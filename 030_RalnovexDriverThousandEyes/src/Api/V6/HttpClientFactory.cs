@@ -23,7 +23,7 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6
 		/// <param name="baseUri">The base URI of the ThousandEyes API to use.</param>
 		/// <param name="bearerToken">The bearer token used to authenticate the client.</param>
 		/// <param name="maxServerConnections">The number of maximum concurrent connections to remote endpoints.</param>
-		/// <param name="ignoreCertificateErrors">Whether server certificate validation is set explicitly on the handler.</param>
+		/// <param name="ignoreCertificateErrors">Whether the server certificate is accepted whatever its errors.</param>
 		public HttpClientFactory(
 			string baseUri,
 			string bearerToken,
@@ -77,7 +77,7 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6
 			if (ignoreCertificateErrors)
 			{
 				clientHandler.ServerCertificateCustomValidationCallback =
-					(message, cert, chain, errors) => errors == SslPolicyErrors.None;
+					(message, cert, chain, errors) => true;
 			}
 
 			// The handler is owned by the client and disposed with it.
