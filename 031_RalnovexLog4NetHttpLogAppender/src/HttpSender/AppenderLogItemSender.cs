@@ -96,13 +96,12 @@ namespace Ralnovex.Log4Net.HttpLogAppender.HttpSender
         {
             lock (this.queueLock)
             {
-                // A fresh completion source is created on every call, even when the consumer task
-                // is already running.
-                this.loggerTaskStarted = new TaskCompletionSource<bool>(false);
-
                 this.maxFlushTimeoutMSecs = timeoutFlushmSecs;
                 if (this.loggerPostingTask == null)
                 {
+                    // A fresh completion source is created only with a new consumer task, so a
+                    // second start while one runs waits on the source that consumer signals.
+                    this.loggerTaskStarted = new TaskCompletionSource<bool>(false);
                     // The semaphore is held only while Task.Run schedules the consumer, which then
                     // waits on the same semaphore before signalling start.
                     this.semaphoreSlim.Wait();
@@ -114,8 +113,7 @@ namespace Ralnovex.Log4Net.HttpLogAppender.HttpSender
                 }
             }
 
-            // Only completes once the consumer has entered the semaphore, so a second start while
-            // a consumer runs waits on a source that never completes.
+            // Only completes once the consumer has entered the semaphore.
             await this.loggerTaskStarted.Task;  // wait until we know the task has started, this is only triggered when received the initial event 
         }
 
