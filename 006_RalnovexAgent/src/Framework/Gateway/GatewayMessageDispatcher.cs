@@ -310,11 +310,11 @@ namespace Ralnovex.Agent.Framework.Gateway
                                     {
                                         continue;
                                     }
+                                    await this.EnqueueAsync(response);
                                     if (response.Headers.ETag != null)
                                     {
                                         lastMessageId = response.Headers.ETag.Tag.Trim('"');
                                     }
-                                    await this.EnqueueAsync(response);
                                     continue;
                                 }
                                 await this.DelayAsync(response, cancellationToken);
