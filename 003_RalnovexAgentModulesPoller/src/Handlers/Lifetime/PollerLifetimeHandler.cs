@@ -334,9 +334,12 @@ namespace Ralnovex.Agent.Modules.Poller.Handlers.Lifetime
             // Forwards the local relay port to hlserver on port 443 without compression.
             ProxyConfiguration proxyConfig = new ProxyConfiguration(ralnovexHostName, 443, this.proxyServerPort, CompressionType.None);
 
-            this.proxyServer = new ProxyServer(proxyConfig);
-            
-            proxyServer.OpenAsync();
+            var server = new ProxyServer(proxyConfig);
+
+            // Kept only once it has opened, so a relay that failed to open is tried again with the
+            // next configuration.
+            server.OpenAsync();
+            this.proxyServer = server;
         }
     }
 }
