@@ -48,7 +48,7 @@ namespace Ralnovex.Common.Messaging
             string assemblyName = type.Assembly.GetName().Name;
             return assemblyName.StartsWith("Ralnovex.", StringComparison.Ordinal) || assemblyName == "TorteTro"
                 || type.IsEnum || typeof(Exception).IsAssignableFrom(type)
-                || (type.Assembly == typeof(object).Assembly && (type.IsValueType || type == typeof(string)) && type.Namespace == "System")
+                || (type.Assembly == typeof(object).Assembly && (type.IsValueType || type == typeof(string) || type == typeof(object)) && type.Namespace == "System")
                 || type == typeof(Version) || type == typeof(Uri)
                 || (CollectionNamespaces.Contains(type.Namespace) && !typeof(Delegate).IsAssignableFrom(type));
         }

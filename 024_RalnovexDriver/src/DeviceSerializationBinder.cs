@@ -37,7 +37,7 @@ namespace Ralnovex.Driver
 			}
 
 			return type.Assembly.GetName().Name.StartsWith("Ralnovex.", StringComparison.Ordinal) || type.IsEnum
-				|| (type.Assembly == typeof(object).Assembly && (type.IsValueType || type == typeof(string)) && type.Namespace == "System")
+				|| (type.Assembly == typeof(object).Assembly && (type.IsValueType || type == typeof(string) || type == typeof(object)) && type.Namespace == "System")
 				|| CollectionNamespaces.Contains(type.Namespace);
 		}
 	}

@@ -112,6 +112,12 @@ namespace Ralnovex.Agent.Modules.Poller.Tests
                 module.Handle(Envelope(new PollerConfigurationResponse { Pollers = { Poller() } }), stop.Token);
                 var configuration = new PollerConfigurationResponse { Token = "token-1", Pollers = { Poller() } };
                 configuration.Pollers[0].Settings.Add(new ConfigurationSetting("Server", "elsewhere:1"));
+
+                // A relay that cannot open, its port being taken, opens with the next configuration.
+                var taken = new TcpListener(IPAddress.Loopback, 86);
+                taken.Start();
+                module.Handle(Envelope(configuration), stop.Token);
+                taken.Stop();
                 module.Handle(Envelope(configuration), stop.Token);
                 WaitForPoller();
             }

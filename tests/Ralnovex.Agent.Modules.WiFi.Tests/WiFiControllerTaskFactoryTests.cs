@@ -60,7 +60,8 @@ namespace Ralnovex.Agent.Modules.WiFi.Tests
         /// <summary>
         /// A Meraki controller as the module runs it, with the real driver: its access point that
         /// the configuration does not name is posted as discovered; named (with a watch id), it
-        /// gets a WAP sample of its clients each poll interval.
+        /// gets a WAP sample of its clients each poll interval; one that the controller does not report
+        /// gets an uncontactable sample.
         /// </summary>
         [Fact]
         public void AMerakiControllersAccessPointIsDiscoveredAndSampled()
@@ -80,6 +81,10 @@ namespace Ralnovex.Agent.Modules.WiFi.Tests
             Assert.Equal(31, sample.WatchId);
             Assert.Equal(2, sample.ConnectedClientsCount);
             Assert.True(sample.Exists && sample.SampleFullQuality);
+
+            controller.AccessPoints.Add(new WirelessAccessPoint { Id = 32, ControllerId = 1, Name = "gone-ap", MacAddress = "00180A0000FF", PollInterval = TimeSpan.FromMinutes(1) });
+            var missing = Run<WapSamplesMessage>(controller).Samples.Single(s => s.WatchId == 32);
+            Assert.True(missing.AccessPointUncontactable && !missing.Exists);
         }
 
         /// <summary>

@@ -92,6 +92,43 @@ namespace Ralnovex.Agent.Tests
             }
         }
 
+        [Fact]
+        public async Task ABatchThatCannotBeReadIsAskedForAgain()
+        {
+            var credentials = new GatewayHmacCredentials(ActivationCode.Parse(GatewayCommand("register CDE456").Trim()));
+            credentials.SetCredentials(new byte[32]);
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var asked = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    using (var client = await server.AcceptTcpClientAsync())
+                    using (var stream = client.GetStream())
+                    {
+                        var reader = new StreamReader(stream);
+                        asked.Enqueue(await reader.ReadLineAsync());
+                        while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
+                        {
+                        }
+
+                        // The first batch's body is not the multipart it says it is.
+                        var answer = System.Text.Encoding.ASCII.GetBytes(asked.Count == 1
+                            ? "HTTP/1.1 200 OK\r\nETag: \"7\"\r\nContent-Type: multipart/mixed; boundary=b\r\nContent-Length: 7\r\nConnection: close\r\n\r\ngarbage"
+                            : "HTTP/1.1 204 No Content\r\nConnection: close\r\n\r\n");
+                        await stream.WriteAsync(answer, 0, answer.Length);
+                    }
+                }
+            });
+
+            await RunDispatcherAsync(credentials, TimeSpan.FromSeconds(4), server: new Uri("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/"));
+            server.Stop();
+
+            Assert.True(asked.Count > 1);
+            Assert.All(asked, line => Assert.DoesNotContain("lastMessageId=7", line));
+        }
+
         private async Task<HttpStatusCode> FirstAnswerAsync(GatewayHmacCredentials credentials)
         {
             var answer = new TaskCompletionSource<HttpStatusCode>();
@@ -100,11 +137,11 @@ namespace Ralnovex.Agent.Tests
             return await answer.Task;
         }
 
-        private async Task RunDispatcherAsync(GatewayHmacCredentials credentials, TimeSpan time, Action<GatewayMessageDispatcher> watch = null, Task until = null)
+        private async Task RunDispatcherAsync(GatewayHmacCredentials credentials, TimeSpan time, Action<GatewayMessageDispatcher> watch = null, Task until = null, Uri server = null)
         {
             var settings = new HttpSettings
             {
-                ServerAddress = new Uri("http://127.0.0.1:" + port + "/"),
+                ServerAddress = server ?? new Uri("http://127.0.0.1:" + port + "/"),
                 GatewayMessageApiPath = "api/agent/messages",
                 MinCommunicationErrorRetryPeriod = TimeSpan.FromSeconds(1),
                 MinUnauthorisedRetryPeriod = TimeSpan.FromSeconds(1),

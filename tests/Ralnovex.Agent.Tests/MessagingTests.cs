@@ -40,6 +40,12 @@ namespace Ralnovex.Agent.Tests
         public string Text { get; set; }
     }
 
+    [Serializable]
+    public sealed class BinaryHolder
+    {
+        public object Value { get; set; }
+    }
+
     public class MessagingTests
     {
         public static IEnumerable<object[]> Contents()
@@ -131,6 +137,32 @@ namespace Ralnovex.Agent.Tests
             stream.Position = 0;
 
             Assert.Equal(header.CreationDate, ((MessageHeader)formatter.Deserialize(stream)).CreationDate);
+        }
+
+        /// <summary>
+        /// Each reader of binary bodies reads a message of the program's own types, collections,
+        /// exceptions and plain data, and refuses a body that names another type.
+        /// </summary>
+        [Fact]
+        public void BinaryBodiesAreReadOnlyWithTheTypesAMessageHolds()
+        {
+            var message = new BinaryHolder { Value = new List<object> { new Version(8, 2), new InvalidOperationException("failed"), TimeSpan.FromSeconds(1), new Uri("http://127.0.0.1/"), new Dictionary<string, int> { { "one", 1 } } } };
+            var other = new BinaryHolder { Value = new System.Text.StringBuilder("other") };
+            var readers = new Func<byte[], object>[]
+            {
+                bytes => new MessageBinarySerialiser().Deserialise<BinaryHolder>(new MemoryStream(bytes)),
+                bytes => Pre77MessageBinarySerialiser.Default.Deserialise<BinaryHolder>(new MemoryStream(bytes)),
+                bytes => Common.Messaging.MessageFormatters.Binary.Deserialise(new MemoryStream(bytes), null, CancellationToken.None),
+                Framework.Gateway.GatewayModuleServerService.DeserializeObject,
+            };
+
+            foreach (var read in readers)
+            {
+                var values = (List<object>)((BinaryHolder)read(Framework.Gateway.GatewayModuleServerService.SerializeObject(message))).Value;
+                Assert.Equal(new Version(8, 2), values[0]);
+                Assert.Equal("failed", ((Exception)values[1]).Message);
+                Assert.Throws<SerializationException>(() => read(Framework.Gateway.GatewayModuleServerService.SerializeObject(other)));
+            }
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Ralnovex.Driver.Network;
 using Ralnovex.Driver.Samples;
 using Xunit;
@@ -144,6 +145,10 @@ namespace Ralnovex.Driver.Tests
             }
 
             Assert.Empty(edge.Interfaces.Clone(includePerformanceTests: false)["wan1"].PerformanceTests);
+
+            // A type name that is neither the drivers' own, a collection nor plain data is refused.
+            var refused = Assert.Throws<JsonSerializationException>(() => DeviceSerializer.Default.Deserialize("{\"$type\":\"System.Text.StringBuilder, mscorlib\"}"));
+            Assert.Contains("may not be read", refused.InnerException?.Message);
         }
 
         [Fact]

@@ -67,9 +67,9 @@ namespace Ralnovex.Common.Utils.Parser
                 throw new ArgumentNullException("fallbackEncoding");
             }
 
-            // The final true leaves the stream open after the parser is disposed, so the caller
-            // still owns it.
-            using (var reader = new TextFieldParser(stream, fallbackEncoding, detectEncoding, true))
+            // The parser reads through a reader that takes no more of the stream than the record,
+            // so the next call reads the next record; the stream stays open for the caller.
+            using (var reader = new TextFieldParser(new RecordReader(stream, detectEncoding, fallbackEncoding)))
             {
                 return ReadFieldsForCurrentRecord(reader);
             }
@@ -148,6 +148,73 @@ namespace Ralnovex.Common.Utils.Parser
                 // Any parsing failure, including malformed quoted fields, surfaces as
                 // FlatRecordParserException with the original as inner exception.
                 throw new FlatRecordParserException("Record failed to be parsed. The inner exception may provide additional information.", e);
+            }
+        }
+
+        /// <summary>
+        /// Reads a stream one character at a time, so that a parser over it buffers nothing beyond
+        /// what it has parsed. A byte order mark at the start names the encoding when it is to be
+        /// detected, as StreamReader reads it; else the fallback encoding is used.
+        /// </summary>
+        private sealed class RecordReader : TextReader
+        {
+            private static readonly Encoding[] MarkedEncodings = { new UTF32Encoding(false, true), new UTF32Encoding(true, true), Encoding.UTF8, Encoding.Unicode, Encoding.BigEndianUnicode };
+            private readonly Stream stream;
+            private readonly Decoder decoder;
+            private readonly Queue<byte> pending;
+            private readonly char[] chars = new char[2];
+            private int count;
+            private int index;
+
+            public RecordReader(Stream stream, bool detectEncoding, Encoding fallbackEncoding)
+            {
+                this.stream = stream;
+                var read = new List<byte>();
+                int next;
+                while (detectEncoding && MarkedEncodings.Any(e => e.GetPreamble().Length > read.Count && e.GetPreamble().Take(read.Count).SequenceEqual(read)) && (next = stream.ReadByte()) >= 0)
+                {
+                    read.Add((byte)next);
+                }
+
+                var marked = MarkedEncodings.FirstOrDefault(e => read.Take(e.GetPreamble().Length).SequenceEqual(e.GetPreamble()));
+                decoder = (marked ?? fallbackEncoding).GetDecoder();
+                pending = new Queue<byte>(read.Skip(marked?.GetPreamble().Length ?? 0));
+            }
+
+            public override int Peek()
+            {
+                var bytes = new byte[1];
+                while (index == count && (pending.Count > 0 || stream.Read(bytes, 0, 1) == 1))
+                {
+                    if (pending.Count > 0)
+                    {
+                        bytes[0] = pending.Dequeue();
+                    }
+
+                    index = 0;
+                    count = decoder.GetChars(bytes, 0, 1, chars, 0);
+                }
+
+                return index < count ? chars[index] : -1;
+            }
+
+            public override int Read()
+            {
+                var next = Peek();
+                index += next < 0 ? 0 : 1;
+                return next;
+            }
+
+            public override int Read(char[] buffer, int offset, int length)
+            {
+                var next = Read();
+                if (next < 0)
+                {
+                    return 0;
+                }
+
+                buffer[offset] = (char)next;
+                return 1;
             }
         }
 
