@@ -100,6 +100,8 @@ namespace Ralnovex.Agent.Tests
             var server = new TcpListener(IPAddress.Loopback, 0);
             server.Start();
             var asked = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var polls = 0;
+            var batchSent = false;
             _ = Task.Run(async () =>
             {
                 while (true)
@@ -108,13 +110,17 @@ namespace Ralnovex.Agent.Tests
                     using (var stream = client.GetStream())
                     {
                         var reader = new StreamReader(stream);
-                        asked.Enqueue(await reader.ReadLineAsync());
+                        var line = await reader.ReadLineAsync();
+                        asked.Enqueue(line);
                         while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
                         {
                         }
 
-                        // The first batch's body is not the multipart it says it is.
-                        var answer = System.Text.Encoding.ASCII.GetBytes(asked.Count == 1
+                        // The first poll (after its probe) gets a batch whose body is not the
+                        // multipart it says it is.
+                        var batch = line.Contains("lastMessageId=") && ++polls == 2;
+                        batchSent |= batch;
+                        var answer = System.Text.Encoding.ASCII.GetBytes(batch
                             ? "HTTP/1.1 200 OK\r\nETag: \"7\"\r\nContent-Type: multipart/mixed; boundary=b\r\nContent-Length: 7\r\nConnection: close\r\n\r\ngarbage"
                             : "HTTP/1.1 204 No Content\r\nConnection: close\r\n\r\n");
                         await stream.WriteAsync(answer, 0, answer.Length);
@@ -125,8 +131,8 @@ namespace Ralnovex.Agent.Tests
             await RunDispatcherAsync(credentials, TimeSpan.FromSeconds(4), server: new Uri("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/"));
             server.Stop();
 
-            Assert.True(asked.Count > 1);
-            Assert.All(asked, line => Assert.DoesNotContain("lastMessageId=7", line));
+            Assert.True(batchSent);
+            Assert.DoesNotContain(asked, line => line.Contains("lastMessageId=7"));
         }
 
         private async Task<HttpStatusCode> FirstAnswerAsync(GatewayHmacCredentials credentials)

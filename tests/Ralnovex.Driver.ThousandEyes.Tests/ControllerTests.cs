@@ -27,6 +27,20 @@ namespace Ralnovex.Driver.ThousandEyes.Tests
         public string Url => $"http://127.0.0.1:{Port}/v6/";
     }
 
+    /// <summary>
+    /// The same stand-in over https, with a certificate of stubs/gateway-tls.sh that only the
+    /// stand-in's configuration trusts.
+    /// </summary>
+    public sealed class UntrustedThousandEyesApi : StandInProcess
+    {
+        public UntrustedThousandEyesApi()
+            : base("Ralnovex.ThousandEyes.StandIn.exe", port => $"serve --url https://127.0.0.1:{port}/v6/ --data {Data("thousandeyes")} --token lab-token", Path.Combine(Path.GetTempPath(), "thousandeyes-tests-config"))
+        {
+        }
+
+        public string Url => $"https://127.0.0.1:{Port}/v6/";
+    }
+
     public sealed class ControllerTests : IClassFixture<ThousandEyesApi>
     {
         private readonly ThousandEyesApi api;
@@ -79,6 +93,23 @@ namespace Ralnovex.Driver.ThousandEyes.Tests
             controller.BearerToken = "wrong";
             samples = Poll(controller, 2);
             Assert.All(samples, sample => Assert.Equal(SampleQuality.Partial, sample.SampleStatus.Quality));
+        }
+
+        [Fact]
+        public void AnUntrustedCertificateIsAcceptedWhenItsErrorsAreIgnored()
+        {
+            using (var untrusted = new UntrustedThousandEyesApi())
+            using (var host = new DeviceHost())
+            {
+                var controller = Controller("lab-token");
+                controller.BaseUri = untrusted.Url;
+                controller.IgnoreCertificateErrors = true;
+                var added = new BlockingCollection<DevicesAddedEventArgs>();
+                host.DevicesAdded += (sender, e) => added.Add(e);
+                host.AddOrUpdate(controller);
+                Assert.True(added.TryTake(out var discovered, TimeSpan.FromSeconds(60)), "nothing discovered");
+                Assert.Equal(new[] { "11", "12" }, discovered.Devices.Select(device => device.Id).OrderBy(id => id));
+            }
         }
 
         private static List<Sample> Poll(Controller controller, int count) => ControllerPoll.Poll(controller, TimeSpan.FromMinutes(5), count);
