@@ -52,8 +52,19 @@ namespace Ralnovex.Agent.Modules.Shell.Restart.Tests
                 Assert.False(File.Exists(leftover));
                 Assert.Equal("/agentName ABC234 /debugger-", new Ralnovex.Agent.Framework.Configuration.ServiceSettings("Proxy", new Version(8, 2, 0, 0)).CommandLine);
 
+                var last = RunningProcess();
                 service.Stop();
                 service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(60));
+
+                // The service reports Stopped before its process has ended and let go of the folder.
+                try
+                {
+                    Process.GetProcessById(last).WaitForExit(30000);
+                }
+                catch (ArgumentException)
+                {
+                    // It has ended already.
+                }
             }
         }
 

@@ -111,6 +111,11 @@ namespace Ralnovex.Agent.Tests
                     {
                         var reader = new StreamReader(stream);
                         var line = await reader.ReadLineAsync();
+                        if (line == null)
+                        {
+                            continue;
+                        }
+
                         asked.Enqueue(line);
                         while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
                         {
