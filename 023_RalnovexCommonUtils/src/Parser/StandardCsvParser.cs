@@ -162,6 +162,7 @@ namespace Ralnovex.Common.Utils.Parser
             private readonly Stream stream;
             private readonly Decoder decoder;
             private readonly Queue<byte> pending;
+            private readonly byte[] bytes = new byte[1];
             private readonly char[] chars = new char[2];
             private int count;
             private int index;
@@ -183,7 +184,6 @@ namespace Ralnovex.Common.Utils.Parser
 
             public override int Peek()
             {
-                var bytes = new byte[1];
                 while (index == count && (pending.Count > 0 || stream.Read(bytes, 0, 1) == 1))
                 {
                     if (pending.Count > 0)

@@ -4,7 +4,6 @@ namespace Ralnovex.Driver.ThousandEyes.Api.V6
 	using System.Net;
 	using System.Net.Http;
 	using System.Net.Http.Headers;
-	using System.Net.Security;
 
 	/// <summary>
 	/// Provides factory methods for creating an <see cref="HttpClient"/>
